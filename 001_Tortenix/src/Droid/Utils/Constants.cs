@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using Tortenix.Core.Utils.Enums;
+
+namespace Tortenix.Droid.Utils
+{
+    public static class Constants
+    {
+        /// <summary>
+        /// Every FragenTyp used for a question needs an entry here; an indexer lookup of a missing
+        /// type throws KeyNotFoundException.
+        /// </summary>
+        public static Dictionary<FragenTyp, int> QuestionLayoutIds = new Dictionary<FragenTyp, int>()
+        {
+            { FragenTyp.Auswahl, Resource.Layout.QACell_Evaluation},
+            { FragenTyp.Bewertung, Resource.Layout.QACell_Numeric },
+            { FragenTyp.JaNein, Resource.Layout.QACell_YesNo },
+            { FragenTyp.Serie, Resource.Layout.QACell_TouchTable },
+            { FragenTyp.Text, Resource.Layout.QACell_Text }
+        };
+
+        /// <summary>
+        /// Must cover the same types as QuestionLayoutIds so each question cell has a container.
+        /// </summary>
+        public static Dictionary<FragenTyp, int> QuestionContainerLayoutIds = new Dictionary<FragenTyp, int>()
+        {
+            { FragenTyp.Auswahl, Resource.Layout.CellContainer_Evaluation },
+            { FragenTyp.Bewertung, Resource.Layout.CellContainer_Numeric},
+            { FragenTyp.JaNein, Resource.Layout.CellContainer_YesNo},
+            { FragenTyp.Serie, Resource.Layout.CellContainer_TouchTable},
+            { FragenTyp.Text, Resource.Layout.CellContainer_Text}
+        };
+    }
+}

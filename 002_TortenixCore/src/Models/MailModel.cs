@@ -1,0 +1,9 @@
+namespace Tortenix.Core.Models
+{
+    /// <summary>
+    /// Has no members, so every instance carries the same nothing.
+    /// </summary>
+    public class MailModel
+    {
+    }
+}
