@@ -1,0 +1,175 @@
+// Resource ids of Resources/, numbered as aapt would.
+namespace Tortenix.Droid
+{
+    public partial class Resource
+    {
+        public partial class Array
+        {
+            public const int AP_Profil_Followup_Options = 0x7f010000;
+            public const int checklist_options = 0x7f010001;
+            public const int client_array = 0x7f010002;
+            public const int dep_array = 0x7f010003;
+            public const int dis_chan_array = 0x7f010004;
+            public const int insp_array = 0x7f010005;
+            public const int report_options = 0x7f010006;
+            public const int status_array = 0x7f010007;
+            public const int store_array = 0x7f010008;
+            public const int test_level = 0x7f010009;
+            public const int test_system_array = 0x7f01000a;
+            public const int test_type_array = 0x7f01000b;
+        }
+
+        public partial class Drawable
+        {
+            public const int RatingEmoticonBlank = 0x7f020000;
+            public const int RatingEmoticonSadBlack = 0x7f020001;
+            public const int budicon = 0x7f020002;
+            public const int off_line_ico = 0x7f020003;
+            public const int on_line_ico = 0x7f020004;
+            public const int ratingemoticonhappyblack = 0x7f020005;
+            public const int reloadbudicon = 0x7f020006;
+            public const int sign_select_icon = 0x7f020007;
+        }
+
+        public partial class Id
+        {
+            public const int ApTextView = 0x7f030000;
+            public const int ChecklistOptionTextView = 0x7f030001;
+            public const int ClientTextView = 0x7f030002;
+            public const int DateTime = 0x7f030003;
+            public const int DepartmentTextView = 0x7f030004;
+            public const int DistributionChanelTextView = 0x7f030005;
+            public const int InspectorTextView = 0x7f030006;
+            public const int ReportOptionsTextView = 0x7f030007;
+            public const int StatusTextView = 0x7f030008;
+            public const int StoreTextView = 0x7f030009;
+            public const int TestLevelTextView = 0x7f03000a;
+            public const int TestSystemTextView = 0x7f03000b;
+            public const int TestTypeTextView = 0x7f03000c;
+            public const int TextTime = 0x7f03000d;
+            public const int Toolbar = 0x7f03000e;
+            public const int actionSearch = 0x7f03000f;
+            public const int action_create = 0x7f030010;
+            public const int action_delete = 0x7f030011;
+            public const int action_save = 0x7f030012;
+            public const int action_share = 0x7f030013;
+            public const int additionalFieldsContainer = 0x7f030014;
+            public const int articleFieldContainer = 0x7f030015;
+            public const int btn_Cancel = 0x7f030016;
+            public const int buttonAuditList = 0x7f030017;
+            public const int buttonSync = 0x7f030018;
+            public const int changeAdditional = 0x7f030019;
+            public const int changeStatus = 0x7f03001a;
+            public const int commentLayout = 0x7f03001b;
+            public const int confirmBtn = 0x7f03001c;
+            public const int deleteChecklist = 0x7f03001d;
+            public const int descriptionChecklist = 0x7f03001e;
+            public const int downloadDialogFrameLayout = 0x7f03001f;
+            public const int drawer_layout = 0x7f030020;
+            public const int getReport = 0x7f030021;
+            public const int loginButton = 0x7f030022;
+            public const int loginPasswordEdit = 0x7f030023;
+            public const int mainFrame = 0x7f030024;
+            public const int main_toolbar = 0x7f030025;
+            public const int popUpCancelBtn = 0x7f030026;
+            public const int progressBarSync = 0x7f030027;
+            public const int progressState = 0x7f030028;
+            public const int refresh = 0x7f030029;
+            public const int resetPasswordToolbar = 0x7f03002a;
+            public const int rootToolbar = 0x7f03002b;
+            public const int scan_barcode = 0x7f03002c;
+            public const int search = 0x7f03002d;
+            public const int setNewPasswordToolbar = 0x7f03002e;
+            public const int settings_text_view_language = 0x7f03002f;
+            public const int settings_text_view_theme = 0x7f030030;
+            public const int sign = 0x7f030031;
+            public const int signature_clear_button = 0x7f030032;
+            public const int signature_pad = 0x7f030033;
+            public const int simpleProgressBar = 0x7f030034;
+            public const int sortList = 0x7f030035;
+            public const int syncButton = 0x7f030036;
+            public const int syncStatus = 0x7f030037;
+            public const int sync_layout = 0x7f030038;
+            public const int textLogin = 0x7f030039;
+            public const int textTortenix = 0x7f03003a;
+            public const int toggleHistory = 0x7f03003b;
+            public const int toggleHistoryType = 0x7f03003c;
+            public const int toolbar = 0x7f03003d;
+            public const int toolbar_signature = 0x7f03003e;
+            public const int web_view_container = 0x7f03003f;
+        }
+
+        public partial class Layout
+        {
+            public const int AuditTrackList = 0x7f040000;
+            public const int CellContainer_Evaluation = 0x7f040001;
+            public const int CellContainer_Numeric = 0x7f040002;
+            public const int CellContainer_Text = 0x7f040003;
+            public const int CellContainer_TouchTable = 0x7f040004;
+            public const int CellContainer_YesNo = 0x7f040005;
+            public const int Comment = 0x7f040006;
+            public const int Login = 0x7f040007;
+            public const int NumberpickerDialog = 0x7f040008;
+            public const int PrivacyNotice = 0x7f040009;
+            public const int QACell_Evaluation = 0x7f04000a;
+            public const int QACell_Numeric = 0x7f04000b;
+            public const int QACell_Text = 0x7f04000c;
+            public const int QACell_TouchTable = 0x7f04000d;
+            public const int QACell_YesNo = 0x7f04000e;
+            public const int ResetPasswordView = 0x7f04000f;
+            public const int RootView = 0x7f040010;
+            public const int SetNewPasswordView = 0x7f040011;
+            public const int SignatureListView = 0x7f040012;
+            public const int SignatureView = 0x7f040013;
+            public const int SyncPopUp = 0x7f040014;
+            public const int V_ArticleList = 0x7f040015;
+            public const int V_CameraDetail = 0x7f040016;
+            public const int activity_article = 0x7f040017;
+            public const int details_view = 0x7f040018;
+            public const int fragment_dialog_picker_sort = 0x7f040019;
+            public const int fragment_dialog_picker_statuses = 0x7f04001a;
+            public const int history_list = 0x7f04001b;
+            public const int item_field = 0x7f04001c;
+            public const int list_field_article = 0x7f04001d;
+            public const int popup_sync = 0x7f04001e;
+            public const int report_view = 0x7f04001f;
+            public const int settings_view = 0x7f040020;
+            public const int textmodules_list = 0x7f040021;
+            public const int view_additional_fields = 0x7f040022;
+            public const int view_info = 0x7f040023;
+            public const int view_scroll = 0x7f040024;
+        }
+
+        public partial class Menu
+        {
+            public const int Settings = 0x7f050000;
+            public const int actionbar_menu = 0x7f050001;
+            public const int comment_menu = 0x7f050002;
+            public const int empty = 0x7f050003;
+            public const int menu_save = 0x7f050004;
+            public const int menu_saveadddel = 0x7f050005;
+            public const int report_menu = 0x7f050006;
+            public const int search_menu = 0x7f050007;
+            public const int template_menu = 0x7f050008;
+            public const int toolbar_scanner = 0x7f050009;
+        }
+
+        public partial class String
+        {
+            public const int close_drawer = 0x7f060000;
+            public const int open_drawer = 0x7f060001;
+            public const int select_language = 0x7f060002;
+            public const int select_theme = 0x7f060003;
+        }
+
+        public partial class Style
+        {
+            public const int Theme_NoActionBar = 0x7f070000;
+        }
+
+        public partial class Xml
+        {
+            public const int file_paths = 0x7f080000;
+        }
+    }
+}
