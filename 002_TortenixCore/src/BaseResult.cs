@@ -38,8 +38,7 @@ namespace Tortenix.Core
         public bool Success { get; protected set;  }
 
         public BaseResult() {
-            // ErrorCode has no member with value 0, so this default is a code that none of its
-            // named members match.
+            // The default is KEIN_FEHLER (0).
             ErrorCode = default(ErrorCode);
         }
     }

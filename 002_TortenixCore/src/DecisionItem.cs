@@ -1,6 +1,5 @@
 using System;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.UI.Templates.Base;
 using Tortenix.Core.ViewModels;
 using Tortenix.Core.Utils;
 

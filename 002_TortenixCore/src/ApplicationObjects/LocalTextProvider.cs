@@ -8,7 +8,7 @@ using MvvmCross.Plugin.JsonLocalization;
 using Newtonsoft.Json;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Xamarin.Essentials;
 
 namespace Tortenix.Core.ApplicationObjects

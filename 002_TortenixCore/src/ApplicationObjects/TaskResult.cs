@@ -3,7 +3,7 @@ using MvvmCross;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.UI;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Core.ApplicationObjects
 {

@@ -6,7 +6,7 @@ using MvvmCross;
 using MvvmCross.Localization;
 using MvvmCross.Plugin.JsonLocalization;
 using Tortenix.Core.UI;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.ViewModels;
 
 namespace Tortenix.Core.ApplicationObjects

@@ -5,7 +5,7 @@ using MvvmCross;
 using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Core.Async
 {

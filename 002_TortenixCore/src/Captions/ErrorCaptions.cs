@@ -1,7 +1,7 @@
 namespace Tortenix.Core.Captions
 {
     using System.Collections.Generic;
-    using Tortenix.Core.Utils.Enums;
+    using static Tortenix.Core.Utils.Enums;
 
     /// <summary>
     /// The Errors captions, that will be used to retrieve the translated text from the UiManager's <see cref="MvvmCross.Localization.IMvxTextProvider"/>.

@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.DBExtensions;
-using Tortenix.Core.Network.NetworkModels;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using SQLite;
 using SQLiteNetExtensions.Extensions;
 

@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using Tortenix.Core.Data.Models;
 using Tortenix.Core.Utils;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.ViewModels.Interfaces;
 using Tortenix.Core.ViewModels;
 
 namespace Tortenix.Core.Services

@@ -4,7 +4,7 @@ namespace Tortenix.Core.UI
     using MvvmCross.Localization;
     using Tortenix.Core.Captions;
     using Tortenix.Core.Services.Interfaces;
-    using Tortenix.Core.Utils.Enums;
+    using static Tortenix.Core.Utils.Enums;
 
     public class CaptionsManager
     {

@@ -1,6 +1,5 @@
 namespace Tortenix.Core.UI
 {
-    using Color = MvvmCross.UI.MvxColor;
 
     /// <summary>
     /// LoginTitleColor and CellFontSize are mutable static fields, so any assignment changes them

@@ -12,7 +12,7 @@ namespace Tortenix.Core.UI
     using Tortenix.Core.Services.Interfaces;
     using Tortenix.Core.Services.Messages;
     using Tortenix.Core.Utils;
-    using Tortenix.Core.Utils.Enums;
+    using static Tortenix.Core.Utils.Enums;
 
     public sealed class UIManager
     {

@@ -19,7 +19,8 @@ namespace Tortenix.Core.Utils
             Zaehlung = 1,
             Entscheidung = 2,
             Kommentar = 3,
-            TWM = 4
+            TWM = 4,
+            Fehler = 5
         }
 
         public enum FormNummer
@@ -311,11 +312,11 @@ namespace Tortenix.Core.Utils
         }
 
         /// <summary>
-        /// BaseResult starts with the default of this enum, which is 0 and has no named member
-        /// here.
+        /// BaseResult starts with the default of this enum, KEIN_FEHLER (0).
         /// </summary>
         public enum ErrorCode
         {
+            KEIN_FEHLER = 0,
             SYNC_CANCELED = 1,
             SYNC_ERROR = 2,
             INVALID_USER = 3,
@@ -337,7 +338,9 @@ namespace Tortenix.Core.Utils
             APP_NAME_ERROR = 19,
             OTHER_ERROR = 20,
             UNHANDLED_EXCEPTION = 21,
-            FEHLENDERPLTBFOREIGNKEY = 22
+            FEHLENDERPLTBFOREIGNKEY = 22,
+            Alle_PKsLoeschen = 23,
+            UpdateFailed = 24
         }
 
         /// <summary>
@@ -422,6 +425,25 @@ namespace Tortenix.Core.Utils
             NeueAnalyse = 1,
             AnzeigeVersion = 2,
             AlteAnalyse = 3
+        }
+
+        /// <summary>
+        /// Pk.Status (Prueflistenstatus Unbearbeitet/Bearbeitet) and Pk.AufServerAktuell (Current/NotCurrent) values.
+        /// </summary>
+        public enum BasisMerkmal
+        {
+            ChecklisteErfasst = 0,
+            ChecklisteTeilweiseErfasst = 10,
+            OrderChangedLocally = 1,
+            OrderChangedLocallyAndOnServer = 2
+        }
+
+        /// <summary>
+        /// Values of the option TextbausteineNichtAenderbar.
+        /// </summary>
+        public enum PruefabteilungWebErfTbControl
+        {
+            Kommentarfeld = 1
         }
     }
 }

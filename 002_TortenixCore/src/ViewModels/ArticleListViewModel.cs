@@ -9,7 +9,7 @@ using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using static MvvmCross.Mvx;
 using static Acr.UserDialogs.UserDialogs;
 using System.Linq.Expressions;
@@ -129,7 +129,7 @@ namespace Tortenix.Core.ViewModels
         /// </summary>
         private async void OnUpdateArticle(UpdateArticleMessage message)
         {
-            GenerateNewTaskResult();
+            GenerateNewTaskResult<bool>();
             Trace.Info("OnUpdateArticle");
             if (message.Article != null)
             {
@@ -147,8 +147,7 @@ namespace Tortenix.Core.ViewModels
                 {
                     Model.Pl = await DataService.SaveArticlesAsync(ItemsSource, Model.Pl, Model.XlsPath);
 
-                    // Every change moves a fully captured checklist back to partially captured and
-                    // marks a local order change as changed on both sides.
+                    // Every change marks the checklist edited: Status 0 -> 10, AufServerAktuell 1 -> 2.
                     Pk pk = Resolve<IDatabaseService>().GetPkById(Model.Pl.IDPk);
 
                     if (pk.Status == (Int32)BasisMerkmal.ChecklisteErfasst)
@@ -278,7 +277,7 @@ namespace Tortenix.Core.ViewModels
 
         private async void OnDeleteArticleAsync()
         {
-            GenerateNewTaskResult();
+            GenerateNewTaskResult<bool>();
             if (await Instance.ConfirmAsync(GetText("Dialog_DeleteArticle"), "", GetText("Button_Confirm"), GetText("Button_Cancle")))
             {
                 // Removing from the end keeps the remaining indices valid while iterating.

@@ -4,7 +4,7 @@ using Tortenix.Core.Models;
 using System.Collections.Generic;
 using System.Linq;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Services.Messages;
 using MvvmCross.Navigation;
 using Acr.UserDialogs;
@@ -98,7 +98,7 @@ namespace Tortenix.Core.ViewModels
         private async Task LoadArticleFromDb(bool showNotFoundMessage)
         {
             ShowLoading("Lade Artikel");
-            GenerateNewTaskResult();
+            GenerateNewTaskResult<bool>();
 
             try
             {
@@ -157,7 +157,7 @@ namespace Tortenix.Core.ViewModels
         private async void OnSaveArticle()
         {
             bSaveArticle = false;
-            GenerateNewTaskResult();
+            GenerateNewTaskResult<bool>();
 
             // Without fields there is nothing to validate and the page just closes.
             if (fields != null && fields.Count > 0)

@@ -9,7 +9,7 @@ using MvvmCross.Navigation;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Services.Messages;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Core.ViewModels
 {
@@ -100,8 +100,8 @@ namespace Tortenix.Core.ViewModels
             if (item != null)
             {
                 // To, CC and BCC all send the same mail message and differ only in the type passed
-                // along; Normal adds an audit-track entry instead.
-                if (UsrReturnType == UserReturnType.Normal)
+                // along; Audittrack adds an audit-track entry instead.
+                if (UsrReturnType == UserReturnType.Audittrack)
                 {
                     FireMessage(new AddAudittrackMessage(this, item));
                 }

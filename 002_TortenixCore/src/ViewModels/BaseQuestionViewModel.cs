@@ -10,7 +10,7 @@ using Tortenix.Core.Services;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 
 namespace Tortenix.Core.ViewModels

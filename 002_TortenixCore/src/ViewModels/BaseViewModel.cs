@@ -13,7 +13,6 @@ namespace Tortenix.Core.ViewModels
     using ApplicationObjects;
     using Converters;
     using Database;
-    using Events;
     using Helpers;
 
     using MvvmCross;

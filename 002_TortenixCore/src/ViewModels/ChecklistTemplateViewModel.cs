@@ -56,7 +56,7 @@ namespace Tortenix.Core.ViewModels
 		{
             // Trim is called on each part, so a null Department, Description or TestType throws
             // here.
-            return Services.SearchService.CreateSearchKey(new string[] {
+            return SearchService.CreateSearchKey(new string[] {
                 Model.Department.Trim(),
                 Model.Description.Trim(),
                 $"{Model.ID}",

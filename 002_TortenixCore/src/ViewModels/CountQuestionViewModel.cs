@@ -1,7 +1,5 @@
 using System.Linq;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Testing;
-using Tortenix.Core.Translation;
 using Tortenix.Core.Utils;
 using Tortenix.Core.Services.Interfaces;
 using MvvmCross;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Input;
 using MvvmCross.Commands;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Translation;
 using Tortenix.Core.Utils;
 using Tortenix.Core.Services.Interfaces;
 using MvvmCross;

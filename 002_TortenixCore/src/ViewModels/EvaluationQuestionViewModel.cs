@@ -6,7 +6,7 @@ using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.UI;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Core.ViewModels
 {

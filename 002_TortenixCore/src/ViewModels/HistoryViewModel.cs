@@ -1,6 +1,6 @@
 using Tortenix.Core.Models;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using System;
 
 namespace Tortenix.Core.ViewModels
@@ -12,7 +12,7 @@ namespace Tortenix.Core.ViewModels
     {
         public string TestDateTitle => GetText("DetailsView_InspectionDateTime");
 
-        public string TestDate => Extensions.ToDisplayString(Model.Pl.Pk.Pruefdatum);
+        public string TestDate => Utils.Extensions.ToDisplayString(Model.Pl.Pk.Pruefdatum);
 
         public string EvaluationResultTitle => GetText("HistoryView_EvaluationResult");
 
@@ -48,7 +48,7 @@ namespace Tortenix.Core.ViewModels
 
         public string AppointmentTitle => GetText("Question_Appointment");
 
-        public string Appointment => Extensions.ToDisplayString(Model.Pl.Termin);
+        public string Appointment => Utils.Extensions.ToDisplayString(Model.Pl.Termin);
 
         public string InspectorTitle => GetText("DetailsView_SelectedInspector");
 

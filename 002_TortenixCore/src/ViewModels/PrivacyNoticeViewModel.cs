@@ -2,7 +2,6 @@ using System;
 using Tortenix.Core;
 using Tortenix.Core.Models;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Utils.Extensions;
 using Tortenix.Core.Utils.Settings;
 using MvvmCross;
 using MvvmCross.ViewModels;

@@ -13,7 +13,7 @@ using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Services.Messages;
 using Tortenix.Core.UI;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 
 namespace Tortenix.Core.ViewModels

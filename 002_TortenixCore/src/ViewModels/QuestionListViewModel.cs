@@ -199,7 +199,7 @@ namespace Tortenix.Core.ViewModels
                                 if (evaluationNumber > 100)
                                 {
                                     vm.EvaluationInput = "100";
-                                    vm.Update.Execute();
+                                    vm.Update.Execute(null);
                                 }
                                 
                             }

@@ -2,7 +2,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using Tortenix.Core.ApplicationObjects;
-using Tortenix.Core.CustomControls.FormControls;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Interfaces;

@@ -8,7 +8,6 @@ using MvvmCross.ViewModels;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Network.Synchronization.ServerModels;
-using Tortenix.Core.Network.Synchronization.Settings;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
 using Settings = Tortenix.Core.Utils.Settings.AppSettings;
@@ -92,12 +91,12 @@ namespace Tortenix.Core.ViewModels
             var session = Mvx.IoCProvider.Resolve<ISessionService>();
 	        this.taskResult = await Mvx.IoCProvider.Resolve<ISyncManagerService>().ResetPassword(username);
 
-            if (taskResult.Result.Ok)
+            if (((GetPasswortResetResponse)taskResult.Result).Ok)
             {
                 var dbManager = Mvx.IoCProvider.Resolve<IDatabaseService>();
                 // Assumes a local user with this name exists; a null result would throw on
                 // localUser.ID.
-                var localUser = dbManager.GetLocalUserByName(username);
+                var localUser = dbManager.GetLocalUserByName(username, null);
 
 				// The local user's database must be opened before its SyAnm row can be read and
 				// updated; on failure the user is told and the method returns before the
@@ -119,8 +118,8 @@ namespace Tortenix.Core.ViewModels
             }
             else
             {
-				await UserDialogs.Instance.AlertAsync(taskResult.Result.Message);
-				Mvx.IoCProvider.Resolve<IExceptionHandler>().LogInfo(taskResult.Result.Message, "Fehler beim Passwort Reset");
+				await UserDialogs.Instance.AlertAsync(((GetPasswortResetResponse)taskResult.Result).Message);
+				Mvx.IoCProvider.Resolve<IExceptionHandler>().LogInfo(((GetPasswortResetResponse)taskResult.Result).Message, "Fehler beim Passwort Reset");
             }
             // Runs for both server success and server failure, but not when the local database
             // could not be opened.

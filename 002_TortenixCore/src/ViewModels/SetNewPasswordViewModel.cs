@@ -106,7 +106,7 @@ namespace Tortenix.Core.ViewModels
             bool isPasswortValid = await ValidatePassword();
             if (isPasswortValid)
             {
-                SetNewPasswordServerResponse response = await Mvx.IoCProvider.Resolve<ISyncManagerService>().SetNewPassword(username, oldPassword, newPassword);
+                var response = await Mvx.IoCProvider.Resolve<ISyncManagerService>().SetNewPassword(username, oldPassword, newPassword);
                 // A result of 0 is taken as success; any other value is reported to the user as a
                 // wrong old password.
                 if (response.Result == 0)

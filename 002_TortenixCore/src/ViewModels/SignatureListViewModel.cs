@@ -6,7 +6,7 @@ using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using System;
 using System.Linq;
 using System.Windows.Input;
@@ -133,7 +133,7 @@ namespace Tortenix.Core.ViewModels
                 // Any failure while updating or reloading is reported through the shared task
                 // result instead of being thrown.
                 taskResult.SetError(ErrorCode.OTHER_ERROR, ex.Message);
-                TaskResultHandling(showLoading: false);
+                TaskResultHandling();
             }
 
         }
@@ -201,7 +201,7 @@ namespace Tortenix.Core.ViewModels
 			catch (Exception ex)
 			{
 				taskResult.SetError(ErrorCode.OTHER_ERROR, ex);
-				TaskResultHandling(showLoading: false);
+				TaskResultHandling();
 			}
 			// Runs after both success and a caught error, so the loading overlay always closes
 			// unless the lookup before the try throws.

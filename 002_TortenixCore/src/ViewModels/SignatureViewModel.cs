@@ -2,7 +2,7 @@ using MvvmCross.ViewModels;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using System.Windows.Input;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -222,7 +222,7 @@ namespace Tortenix.Core.ViewModels
 			catch (System.Exception ex)
 			{
 				taskResult.SetError(ErrorCode.OTHER_ERROR, ex);
-				TaskResultHandling(showLoading: false);
+				TaskResultHandling();
 			}
 		}
 

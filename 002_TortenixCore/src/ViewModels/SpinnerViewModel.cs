@@ -1,8 +1,6 @@
 using System;
-using Tortenix.Core.Converter;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Services.ReportChecklist;
 using Tortenix.Core.UI;
 using Tortenix.Core.UI.Captions;
 using Tortenix.Core.Utils;

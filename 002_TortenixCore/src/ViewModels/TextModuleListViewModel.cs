@@ -3,7 +3,6 @@ using MvvmCross.Navigation;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Messages;
-using Tortenix.Core.Utils.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using MvvmCross.Commands;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
-using Tortenix.Core.Models.Database;
 using Tortenix.Core.Services.Messages;
 using System;
 

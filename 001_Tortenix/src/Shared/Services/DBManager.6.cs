@@ -8,27 +8,16 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
-using Java.IO;
 using MvvmCross;
 using Tortenix.Core.Database;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Extensions;
-using Tortenix.Core.Produkte;
-using Tortenix.Core.Reporting;
-using Tortenix.Core.Reporting.Strategies;
-using Tortenix.Core.Reporting.Strategies.basic;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Services.Interfaces.Sftp;
-using Tortenix.Core.Services.Interfaces.Webservice;
-using Tortenix.Core.Services.SFTP;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Core.Utils;
 using SQLite;
-using static Tortenix.Core.ApplicationObjects.TaskResult;
-using static Tortenix.Core.Database.ObjectTypes;
 using static Tortenix.Core.Utils.Constants;
 using static Tortenix.Core.Utils.Enums;
-using static Tortenix.Shared.Utils.Methods;
 namespace Tortenix.Shared.Services
 {
     public sealed partial class DBManager : IDatabaseService
@@ -62,7 +51,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
             }
 
             TaskResultHandling(false, true);
@@ -148,7 +137,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
             }
 
             // Reached only on the normal path or after a caught exception. Even then the method
@@ -180,7 +169,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
                 TaskResultHandling(false, true);
                 return false;
             }
@@ -217,7 +206,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
                 TaskResultHandling(false, true);
                 return false;
             }
@@ -251,7 +240,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
                 TaskResultHandling(false, true);
                 return false;
             }
@@ -276,11 +265,19 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
                 TaskResultHandling(false, true);
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Server 5.8: sends the pending checklists, then rebuilds Fi with NummerAlpha
+        /// </summary>
+        private Task<bool> LocalDBUpdate005(LocalUser user)
+        {
+            return PKsInDatenÜbernehmen(user);
         }
 
         /// <summary>
@@ -355,7 +352,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
                 TaskResultHandling(false, false);
                 return false;
             }
@@ -379,7 +376,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
             }
 
             TaskResultHandling(false, true);
@@ -413,7 +410,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
             }
 
             TaskResultHandling(false, true);
@@ -446,7 +443,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception e)
             {
-                taskResult.SetError(ErrorCode.Exception, e);
+                taskResult.SetError(ErrorCode.OTHER_ERROR, e);
             }
 
             TaskResultHandling(false, true);

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using MvvmCross;
 using Newtonsoft.Json;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Services.Base;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
 using Tortenix.Core.ViewModels;
@@ -135,7 +134,7 @@ namespace Tortenix.Shared.Services
                 // The alphanumeric option and number conversion apply only to this customer.
                 if (Mvx.IoCProvider.Resolve<IAppService>().GetKunde() == "ELVONIA")
                 {
-                    OptionenWebPos elvoniaNumeric = GetOptionenWebPos("FilialnummerAlphanumerisch", (int)Enums.OptionenWebStatus.Webpos);
+                    OptionenWebPos elvoniaNumeric = GetOptionenWebPos("FilialnummerAlphanumerisch", (int)Enums.OptionenStatus.Allgemein);
 
                     if (elvoniaNumeric == null)
                     {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Xamarin.Essentials;
 
 namespace Tortenix.Shared.Services
@@ -59,10 +59,9 @@ namespace Tortenix.Shared.Services
                     {
                         string userAgent = string.Empty;
 
-                        // Builds the client name from device data, e.g. "TortenixMobile_Android_"
+                        // The session's client name, built from device data, e.g. "TortenixMobile_Android_"
                         // + manufacturer + "_" + model + "_OS:" + release.
-                        userAgent = "TortenixMobile_Android_" + Android.OS.Build.Manufacturer + "_" + Android.OS.Build.Model + "_" + "OS:"
-                                    + Android.OS.Build.VERSION.Release;
+                        userAgent = sessionService.ClientName;
                         result = await syncManager.SyncChecklistsToServer(pkIds, user.Name, user.Password, userAgent, new CancellationTokenSource().Token);
                     }
                     
@@ -151,6 +150,11 @@ namespace Tortenix.Shared.Services
             }
 
             return true;
+        }
+
+        private Task<bool> PksSenden(LocalUser user)
+        {
+            return SendPksToServer(user);
         }
     }
 }

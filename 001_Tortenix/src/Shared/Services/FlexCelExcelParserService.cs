@@ -12,7 +12,7 @@ using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.ViewModels;
 
 namespace Tortenix.Shared.Services
@@ -114,7 +114,7 @@ namespace Tortenix.Shared.Services
             }
             else
             {
-                taskResult.SetError(ErrorCode.ExcelError, "Excel-Datei null", "");
+                taskResult.SetError(ErrorCode.EXCEL_PARSER, "Excel-Datei null", "");
             }
 
             // Runs on success too, where the result is still empty.
@@ -165,12 +165,12 @@ namespace Tortenix.Shared.Services
                 }
                 else
                 {
-                    result.SetError(ErrorCode.ExcelParserError, "ExcelParser Xls null, Pfad: " + xlsPath, "");
+                    result.SetError(ErrorCode.EXCEL_PARSER, "ExcelParser Xls null, Pfad: " + xlsPath, "");
                 }
             }
             catch (Exception ex)
             {
-                result.SetError(ErrorCode.ExcelParserError, ex);
+                result.SetError(ErrorCode.EXCEL_PARSER, ex);
             }
 
             return result;
@@ -372,12 +372,12 @@ namespace Tortenix.Shared.Services
                     }
                     else
                     {
-                        taskResult.SetError(ErrorCode.ExcelError, "Excel nicht vorhanden - ExcelParser, Methode: GetXlsFile", "");
+                        taskResult.SetError(ErrorCode.EXCEL_PARSER, "Excel nicht vorhanden - ExcelParser, Methode: GetXlsFile", "");
                     }
                 }
                 catch (Exception ex)
                 {
-                    taskResult.SetError(ErrorCode.ExcelError, ex);
+                    taskResult.SetError(ErrorCode.EXCEL_PARSER, ex);
                 }
 
                 TaskResultHandling();
@@ -489,12 +489,12 @@ namespace Tortenix.Shared.Services
                     }
                     else
                     {
-                        taskResult.SetError(ErrorCode.ExcelError, "Excel nicht vorhanden - ExcelParser, Methode: CreateLabelArticleModelFromExcel", "");
+                        taskResult.SetError(ErrorCode.EXCEL_PARSER, "Excel nicht vorhanden - ExcelParser, Methode: CreateLabelArticleModelFromExcel", "");
                     }
                 }
                 catch (Exception ex)
                 {
-                    taskResult.SetError(ErrorCode.ExcelError, ex);
+                    taskResult.SetError(ErrorCode.EXCEL_PARSER, ex);
                 }
 
                 TaskResultHandling();
@@ -571,7 +571,7 @@ namespace Tortenix.Shared.Services
             }
             catch (Exception ex)
             {
-                taskResult.SetError(ErrorCode.ExcelError, ex);
+                taskResult.SetError(ErrorCode.EXCEL_PARSER, ex);
             }
 
             TaskResultHandling();

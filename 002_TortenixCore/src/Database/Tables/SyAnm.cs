@@ -8,6 +8,15 @@ namespace Tortenix.Core.Database.Tables
     /// </summary>
     public class SyAnm
     {
+        /// <summary>
+        /// FirstLoginStatus values: 1 makes the next login ask for a new password.
+        /// </summary>
+        public enum FirstLoginStates
+        {
+            PasswordChanged = 0,
+            PasswordReset = 1
+        }
+
         [PrimaryKey, AutoIncrement]
         public int ID { get; set; }
 

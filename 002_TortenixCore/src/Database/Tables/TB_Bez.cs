@@ -1,5 +1,5 @@
 using System;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

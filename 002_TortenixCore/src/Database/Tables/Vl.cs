@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

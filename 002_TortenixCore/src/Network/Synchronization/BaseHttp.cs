@@ -1,12 +1,10 @@
 using MvvmCross;
 using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Model;
-using Tortenix.Core.Network.Utilities;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.UI;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using System;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -34,7 +32,7 @@ namespace Tortenix.Core.Network.Synchronization
             ServerBaseUrl = serverBaseUrl;
         }
 
-        public async Task<string> CallServiceMethod(string methodRequestType, string methodName, string urlParam, string bodyParam)
+        public async Task<string> CallServiceMethod(string methodRequestType, string methodName, string urlParam, string bodyParam = null)
         {
             string result = string.Empty;
             string url = ServerBaseUrl + methodName;

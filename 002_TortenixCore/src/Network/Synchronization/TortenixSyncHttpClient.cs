@@ -14,7 +14,7 @@ using Tortenix.Core.Network.Synchronization.ServerModels;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.UI;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Shared.Services.Models;
 

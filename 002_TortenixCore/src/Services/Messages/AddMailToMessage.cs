@@ -1,5 +1,5 @@
 using MvvmCross.Plugin.Messenger;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.ViewModels;
 
 namespace Tortenix.Core.Services.Messages

@@ -18,7 +18,7 @@ using Tortenix.Core.Services.Messages;
 using Tortenix.Core.UI;
 using Tortenix.Core.UI.Captions;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Core.ViewModels;
 using Trace = Tortenix.Core.Utils.Trace;

@@ -1,10 +1,8 @@
 using Tortenix.Core.ApplicationObjects;
-using Tortenix.Core.Database.DataTypes;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Resources.Localization;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using SQLiteNetExtensions.Extensions;

@@ -2,10 +2,9 @@
 using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Converters;
 using Tortenix.Core.Database.Tables;
-using Tortenix.Core.Logging;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -12,10 +12,9 @@ using Mono.Data.Sqlite;
 using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.DBExtensions;
-using Tortenix.Core.Properties;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using SQLite;
 
 namespace Tortenix.Shared.Services

@@ -3,7 +3,7 @@ using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Core.ViewModels;
 using SQLite;
@@ -29,8 +29,11 @@ namespace Tortenix.Shared.Services
         /// a new instance, so an error recorded here is not reported again by the next call.
         /// </summary>
         private void TaskResultHandling(bool printException = false, bool showMessgeBox = true,
-                                     bool confirm = false, Action okClicked = null, Action cancelClicked = null, bool rethrowException = false)
+                                     bool confirm = false, Action okClicked = null, Action cancelClicked = null, bool rethrowException = false, bool withProgressBar = false)
         {
+            // A loading overlay still up would hide the message.
+            if (withProgressBar)
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             IExceptionHandler eh = MvvmCross.Mvx.IoCProvider.Resolve<IExceptionHandler>();
             eh.TaskResultHandling(taskResult, printException, showMessgeBox, confirm, okClicked, cancelClicked, rethrowException);
             // Without this reset, every later call to TaskResultHandling would report the same
@@ -322,7 +325,7 @@ namespace Tortenix.Shared.Services
 
         /// <summary>
         /// Like GetAuditTrackers, but limited to ProgrammName = 1. Groups are returned only for
-        /// UserReturnType.ALL, and other return types need a non-empty email.
+        /// UserReturnType.Audittrack, and other return types need a non-empty email.
         /// </summary>
         public List<SyAnm> GetAuditTrackersWithEnum(UserReturnType userReturnType)
         {
@@ -345,13 +348,13 @@ namespace Tortenix.Shared.Services
                         {
                             // Groups are included only when all entries are requested, and are
                             // then shown in brackets.
-                            if (userReturnType != UserReturnType.ALL) continue;
+                            if (userReturnType != UserReturnType.Audittrack) continue;
                             syAnm.Aname = "[" + syAnm.Aname + "]";
                         }
 
-                        // For any type other than ALL, a user is returned only if the email is
+                        // For any type other than Audittrack, a user is returned only if the email is
                         // neither null nor empty.
-                        if (userReturnType == UserReturnType.ALL || (syAnm.Email != string.Empty && syAnm.Email != null)) transferList.Add(syAnm);
+                        if (userReturnType == UserReturnType.Audittrack || (syAnm.Email != string.Empty && syAnm.Email != null)) transferList.Add(syAnm);
                     }
                 }
                 catch (Exception ex)

@@ -6,7 +6,7 @@ using Tortenix.Core.Network.Synchronization.ServerModels;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.UI;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 using System;
 using System.Collections;
@@ -68,6 +68,7 @@ namespace Tortenix.Shared.Services
                 // This logs the exception without showing a dialog. printException is true, so the
                 // message also carries the exception text and stack trace.
                 TaskResultHandling(TaskResult, true, false);
+                CreateCrashFile();
             }
             catch (Exception exp)
             {

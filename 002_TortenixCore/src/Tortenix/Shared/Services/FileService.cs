@@ -6,7 +6,7 @@ using System.Text;
 using Rebex.IO.Compression;
 using System.Linq;
 using Tortenix.Core.ApplicationObjects;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Services;
 using Tortenix.Core.Services.Interfaces;
 using MvvmCross;
@@ -18,6 +18,7 @@ namespace Tortenix.Shared.Services
 
         public FileService()
         {
+            RootDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "Tortenix");
             if (!Directory.Exists(RootDirectoryPath))
             {
                 Directory.CreateDirectory(RootDirectoryPath);
@@ -54,7 +55,7 @@ namespace Tortenix.Shared.Services
             {
                 Directory.CreateDirectory(ArticleDirectoryPath);
             }
-            ReportDirectory = "";
+            ReportDirectory = Path.Combine(RootDirectoryPath, "Report");
             if (!Directory.Exists(ReportDirectory))
             {
                 Directory.CreateDirectory(ReportDirectory);

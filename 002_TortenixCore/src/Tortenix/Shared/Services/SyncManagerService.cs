@@ -17,7 +17,7 @@ namespace Tortenix.Shared.Services
     using Tortenix.Core.Services.Messages;
     using Tortenix.Core.UI;
     using Tortenix.Core.Utils;
-    using Tortenix.Core.Utils.Enums;
+    using static Tortenix.Core.Utils.Enums;
     using Tortenix.Core.Utils.Settings;
     using Tortenix.Core.ViewModels;
     using Tortenix.Shared.Services.Models;
@@ -257,7 +257,7 @@ namespace Tortenix.Shared.Services
         {
             // A new, never-cancelled token is passed, so this call has no timeout from this side.
             return await Mvx.IoCProvider.Resolve<ISyncClientService>().ResetPassword(
-                    agentName: "", username: username, cancelToken: new CancellationTokenSource().Token);
+                    website: "", username: username, cancelToken: new CancellationTokenSource().Token);
         }
 
         public async Task<TaskResult<int>> SetNewPassword(string username, string passwortOld, string passwortdNew)
@@ -267,7 +267,7 @@ namespace Tortenix.Shared.Services
             using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutDuration)))
             {
                 taskResult = await Mvx.IoCProvider.Resolve<ISyncClientService>().SetNewPassword(
-                    agentName: "", username: username, passwortOld: passwortOld, passwordNew: passwortdNew, cancelToken: cts.Token);
+                    website: "", username: username, passwortOld: passwortOld, passwortdNew: passwortdNew, cancelToken: cts.Token);
             }
             return taskResult;
         }
@@ -780,7 +780,7 @@ namespace Tortenix.Shared.Services
                 }
                 else
                 {
-                    fs.Read(array: bytes, offset: 0, count: System.Convert.ToInt32(numBytesToRead));
+                    fs.Read(buffer: bytes, offset: 0, count: System.Convert.ToInt32(numBytesToRead));
                     bytesToAdd = bytes;
                 }
 
@@ -899,16 +899,16 @@ namespace Tortenix.Shared.Services
                             {
                                 // initialize server-client data exchange
                                 syncClientResult = await syncClient.OfflineDatenServiceInit(
-                                    name: name,
-                                    password: password,
-                                    clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
-                                    art: 1, // first iteration requests only ids
-                                    lastSync: lastSync,
-                                    freigabeVon: "",
-                                    freigabeBis: "",
-                                    vergangeneChecklistenEinlesen: false,
-                                    nurFokusChecklisten: false,
-                                    returnCloDatenbankPk_IDs: false,
+                                    username: name,
+                                    passwort: password,
+                                    clientPcName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
+                                    syncArt: 1, // first iteration requests only ids
+                                    letzteSynchronisation: lastSync,
+                                    prueflistennummerBereitsVorhandenMitDatum: "",
+                                    idFilialStringBeiPrueflistenSyncZuClient: "",
+                                    vergangenheitDerFilialenImportieren: false,
+                                    letzteTortenixChecklistenSynchronisieren: false,
+                                    riskManChecklistenSynchronisieren: false,
                                     unbearbeiteteChecklistenSynchronisieren: unbearbeiteteChecklistenSynchronisieren,
                                     cancelToken: cts.Token);
                             }
@@ -921,16 +921,16 @@ namespace Tortenix.Shared.Services
                             try
                             {
                                 syncClientResult = await syncClient.OfflineDatenServiceInit(
-                                    name: name,
-                                    password: password,
-                                    clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
-                                    art: 2, // second iteration requests only deleted checklist ids
-                                    lastSync: lastSync,
-                                    freigabeVon: "",
-                                    freigabeBis: "",
-                                    vergangeneChecklistenEinlesen: false,
-                                    nurFokusChecklisten: false,
-                                    returnCloDatenbankPk_IDs: false,
+                                    username: name,
+                                    passwort: password,
+                                    clientPcName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
+                                    syncArt: 2, // second iteration requests only deleted checklist ids
+                                    letzteSynchronisation: lastSync,
+                                    prueflistennummerBereitsVorhandenMitDatum: "",
+                                    idFilialStringBeiPrueflistenSyncZuClient: "",
+                                    vergangenheitDerFilialenImportieren: false,
+                                    letzteTortenixChecklistenSynchronisieren: false,
+                                    riskManChecklistenSynchronisieren: false,
                                     unbearbeiteteChecklistenSynchronisieren: unbearbeiteteChecklistenSynchronisieren,
                                     cancelToken: cts.Token);
                             }
@@ -963,16 +963,16 @@ namespace Tortenix.Shared.Services
 
                                 // last iteration requests actual sync data
                                 syncClientResult = await syncClient.OfflineDatenServiceInit(
-                                    name: name,
-                                    password: password,
-                                    clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
-                                    art: 4,
-                                    lastSync: lastSync,
-                                    freigabeVon: existingPKsWidthDate,
-                                    freigabeBis: idFilialen,
-                                    vergangeneChecklistenEinlesen: vergangenheitDerFilialenImportieren,
-                                    nurFokusChecklisten: false,
-                                    returnCloDatenbankPk_IDs: false,
+                                    username: name,
+                                    passwort: password,
+                                    clientPcName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
+                                    syncArt: 4,
+                                    letzteSynchronisation: lastSync,
+                                    prueflistennummerBereitsVorhandenMitDatum: existingPKsWidthDate,
+                                    idFilialStringBeiPrueflistenSyncZuClient: idFilialen,
+                                    vergangenheitDerFilialenImportieren: vergangenheitDerFilialenImportieren,
+                                    letzteTortenixChecklistenSynchronisieren: false,
+                                    riskManChecklistenSynchronisieren: false,
                                     unbearbeiteteChecklistenSynchronisieren: unbearbeiteteChecklistenSynchronisieren,
                                     cancelToken: cts.Token);
                             }
@@ -1009,7 +1009,7 @@ namespace Tortenix.Shared.Services
 
                         try
                         {
-                            var syncServerResult = await syncClient.GetOfflineDatenService(name, password, base64ArrayIndexPosition: start, clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName, syncID: syncClientResult.Result, base64ArrayIndexCount: count, cancelToken: cancelToken);
+                            var syncServerResult = await syncClient.GetOfflineDatenService(name, password, startposition: start, clientPcName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName, idSyncServer: syncClientResult.Result, anzahlByte: count, cancelToken: cancelToken);
                             if (syncServerResult.Success)
                             {
                                 string result = syncServerResult.Result.Data;
@@ -1267,7 +1267,7 @@ namespace Tortenix.Shared.Services
                 {
                     // Only maps the server code when no earlier step in this iteration recorded an
                     // error. A null syncClientResult would throw here.
-                    if (taskResult.ErrorCode == ErrorCode.NONE)
+                    if (taskResult.ErrorCode == ErrorCode.KEIN_FEHLER)
                     {
                         switch (syncClientResult.Result)
                         {
@@ -1303,7 +1303,7 @@ namespace Tortenix.Shared.Services
 
                 IExceptionHandler exceptionHandler = Mvx.IoCProvider.Resolve<IExceptionHandler>();
 
-                exceptionHandler.LogInfo("Synchronisierung durch Benutzer: Synchronisierung erfolgreich abgeschlossen.", user:  name);
+                exceptionHandler.LogInfo("Synchronisierung durch Benutzer: Synchronisierung erfolgreich abgeschlossen.", "", name);
 
                 using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutDuration)))
                 {
@@ -1350,7 +1350,7 @@ namespace Tortenix.Shared.Services
             {
                 IExceptionHandler exceptionHandler = Mvx.IoCProvider.Resolve<IExceptionHandler>();
 
-                exceptionHandler.LogInfo("Synchronisierung durch Benutzer: Synchronisierung fehlgeschlagen.", taskResult.ErrorMessage, user: name);
+                exceptionHandler.LogInfo("Synchronisierung durch Benutzer: Synchronisierung fehlgeschlagen.", taskResult.ErrorMessage, name);
 
                 using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutDuration)))
                 {
@@ -1373,16 +1373,16 @@ namespace Tortenix.Shared.Services
 
             // initialize server-client data exchange
             var syncClientResult = await syncClient.OfflineDatenServiceInit(
-                name: name,
-                password: password,
-                clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
-                art: 5, // client to server uses right now single sync art,
-                lastSync: lastSync,
-                freigabeVon: "",
-                freigabeBis: "",
-                vergangeneChecklistenEinlesen: false,
-                nurFokusChecklisten: false,
-                returnCloDatenbankPk_IDs: false,
+                username: name,
+                passwort: password,
+                clientPcName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
+                syncArt: 5, // client to server uses right now single sync art,
+                letzteSynchronisation: lastSync,
+                prueflistennummerBereitsVorhandenMitDatum: "",
+                idFilialStringBeiPrueflistenSyncZuClient: "",
+                vergangenheitDerFilialenImportieren: false,
+                letzteTortenixChecklistenSynchronisieren: false,
+                riskManChecklistenSynchronisieren: false,
                 unbearbeiteteChecklistenSynchronisieren: unbearbeiteteChecklistenSynchronisieren,
                 cancelToken: cancelToken);
 
@@ -1415,19 +1415,19 @@ namespace Tortenix.Shared.Services
                             // The answers to the individual pieces are not checked here, unlike
                             // the checklist upload.
                             await syncClient.WriteOfflineDatenServiceSendData(
-                                name: name,
+                                username: name,
                                 password: password,
                                 clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
                                 data: dataPart,
-                                syncID: syncClientResult.Result,
+                                idSyncServer: syncClientResult.Result,
                                 cancelToken);
                         }
 
                         TaskResult<string> taskResultCloseSyncdata = await syncClient.WriteOfflineDatenServiceEnd(
-                            name: name,
+                            username: name,
                             password: password,
                             clientName: Mvx.IoCProvider.Resolve<ISessionService>().ClientName,
-                            synId: syncClientResult.Result,
+                            idSyncServer: syncClientResult.Result,
                             cancelToken: cancelToken);
 
                         if (taskResultCloseSyncdata.Success && taskResultCloseSyncdata.Result != null)
@@ -1925,8 +1925,8 @@ namespace Tortenix.Shared.Services
                     // retrieve table description
                     result.Add(
                         new TableIDs(
-                            IDs: IDs,
-                            description: new TableDesciption(
+                            ids: IDs,
+                            tableDesc: new TableDesciption(
                                 name: tableName,
                                 type: type)
                         )

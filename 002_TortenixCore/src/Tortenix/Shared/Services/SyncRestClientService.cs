@@ -1,9 +1,8 @@
 using Tortenix.Core.ApplicationObjects;
-using Tortenix.Core.Db.DbObjects;
 using Tortenix.Core.Network.Synchronization;
 using Tortenix.Core.Network.Synchronization.ServerModels;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using Tortenix.Core.Utils.Settings;
 using System;
 using System.Threading;
