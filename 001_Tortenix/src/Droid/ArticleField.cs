@@ -7,7 +7,7 @@ using Android.Runtime;
 using MvvmCross;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.ApplicationObjects;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Droid
 {

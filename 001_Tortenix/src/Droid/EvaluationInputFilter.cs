@@ -4,7 +4,7 @@ using Java.Lang;
 using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Services.Interfaces;
 using MvvmCross;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Droid
 {

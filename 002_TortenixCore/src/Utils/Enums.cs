@@ -340,7 +340,10 @@ namespace Tortenix.Core.Utils
             UNHANDLED_EXCEPTION = 21,
             FEHLENDERPLTBFOREIGNKEY = 22,
             Alle_PKsLoeschen = 23,
-            UpdateFailed = 24
+            UpdateFailed = 24,
+            ViewSpecificSupport = 25,
+            ShareService = 26,
+            WebView = 27
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Globalization;
 using MvvmCross.Converters;
 using MvvmCross;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Services.Interfaces.SettingService;
 
 namespace Tortenix.Droid.Converter
 {

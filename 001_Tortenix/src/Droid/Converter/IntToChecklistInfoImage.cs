@@ -2,7 +2,6 @@ using Android.Graphics.Drawables;
 using MvvmCross;
 using MvvmCross.Converters;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Services.Interfaces.SettingService;
 using Tortenix.Droid.Controls;
 using System;
 using System.Globalization;

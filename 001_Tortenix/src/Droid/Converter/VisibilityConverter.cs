@@ -2,7 +2,6 @@ using Android.Views;
 using MvvmCross.Converters;
 using MvvmCross;
 using Tortenix.Core.Services.Interfaces;
-using Tortenix.Core.Services.Interfaces.SettingService;
 using System;
 using System.Globalization;
 

@@ -6,7 +6,7 @@ using Tortenix.Core;
 using MvvmCross;
 using Tortenix.Core.Services;
 using Tortenix.Core.ApplicationObjects;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Droid.Services
 {

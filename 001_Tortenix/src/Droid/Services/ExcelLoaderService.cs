@@ -13,7 +13,7 @@ using Tortenix.Core.ApplicationObjects;
 using Tortenix.Core.Services;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using MvvmCross;
 using Java.Util;
 
@@ -82,7 +82,7 @@ namespace Tortenix.Droid.Services
 		}
 		catch (Exception ex)
 		{
-		  taskResult.SetError(ErrorCode.CannotLoadExceFile, ex);
+		  taskResult.SetError(ErrorCode.EXCEL_PARSER, ex);
 		}
 	  }
 
@@ -104,7 +104,7 @@ namespace Tortenix.Droid.Services
 		}
 		catch (Exception ex)
 		{
-		  taskResult.SetError(ErrorCode.CannotLoadExceFile, ex);
+		  taskResult.SetError(ErrorCode.EXCEL_PARSER, ex);
 		}
 	  }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 namespace Tortenix.Droid.Utils
 {
@@ -11,11 +11,11 @@ namespace Tortenix.Droid.Utils
         /// </summary>
         public static Dictionary<FragenTyp, int> QuestionLayoutIds = new Dictionary<FragenTyp, int>()
         {
-            { FragenTyp.Auswahl, Resource.Layout.QACell_Evaluation},
-            { FragenTyp.Bewertung, Resource.Layout.QACell_Numeric },
-            { FragenTyp.JaNein, Resource.Layout.QACell_YesNo },
-            { FragenTyp.Serie, Resource.Layout.QACell_TouchTable },
-            { FragenTyp.Text, Resource.Layout.QACell_Text }
+            { FragenTyp.Bewertung, Resource.Layout.QACell_Evaluation},
+            { FragenTyp.Zaehlung, Resource.Layout.QACell_Numeric },
+            { FragenTyp.Entscheidung, Resource.Layout.QACell_YesNo },
+            { FragenTyp.TWM, Resource.Layout.QACell_TouchTable },
+            { FragenTyp.Kommentar, Resource.Layout.QACell_Text }
         };
 
         /// <summary>
@@ -23,11 +23,11 @@ namespace Tortenix.Droid.Utils
         /// </summary>
         public static Dictionary<FragenTyp, int> QuestionContainerLayoutIds = new Dictionary<FragenTyp, int>()
         {
-            { FragenTyp.Auswahl, Resource.Layout.CellContainer_Evaluation },
-            { FragenTyp.Bewertung, Resource.Layout.CellContainer_Numeric},
-            { FragenTyp.JaNein, Resource.Layout.CellContainer_YesNo},
-            { FragenTyp.Serie, Resource.Layout.CellContainer_TouchTable},
-            { FragenTyp.Text, Resource.Layout.CellContainer_Text}
+            { FragenTyp.Bewertung, Resource.Layout.CellContainer_Evaluation },
+            { FragenTyp.Zaehlung, Resource.Layout.CellContainer_Numeric},
+            { FragenTyp.Entscheidung, Resource.Layout.CellContainer_YesNo},
+            { FragenTyp.TWM, Resource.Layout.CellContainer_TouchTable},
+            { FragenTyp.Kommentar, Resource.Layout.CellContainer_Text}
         };
     }
 }

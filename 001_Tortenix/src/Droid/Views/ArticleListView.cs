@@ -10,13 +10,11 @@ using Android.Widget;
 using Tortenix.Core;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.ViewModels;
-using Tortenix.Core.Managers;
 
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.ViewModels;
 using MvvmCross.Binding.BindingContext;
 
-using Tortenix.Droid.Helper;
 
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;

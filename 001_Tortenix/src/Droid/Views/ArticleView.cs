@@ -11,7 +11,6 @@ using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.ViewModels;
 using Tortenix.Droid.Adapters;
 using Tortenix.Droid.Parcelabel;
-using Tortenix.Droid.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -15,7 +15,6 @@ using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.ViewModels;
 using MvvmCross.Binding.BindingContext;
 
-using Tortenix.Droid.Helper;
 
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;

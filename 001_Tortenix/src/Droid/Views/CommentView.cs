@@ -4,7 +4,6 @@ using AndroidX.AppCompat.Widget;
 using MvvmCross;
 using MvvmCross.Binding.BindingContext;
 using Tortenix.Core.Models;
-using Tortenix.Core.Utils.KundeExtension.Commands.CommandParameters.Base;
 using Tortenix.Core.ViewModels;
 
 namespace Tortenix.Droid.Views

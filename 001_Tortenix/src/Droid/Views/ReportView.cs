@@ -23,7 +23,7 @@ using AndroidX.Core.View;
 using AndroidX.AppCompat.App;
 using Tortenix.Core.ApplicationObjects;
 
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using ShareActionProvider = AndroidX.AppCompat.Widget.ShareActionProvider;

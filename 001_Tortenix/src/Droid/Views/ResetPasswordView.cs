@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
-using CustomControls;
 using MvvmCross.Base;
 using MvvmCross.Binding.BindingContext;
 using Tortenix.Core.ViewModels;

@@ -12,27 +12,20 @@ using AndroidX.Fragment.App;
 using AndroidX.Core.View;
 using MvvmCross;
 using MvvmCross.Platforms.Android;
-using Plugin.CurrentActivity;
 using Tortenix.Core;
-using Tortenix.Core.Base.ViewModels;
-using Tortenix.Core.Interfaces;
 using Tortenix.Core.Models;
 using Tortenix.Core.Services;
-using Tortenix.Core.Utils.Helpers;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Core.ViewModels;
-using Tortenix.DTOs.Sending;
 using Tortenix.Droid.Controls;
-using Tortenix.Droid.Helpers;
 using Tortenix.Droid.Views;
 using Java.IO;
 using System.IO;
-using Tortenix.Core.Utils.Enums;
+using static Tortenix.Core.Utils.Enums;
 using MvvmCross.Binding.BindingContext;
 using Tortenix.Core.UI;
 using Android.Print;
 using AndroidX.AppCompat.App;
-using MvvmCross.Logging;
 using Android.OS;
 using MvvmCross.ViewModels;
 using AndroidX.Core.Content;
@@ -277,7 +270,7 @@ namespace Tortenix.Droid.Views
                 var intent = CreatePdfShareIntent(e);
                 if(intent == null)
                 {
-                    ViewModel.taskResult.SetError(ErrorCode.UnknownError, CaptionsManager.Instance.GetText("Dialog_PdfViewerNotFound"), "");
+                    ViewModel.taskResult.SetError(ErrorCode.UNDEFINED, CaptionsManager.Instance.GetText("Dialog_PdfViewerNotFound"), "");
                 }
                 else
                 {
@@ -288,7 +281,7 @@ namespace Tortenix.Droid.Views
                     }
                     catch(Exception)
                     {
-                        ViewModel.taskResult.SetError(ErrorCode.UnknownError, CaptionsManager.Instance.GetText("Dialog_PdfViewerNotFound"), "");
+                        ViewModel.taskResult.SetError(ErrorCode.UNDEFINED, CaptionsManager.Instance.GetText("Dialog_PdfViewerNotFound"), "");
                     }
                 }
                 ViewModel.TaskResultHandling(false, true, false, null, null, false);
@@ -336,7 +329,7 @@ namespace Tortenix.Droid.Views
 
                             // The History item is never hidden; its icon shows its state, the
                             // off-line icon when active and the on-line icon otherwise.
-                            if (item.Type == MenuItemModel.OptionType.History)
+                            if (item.Type == MenuItemModel.OptionType.SHOW_HISTORY)
                             {
                                 if (item.Active)
                                 {
@@ -388,22 +381,20 @@ namespace Tortenix.Droid.Views
                 }
             }
 
-            // The Additional key points to changeStatus and the Status key to changeAdditional, so
-            // each one's Active and Title flags apply to the other item.
             OverflowMenuIds = new Dictionary<MenuItemModel.OptionType, IMenuItem>
             {
 
-                {MenuItemModel.OptionType.Sync, menu.FindItem(Resource.Id.refresh) },
-                {MenuItemModel.OptionType.Report, menu.FindItem(Resource.Id.getReport) },
-                {MenuItemModel.OptionType.Delete, menu.FindItem(Resource.Id.deleteChecklist) },
-                {MenuItemModel.OptionType.Additional, menu.FindItem(Resource.Id.changeStatus) },
-                {MenuItemModel.OptionType.Status, menu.FindItem(Resource.Id.changeAdditional) },
-                { MenuItemModel.OptionType.Detail, menu.FindItem(Resource.Id.descriptionChecklist) },
-                {MenuItemModel.OptionType.SyncHistory, menu.FindItem(Resource.Id.toggleHistory)},
-                {MenuItemModel.OptionType.History, menu.FindItem(Resource.Id.toggleHistoryType) },
-                {MenuItemModel.OptionType.Sort, menu.FindItem(Resource.Id.sortList) },
-                {MenuItemModel.OptionType.Comments, menu.FindItem(Resource.Id.commentLayout) },
-                {MenuItemModel.OptionType.Signature, menu.FindItem(Resource.Id.sign) }
+                {MenuItemModel.OptionType.SEND, menu.FindItem(Resource.Id.refresh) },
+                {MenuItemModel.OptionType.REPORT, menu.FindItem(Resource.Id.getReport) },
+                {MenuItemModel.OptionType.DELETE, menu.FindItem(Resource.Id.deleteChecklist) },
+                {MenuItemModel.OptionType.STATE, menu.FindItem(Resource.Id.changeStatus) },
+                {MenuItemModel.OptionType.FIELDS, menu.FindItem(Resource.Id.changeAdditional) },
+                { MenuItemModel.OptionType.DETAIL, menu.FindItem(Resource.Id.descriptionChecklist) },
+                {MenuItemModel.OptionType.LOAD_HISTORY, menu.FindItem(Resource.Id.toggleHistory)},
+                {MenuItemModel.OptionType.SHOW_HISTORY, menu.FindItem(Resource.Id.toggleHistoryType) },
+                {MenuItemModel.OptionType.SORT, menu.FindItem(Resource.Id.sortList) },
+                {MenuItemModel.OptionType.COMMENT, menu.FindItem(Resource.Id.commentLayout) },
+                {MenuItemModel.OptionType.SIGNATURE, menu.FindItem(Resource.Id.sign) }
 
             };
             // Kept so that UpdateNavigationBarMenu can re-prepare the menu when bindings change

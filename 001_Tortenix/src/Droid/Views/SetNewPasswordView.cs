@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using AndroidX.AppCompat.Widget;
-using CustomControls;
 using MvvmCross.Base;
 using MvvmCross.Binding.BindingContext;
 using Tortenix.Core.ViewModels;

@@ -13,7 +13,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
 using Android.Graphics;
 using Tortenix.Core.ViewModels;
-using Tortenix.Core.Enums;
 
 namespace Tortenix.Droid.Views
 {

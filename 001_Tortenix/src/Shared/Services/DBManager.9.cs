@@ -15,7 +15,7 @@ using static Tortenix.Core.Utils.Enums;
 namespace Tortenix.Shared.Services
 {
     /// <summary>
-    /// Members of DBManager.5.cs that only this copy has (connection handling, clean-up).
+    /// Moved whole from DBManager.5.cs: the members the Core copy of DBManager lacks (close, reopen, clean-up).
     /// </summary>
     public sealed partial class DBManager : IDatabaseService
     {

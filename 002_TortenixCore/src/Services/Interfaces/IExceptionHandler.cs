@@ -31,7 +31,7 @@ namespace Tortenix.Core.Services.Interfaces
 
         void LogException(Exception exp);
 
-        void LogInfo(string message, string detail);
+        void LogInfo(string message, string detail = "");
         void LogInfo(string message, string detail, string username);
         
         /// <summary>
