@@ -125,8 +125,9 @@ namespace Tortenix.Tests
             await Until(() => create.Model != null && !create.IsLoading);
             await create.CreateChecklistsAsync();
 
-            Assert.Equal(new[] { "Hygiene 2", "Kasse 2" }, db.GetAllPk().Select(pk => pk.CKBezeichnung + " " + pk.IDFi));
-            Assert.IsType<RootViewModel>(shown.Last());
+            var root = Assert.IsType<RootViewModel>(shown.Last());
+            await Until(() => root.bListloaded);
+            Assert.Equal(new[] { "Hygiene 2", "Kasse 2" }, root.Model.ChecklistsViewModel.ItemsSource.Select(c => c.Model.Template + " " + c.Model.Pk.IDFi));
         }
 
         /// <summary>Records the view models the navigation shows.</summary>

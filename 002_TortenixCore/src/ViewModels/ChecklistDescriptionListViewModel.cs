@@ -30,7 +30,8 @@ namespace Tortenix.Core.ViewModels
         public static ChecklistDescriptionListViewModel instance;
 
         /// <summary>
-        /// Server ids of checklists the history import left out because they already exist here.
+        /// Server ids of checklists a sync left out because they already exist here; shown once
+        /// the sync is done.
         /// </summary>
         public static List<int> IdNonSyncedPks = null;
 
@@ -331,7 +332,15 @@ namespace Tortenix.Core.ViewModels
                 taskResult.SetError(result);
                 TaskResultHandling();
             }
-            else if (IdNonSyncedPks != null)
+            else
+            {
+                ShowNonSyncedPks();
+            }
+        }
+
+        private void ShowNonSyncedPks()
+        {
+            if (IdNonSyncedPks != null)
             {
                 UserDialogs.Instance.Alert(GetText("DialogSyncOfflineAlreadyExists1") + " " + string.Join(",", IdNonSyncedPks) + " " + GetText("DialogSyncOfflineAlreadyExists2"), GetText("Dialog_Info"));
                 IdNonSyncedPks = null;

@@ -223,10 +223,10 @@ namespace Tortenix.Core.ViewModels
             {
                 FireMessage(new SyncExecutedMessage(this));
 
-                if (IdNonSyncedPks != null)
+                if (ChecklistDescriptionListViewModel.IdNonSyncedPks != null)
                 {
-                    UserDialogs.Instance.Alert(GetText("DialogSyncOfflineAlreadyExists1") + " " + string.Join(",", IdNonSyncedPks) + " " + GetText("DialogSyncOfflineAlreadyExists2"), GetText("Dialog_Info"));
-                    IdNonSyncedPks = null;
+                    UserDialogs.Instance.Alert(GetText("DialogSyncOfflineAlreadyExists1") + " " + string.Join(",", ChecklistDescriptionListViewModel.IdNonSyncedPks) + " " + GetText("DialogSyncOfflineAlreadyExists2"), GetText("Dialog_Info"));
+                    ChecklistDescriptionListViewModel.IdNonSyncedPks = null;
                 }
             }
 
