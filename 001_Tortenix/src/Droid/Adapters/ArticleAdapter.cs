@@ -1,0 +1,19 @@
+using Android.Content;
+using Android.Views;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.Views;
+
+namespace Tortenix.Droid.Adapters
+{
+    /// <summary>
+    /// Makes the view of one article field from an item template, bound to the field's view model.
+    /// </summary>
+    public class ArticleAdapter : MvxAdapter
+    {
+        public ArticleAdapter(Context context, IMvxAndroidBindingContext bindingContext) : base(context, bindingContext)
+        {
+        }
+
+        public View GetBindableViewFromAdapter(object dataContext, int templateId) => GetBindableView(null, dataContext, null, templateId);
+    }
+}
