@@ -97,6 +97,24 @@ namespace Tortenix.Droid
             public const int toolbar = 0x7f03003d;
             public const int toolbar_signature = 0x7f03003e;
             public const int web_view_container = 0x7f03003f;
+            public const int listContainer = 0x7f030050;
+            public const int erfasstButton = 0x7f030051;
+            public const int questionFrame = 0x7f030052;
+            public const int questionCell = 0x7f030053;
+            public const int decisionGroup = 0x7f030054;
+            public const int previousButton = 0x7f030055;
+            public const int nextButton = 0x7f030056;
+            public const int textModuleButton = 0x7f030057;
+            public const int historyButton = 0x7f030058;
+            public const int cameraButton = 0x7f030059;
+            public const int barcodeButton = 0x7f03005a;
+            public const int takePictureButton = 0x7f03005b;
+            public const int chosePictureButton = 0x7f03005c;
+            public const int deleteButton = 0x7f03005d;
+            public const int toButton = 0x7f03005e;
+            public const int ccButton = 0x7f03005f;
+            public const int bccButton = 0x7f030060;
+            public const int action_send = 0x7f030061;
         }
 
         public partial class Layout
@@ -138,6 +156,19 @@ namespace Tortenix.Droid
             public const int view_additional_fields = 0x7f040022;
             public const int view_info = 0x7f040023;
             public const int view_scroll = 0x7f040024;
+            public const int view_list = 0x7f040050;
+            public const int question_list = 0x7f040051;
+            public const int create_checklist = 0x7f040052;
+            public const int question_detail = 0x7f040053;
+            public const int camera_view = 0x7f040054;
+            public const int mail_view = 0x7f040055;
+            public const int item_store = 0x7f040056;
+            public const int item_template = 0x7f040057;
+            public const int item_checklist = 0x7f040058;
+            public const int item_question = 0x7f040059;
+            public const int item_picture = 0x7f04005a;
+            public const int item_decision = 0x7f04005b;
+            public const int SplashScreen = 0x7f040040;
         }
 
         public partial class Menu
@@ -152,6 +183,7 @@ namespace Tortenix.Droid
             public const int search_menu = 0x7f050007;
             public const int template_menu = 0x7f050008;
             public const int toolbar_scanner = 0x7f050009;
+            public const int menu_send = 0x7f050050;
         }
 
         public partial class String

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -35,6 +36,8 @@ namespace Android.App
         public SoftInput WindowSoftInputMode { get; set; }
         public bool ClearTaskOnLaunch { get; set; }
         public LaunchMode LaunchMode { get; set; }
+        public bool MainLauncher { get; set; }
+        public bool NoHistory { get; set; }
     }
 
     public class Activity : ContextWrapper
@@ -150,6 +153,7 @@ namespace Android.App
                 previous.OnStop();
                 previous.OnSaveInstanceState(new Bundle());
                 previous.state = State.Created;
+                if (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true) previous.Finish();
             }
         });
 

@@ -1,5 +1,7 @@
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.Plugin.PictureChooser;
+using MvvmCross.Plugin.PictureChooser.Platforms.Android;
 using Tortenix.Core.Services;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Droid.Services;
@@ -32,6 +34,10 @@ namespace Tortenix.Shared
             ioc.RegisterSingleton<IExcelParserService>(() => new FlexCelExcelParserService());
             ioc.RegisterSingleton<ISearchService>(() => new SearchService());
             ioc.RegisterSingleton<IDataService>(() => new DataService());
+            ioc.RegisterSingleton<IExcelLoaderService>(() => new ExcelLoaderService());
+            ioc.RegisterSingleton<IShareService>(() => new AndroidShareService());
+            ioc.RegisterSingleton<IEnsureSavedInGalery>(() => new EnsureSavedServiceAndroid());
+            ioc.RegisterSingleton<IMvxPictureChooserTask>(() => new MvxPictureChooserTask());
         }
     }
 }

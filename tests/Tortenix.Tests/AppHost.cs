@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Looper = Android.OS.Looper;
+using MvvmCross;
+using MvvmCross.Navigation;
+using Tortenix.Core.Services.Interfaces;
+using Tortenix.Core.UI;
+using Tortenix.Core.ViewModels;
+using Tortenix.Droid;
+using Tortenix.Droid.Views;
+using Xunit;
+
+namespace Tortenix.Tests
+{
+    /// <summary>
+    /// The app as its launcher sets it up (Setup, ServiceManager, App, navigation, presenter) on a new data folder and
+    /// the test thread as main loop; then what SplashScreenViewModel.InitApp does on a new device before it opens
+    /// LoginViewModel. The expiry check is not run: tests begin where a user is after the splash screen.
+    /// </summary>
+    internal static class AppHost
+    {
+        public static LoginView Start()
+        {
+            Looper.PrepareMainLooper();
+            Application.Activities.Reverse().ToList().ForEach(a => a.Finish());
+            Looper.MainLooper.RunUntilIdle();
+            string home = Directory.CreateTempSubdirectory("tortenix").FullName;
+            Environment.SetEnvironmentVariable("HOME", home);
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Application.RegisterResources(typeof(Resource), AppContext.BaseDirectory);
+            new Setup().Initialize(Application.Context);
+
+            var db = Mvx.IoCProvider.Resolve<IDatabaseService>();
+            if (db.getDBPorperties() == null)
+                db.CreateDBPropertiesTable();
+            Mvx.IoCProvider.Resolve<IExcelLoaderService>().CheckFileVersion();
+            Run(UIManager.Instance.LoadCaptions("D"));
+            Run(Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<LoginViewModel>());
+            return Top<LoginView>();
+        }
+
+        /// <summary>Turns the main loop until the task is done.</summary>
+        public static T Run<T>(Task<T> task)
+        {
+            Run((Task)task);
+            return task.Result;
+        }
+
+        public static void Run(Task task)
+        {
+            Until(() => task.IsCompleted);
+            task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Turns the main loop until the top activity is a T.</summary>
+        public static T Top<T>() where T : Activity
+        {
+            Until(() => Application.Activities.LastOrDefault() is T);
+            return (T)Application.Activities.Last();
+        }
+
+        public static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 1000 && !done(); i++)
+                if (Looper.MainLooper.RunUntilIdle() == 0)
+                    Thread.Sleep(10);
+            Assert.True(done());
+        }
+    }
+}
