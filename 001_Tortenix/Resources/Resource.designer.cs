@@ -169,6 +169,17 @@ namespace Tortenix.Droid
             public const int item_picture = 0x7f04005a;
             public const int item_decision = 0x7f04005b;
             public const int SplashScreen = 0x7f040040;
+            public const int fragment_dialog_picker_stores = 0x7f040070;
+            public const int fragment_dialog_picker_departments = 0x7f040071;
+            public const int fragment_dialog_picker_inspectors = 0x7f040072;
+            public const int fragment_dialog_picker_test_types = 0x7f040073;
+            public const int fragment_dialog_picker_test_systems = 0x7f040074;
+            public const int fragment_dialog_picker_distribution_channels = 0x7f040075;
+            public const int fragment_dialog_picker_clients = 0x7f040076;
+            public const int fragment_dialog_picker_report_options = 0x7f040077;
+            public const int fragment_dialog_picker_checklist_options = 0x7f040078;
+            public const int fragment_dialog_picker_test_levels = 0x7f040079;
+            public const int fragment_dialog_picker_ap_profiles = 0x7f04007a;
         }
 
         public partial class Menu

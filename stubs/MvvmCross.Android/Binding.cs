@@ -101,7 +101,9 @@ namespace MvvmCross.Binding
         {
             var owner = Owner(out var property);
             if (owner == null) return;
-            var value = property.GetValue(owner);
+            object value;
+            try { value = property.GetValue(owner); }
+            catch (TargetInvocationException) { return; } // a source getter that throws leaves the target unset
             if (converter != null) value = converter.Convert(value, targetProperty.PropertyType, null, CultureInfo.CurrentUICulture);
             updatingTarget = true;
             try
@@ -169,6 +171,12 @@ namespace MvvmCross.Binding.BindingContext
                 dataContext = value;
                 bindings.ForEach(b => b.DataContext = value);
             }
+        }
+
+        internal void ClearAllBindings()
+        {
+            bindings.ForEach(b => b.Dispose());
+            bindings.Clear();
         }
 
         internal void RegisterBinding(MvxFullBinding binding)

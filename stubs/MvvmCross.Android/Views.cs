@@ -36,6 +36,8 @@ namespace MvvmCross.Platforms.Android.Views
                     view.ViewModel = viewModel;
             };
             activity.CreateCalled += (s, e) => view.ViewModel?.ViewCreated();
+            // A destroyed activity no longer follows its view model.
+            activity.DestroyCalled += (s, e) => (view.BindingContext as MvxBindingContext)?.ClearAllBindings();
         }
     }
 }
@@ -46,6 +48,7 @@ namespace MvvmCross.Platforms.Android.Views.Base
     {
         event EventHandler CreateWillBeCalled;
         event EventHandler CreateCalled;
+        event EventHandler DestroyCalled;
     }
 
     public interface IMvxStartActivityForResult

@@ -43,6 +43,27 @@ namespace Tortenix.Tests
             return Top<LoginView>();
         }
 
+        /// <summary>Starts the app and the server (data folder: its own by default), logs the user in on the login screen as
+        /// a user does (first time: online with the initial sync), returns the root screen.</summary>
+        public static RootView LogIn(out TortenixServer.ServerHost server, string user = "demo", string password = "demo1234", string serverData = null)
+        {
+            var login = Start();
+            server = Run(TortenixServer.ServerHost.StartAsync(dataDir: serverData));
+            Enter(login, server.BaseUrl, user, password);
+            var root = Top<RootView>();
+            Until(() => root.ViewModel.bListloaded);
+            return root;
+        }
+
+        /// <summary>Types server, user and password into the login screen and presses Go.</summary>
+        public static void Enter(LoginView login, string url, string user, string password)
+        {
+            login.ViewModel.ServerUrl = url;
+            login.ViewModel.UserName = user;
+            login.ViewModel.Password = password;
+            login.OnEditorAction(null, Android.Views.InputMethods.ImeAction.Go, null);
+        }
+
         /// <summary>Turns the main loop until the task is done.</summary>
         public static T Run<T>(Task<T> task)
         {
@@ -65,7 +86,8 @@ namespace Tortenix.Tests
 
         public static void Until(Func<bool> done)
         {
-            for (int i = 0; i < 1000 && !done(); i++)
+            var end = DateTime.UtcNow.AddMinutes(1);
+            while (!done() && DateTime.UtcNow < end)
                 if (Looper.MainLooper.RunUntilIdle() == 0)
                     Thread.Sleep(10);
             Assert.True(done());

@@ -434,6 +434,7 @@ namespace Tortenix.Core.ViewModels
                                                 return;
                                             }
                                             SetGlobalCurrentUser();
+                                            syncOK = true;
 
                                             await _navigationService.ChangePresentation(new ClearHistoryPresentationHint());
 

@@ -15,8 +15,8 @@ using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 namespace Tortenix.Droid.Views
 {
     /// <summary>
-    /// Screen for editing one inspection. Each list field opens a string picker over a fixed
-    /// resource array, and the chosen value goes to the matching view-model command.
+    /// Screen for editing one inspection. Each list field opens a string picker bound to the
+    /// view model's list, and the chosen value goes to the matching view-model command.
     /// </summary>
     [Activity]
     public class DetailsView : BaseToolbarActivity<DetailsViewModel, DetailsParameters>
@@ -68,7 +68,7 @@ namespace Tortenix.Droid.Views
 
 
 
-            // Maps each picker field to the resource array it offers. A view missing from the
+            // Maps each picker field to the resource it offers. A view missing from the
             // layout gives a null key, and Add then throws. Two entries resolving to the same view
             // make Add throw on the duplicate key.
             this.stringPickerTextViews = new Dictionary<TextView, int>{
@@ -76,7 +76,7 @@ namespace Tortenix.Droid.Views
                 {FindViewById<TextView>(Resource.Id.DepartmentTextView),Resource.Array.dep_array},            
                 {FindViewById<TextView>(Resource.Id.InspectorTextView),Resource.Array.insp_array},
                 {FindViewById<TextView>(Resource.Id.TestTypeTextView),Resource.Array.test_type_array},
-                {FindViewById<TextView>(Resource.Id.StatusTextView),Resource.Array.status_array},
+                {FindViewById<TextView>(Resource.Id.StatusTextView),Resource.Layout.fragment_dialog_picker_statuses},
                 {FindViewById<TextView>(Resource.Id.TestSystemTextView),Resource.Array.test_system_array},
                 {FindViewById<TextView>(Resource.Id.DistributionChanelTextView),Resource.Array.dis_chan_array},
                 {FindViewById<TextView>(Resource.Id.ClientTextView),Resource.Array.client_array},
@@ -136,32 +136,30 @@ namespace Tortenix.Droid.Views
             var textView_ids = this.stringPickerTextViews.Keys.ToArray();
             textView_ids[0].Click += delegate (object sender, EventArgs args)
             {
-                // The array id here duplicates the dictionary value for this view. Both must
-                // change together.
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.store_array, ViewModel, null, ViewModel.StoreSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_stores, ViewModel, null, ViewModel.StoreSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
             textView_ids[1].Click += delegate (object sender, EventArgs args)
             {
 
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.dep_array, ViewModel, null, ViewModel.DepartmentSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_departments, ViewModel, null, ViewModel.DepartmentSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
             textView_ids[2].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.insp_array, ViewModel, null, ViewModel.InspectorSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_inspectors, ViewModel, null, ViewModel.InspectorSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
             textView_ids[3].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.test_type_array, ViewModel, null, ViewModel.TestTypeSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_test_types, ViewModel, null, ViewModel.TestTypeSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
 
-            // The status field uses its own picker type and fragment tag. It reads its array from
+            // The status field uses its own picker type and fragment tag. It reads its layout from
             // the dictionary through the sender rather than a literal id. The sender must be one
             // of the dictionary's keys, or the lookup throws.
             textView_ids[4].Click += delegate (object sender, EventArgs args)
@@ -172,39 +170,39 @@ namespace Tortenix.Droid.Views
             };
             textView_ids[5].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.test_system_array, ViewModel, null, ViewModel.TestSystemSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_test_systems, ViewModel, null, ViewModel.TestSystemSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
             textView_ids[6].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.dis_chan_array, ViewModel, null, ViewModel.DistributionChanelSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_distribution_channels, ViewModel, null, ViewModel.DistributionChanelSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
             textView_ids[7].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.client_array, ViewModel, null, ViewModel.ClientSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_clients, ViewModel, null, ViewModel.ClientSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
             textView_ids[8].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.report_options, ViewModel, null, ViewModel.ReportOptionsSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_report_options, ViewModel, null, ViewModel.ReportOptionsSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
             textView_ids[9].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.checklist_options, ViewModel, null, ViewModel.ChecklistOptionsSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_checklist_options, ViewModel, null, ViewModel.ChecklistOptionsSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
             textView_ids[10].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.test_level, ViewModel, null, ViewModel.TestLevelSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_test_levels, ViewModel, null, ViewModel.TestLevelSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
             textView_ids[11].Click += delegate (object sender, EventArgs args)
             {
-                var stringPicker = new StringPickerDialogFragment("", Resource.Array.AP_Profil_Followup_Options, ViewModel, null, ViewModel.APProfilFollowUpSelectedCommand);
+                var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_ap_profiles, ViewModel, null, ViewModel.APProfilFollowUpSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 

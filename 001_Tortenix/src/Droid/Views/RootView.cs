@@ -230,8 +230,11 @@ namespace Tortenix.Droid.Views
             ReleaseWakeLock();
 
            
-            // PropertyChanged and ReportCreated are not unsubscribed here; only ModelCreated is.
+            // PropertyChanged is not unsubscribed here. The overview is shared by the root screens (model cache), so a
+            // closed one lets go of its ReportCreated, or the report would open once more per closed screen.
             ViewModel.ModelCreated -= ViewModel_ModelCreated;
+            if (ViewModel.Model?.ChecklistsViewModel != null)
+                ViewModel.Model.ChecklistsViewModel.ReportCreated -= ChecklistFragment_ViewModel_ReportCreated;
 
             if(drawerLayout != null)
             {

@@ -586,6 +586,7 @@ namespace Tortenix.Shared.Services
                         tortenixDB?.Query<Pl>("delete FROM Pl WHERE ID=?", pl.ID);
                     }
 
+                    tortenixDB?.Query<PKZusatzfelder>("delete FROM PKZusatzfelder WHERE IDPK=?", pk.ID);
                     tortenixDB?.Query<Pk>("delete FROM Pk WHERE ID=?", pk.ID);
                 }
             }

@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Android.App;
+using MvvmCross;
+using Tortenix.Core.Database.Tables;
+using Tortenix.Core.Services.Interfaces;
+using Tortenix.Core.Utils.Settings;
+using Tortenix.Droid.Views;
+using Xunit;
+
+namespace Tortenix.Tests
+{
+    [Collection("App")]
+    public class LoginJobsTests
+    {
+        /// <summary>What the app and the server printed (dialogs, requests) while the action ran.</summary>
+        private static string Shown(Action action)
+        {
+            var output = new StringWriter();
+            var before = Console.Out;
+            Console.SetOut(output);
+            try { action(); } finally { Console.SetOut(before); }
+            Console.Write(output);
+            return output.ToString();
+        }
+
+        private static void Menu(RootView root, int item) => root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[item]);
+
+        /// <summary>The zip handed to the share sheet holds the day's error log.</summary>
+        private static void AssertErrorLogsShared(string shown)
+        {
+            string zip = shown.Split('\n').Single(l => l.StartsWith("Share: ")).Split(": ").Last().Trim();
+            using var archive = ZipFile.OpenRead(zip);
+            Assert.Contains(archive.Entries, e => e.Name.StartsWith("Error_"));
+        }
+
+        [Fact]
+        public void First_login_syncs_offers_the_fingerprint_then_logout_and_fingerprint_login_offline()
+        {
+            Console.SetIn(new StringReader("y\ny\ny\n\n"));
+            var root = AppHost.LogIn(out var server);
+            var db = Mvx.IoCProvider.Resolve<IDatabaseService>();
+            int id = AppSettings.CurrentUserID;
+            Assert.True(db.GetLocalUserByName("demo", "demo1234").InitialSyncComplete);
+            Assert.Equal(new[] { "Filiale Nord", "Filiale Süd" }, db.GetAllFi().Select(f => f.Bezeichnung));
+            Assert.Equal(1, AppSettings.BiometricLogin);
+
+            AppHost.Run(server.StopAsync());
+            Menu(root, 4);
+            AppHost.Until(() => Application.Activities.LastOrDefault() is RootView next && next != root);
+            Assert.Equal(id, AppSettings.CurrentUserID);
+            Assert.Equal(2, db.GetAllFi().Count);
+        }
+
+        [Fact]
+        public void Login_screen_privacy_notice_refused_logins_and_error_logs()
+        {
+            Console.SetIn(new StringReader(""));
+            var login = AppHost.Start();
+            login.ViewModel.ShowPrivacyNotice.Execute(null);
+            var notice = AppHost.Top<PrivacyNoticeView>();
+            Assert.StartsWith("DATENSCHUTZHINWEISE AUDIT MOBILE", notice.ViewModel.PrivacyNoticeText);
+            notice.OnBackPressed();
+            Assert.Same(login, AppHost.Top<LoginView>());
+
+            var server = AppHost.Run(TortenixServer.ServerHost.StartAsync());
+            string shown = Shown(() =>
+            {
+                AppHost.Enter(login, server.BaseUrl, null, "demo1234");
+                AppHost.Enter(login, server.BaseUrl, "demo", "falsch");
+                AppHost.Until(() => login.ViewModel.ButtonsEnabled && !login.ViewModel.IsValidatingUserData);
+            });
+            AppHost.Run(server.StopAsync());
+            Assert.DoesNotContain("passwort=demo1234", shown);
+            Assert.Contains("Ungültiger Benutzer", shown);
+            Assert.Same(login, Application.Activities.Last());
+            Assert.Equal(-1, AppSettings.CurrentUserID);
+
+            Assert.True(login.ViewModel.IsBtnSendErrorLogsVisible);
+            AssertErrorLogsShared(Shown(() => login.ViewModel.SendErrorLogs.Execute(null)));
+        }
+
+        [Fact]
+        public void Two_factor_login_refuses_a_wrong_code_and_takes_the_right_one()
+        {
+            string data = Directory.CreateTempSubdirectory("server").FullName;
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data")))
+                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(data, "settings.json"), "{\"Google2FA\":true}");
+            Console.SetIn(new StringReader("111111\n246810\n"));
+            string shown = Shown(() => AppHost.LogIn(out var server, "pruefer", "pruefer1234", data));
+            Assert.Contains("Falscher Bestätigungscode", shown);
+            Assert.Contains("authCode=246810", shown);
+            Assert.Equal("pruefer", Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser.Name);
+        }
+
+        [Fact]
+        public void Reset_password_then_set_a_new_one_by_its_rules()
+        {
+            Console.SetIn(new StringReader(""));
+            var root = AppHost.LogIn(out var server);
+            Menu(root, 4);
+            var login = AppHost.Top<LoginView>();
+            Assert.Equal(-1, AppSettings.CurrentUserID);
+            Assert.Null(Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser);
+
+            login.ViewModel.ResetPassword.Execute(null);
+            var reset = AppHost.Top<ResetPasswordView>();
+            reset.ViewModel.UserName = "demo";
+            reset.ViewModel.ResetPassword.Execute(null);
+            AppHost.Until(() => Directory.GetFiles(server.StateDir, "mail.txt", SearchOption.AllDirectories).Length > 0);
+            string password = File.ReadAllText(Directory.GetFiles(server.StateDir, "mail.txt", SearchOption.AllDirectories)[0]).Split(": ").Last().Trim();
+            reset.OnBackPressed();
+            AppHost.Enter(AppHost.Top<LoginView>(), server.BaseUrl, "demo", password);
+            var set = AppHost.Top<SetNewPasswordView>();
+            Assert.Equal((int)SyAnm.FirstLoginStates.PasswordReset, set.ViewModel.Model.syAnm.FirstLoginStatus);
+
+            set.ViewModel.OldPassword = password;
+            string shown = Shown(() =>
+            {
+                foreach (var bad in new[] { password, "ab12" })
+                {
+                    set.ViewModel.NewPassword = bad;
+                    set.ViewModel.Accept.Execute(null);
+                }
+            });
+            Assert.Contains("Neues Passwort gleicht dem alten", shown);
+            Assert.Contains("mindestens 6 Zeichen", shown);
+            set.OnBackPressed();
+            AppHost.Enter(AppHost.Top<LoginView>(), server.BaseUrl, "demo", password);
+            set = AppHost.Top<SetNewPasswordView>();
+            set.ViewModel.OldPassword = password;
+            set.ViewModel.NewPassword = "geheim99";
+            set.ViewModel.Accept.Execute(null);
+            AppHost.Top<RootView>();
+            AppHost.Run(server.StopAsync());
+            Assert.Equal((int)SyAnm.FirstLoginStates.PasswordChanged, Mvx.IoCProvider.Resolve<IDatabaseService>().GetSyAnmByName("demo").FirstLoginStatus);
+            Assert.Contains("\"Password\":\"geheim99\"", File.ReadAllText(Path.Combine(server.StateDir, "users.json")));
+        }
+
+        [Fact]
+        public void Info_shows_versions_log_folder_privacy_notice_and_sends_error_logs()
+        {
+            Console.SetIn(new StringReader(""));
+            var root = AppHost.LogIn(out var server);
+            AppHost.Run(server.StopAsync());
+            Menu(root, 2);
+            var info = AppHost.Top<InfoView>();
+            Assert.Equal(("1.0.0.0", "5.7.0.0"), (info.ViewModel.AppVersion, info.ViewModel.ServerVersion));
+            Assert.Equal(Mvx.IoCProvider.Resolve<IFileService>().LoggingDirectoryPath, info.ViewModel.ErrorLogDirectory);
+
+            info.ViewModel.ShowPrivacyNotice.Execute(null);
+            var notice = AppHost.Top<PrivacyNoticeView>();
+            Assert.StartsWith("Datenschutzhinweise Audit mobile", notice.ViewModel.PrivacyNoticeText);
+            notice.OnBackPressed();
+            Assert.Same(info, AppHost.Top<InfoView>());
+            AssertErrorLogsShared(Shown(() => info.ViewModel.SendErrorLogs.Execute(null)));
+        }
+
+        [Fact]
+        public void Settings_change_mask_and_data_language_and_fingerprint_login()
+        {
+            Console.SetIn(new StringReader(""));
+            var root = AppHost.LogIn(out var server);
+            AppHost.Run(server.StopAsync());
+            // A second language whose caption of the logout item differs.
+            var db = Mvx.IoCProvider.Resolve<IDatabaseService>();
+            int sk = db.InsertEntry(new SK { Sprache = "E" }, typeof(SK));
+            int element = db.InsertEntry(new UIElement { FormNr = 175, ObjName = "RootView_LogoutButton" }, typeof(UIElement));
+            db.InsertEntry(new UICaption { IDUIElement = element, IDSK = sk, Bezeichnung = "Log out" }, typeof(UICaption));
+
+            Menu(root, 3);
+            var settings = AppHost.Top<Tortenix.Droid.Views.Activities.SettingsView>();
+            AppHost.Until(() => settings.ViewModel.LanguageDescriptions != null);
+            settings.ViewModel.BiometricLogin = true;
+            Assert.Equal((1, "demo"), (AppSettings.BiometricLogin, AppSettings.BiometricUsername));
+            settings.ViewModel.BiometricLogin = false;
+            Assert.Equal(0, AppSettings.BiometricLogin);
+            settings.ViewModel.SelectedLanguageIndex = 1;
+            settings.ViewModel.SelectedLanguageDataIndex = 1;
+            settings.OnBackPressed();
+            Assert.Same(root, AppHost.Top<RootView>());
+            var syAnm = db.GetSyAnmByName("demo");
+            Assert.Equal((sk, sk), (syAnm.IDSprache, syAnm.IDSpracheDaten));
+            Assert.Equal("Log out", root.ViewModel.MainMenuItems[4].Title);
+        }
+    }
+}
