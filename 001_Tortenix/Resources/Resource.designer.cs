@@ -115,6 +115,8 @@ namespace Tortenix.Droid
             public const int ccButton = 0x7f03005f;
             public const int bccButton = 0x7f030060;
             public const int action_send = 0x7f030061;
+            public const int syncOfflineCheckBox = 0x7f030062;
+            public const int auditTrackButton = 0x7f030063;
         }
 
         public partial class Layout
@@ -168,6 +170,11 @@ namespace Tortenix.Droid
             public const int item_question = 0x7f040059;
             public const int item_picture = 0x7f04005a;
             public const int item_decision = 0x7f04005b;
+            public const int item_audittrack = 0x7f04005c;
+            public const int item_signature = 0x7f04005d;
+            public const int item_textmodule = 0x7f04005e;
+            public const int item_history = 0x7f04005f;
+            public const int item_article = 0x7f040060;
             public const int SplashScreen = 0x7f040040;
             public const int fragment_dialog_picker_stores = 0x7f040070;
             public const int fragment_dialog_picker_departments = 0x7f040071;

@@ -144,6 +144,7 @@ namespace Android.Content.Res
         internal Resources() { }
         public string GetString(int id) => ResourceTable.GetString(ResourceTable.Name("String", id));
         public string[] GetStringArray(int id) => ResourceTable.GetArray(ResourceTable.Name("Array", id));
+        public int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.Id(char.ToUpperInvariant(defType[0]) + defType.Substring(1), name);
 
         public class NotFoundException : Java.Lang.Exception
         {

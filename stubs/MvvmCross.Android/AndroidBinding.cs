@@ -4,9 +4,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Windows.Input;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -152,6 +154,44 @@ namespace MvvmCross.Platforms.Android.Binding.Views
 
         protected virtual View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)
             => new MvxAndroidBindingContext(Context, BindingContext.LayoutInflaterHolder, dataContext).BindingInflate(templateId, parent, false);
+    }
+
+    /// <summary>One row per item of ItemsSource, made from MvxItemTemplate and bound to its item; a tapped row runs ItemClick with it.</summary>
+    public class MvxListView : LinearLayout
+    {
+        readonly int templateId;
+        IEnumerable itemsSource;
+
+        public MvxListView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            var template = attrs?.GetAttributeValue(null, "MvxItemTemplate");
+            templateId = template == null ? 0 : context.Resources.GetIdentifier(template.Substring(template.IndexOf('/') + 1), "layout", null);
+        }
+
+        public ICommand ItemClick { get; set; }
+
+        public IEnumerable ItemsSource
+        {
+            get => itemsSource;
+            set
+            {
+                if (itemsSource is INotifyCollectionChanged old) old.CollectionChanged -= Refill;
+                itemsSource = value;
+                if (value is INotifyCollectionChanged changing) changing.CollectionChanged += Refill;
+                Refill(null, null);
+            }
+        }
+
+        void Refill(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            RemoveAllViews();
+            foreach (var item in itemsSource ?? Array.Empty<object>())
+            {
+                var row = new MvxAndroidBindingContext(Context, null, item).BindingInflate(templateId, this, false);
+                row.Click += (s, a) => { if (ItemClick?.CanExecute(item) == true) ItemClick.Execute(item); };
+                AddView(row);
+            }
+        }
     }
 
     public class MvxSpinner : Spinner

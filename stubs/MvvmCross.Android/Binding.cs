@@ -35,8 +35,16 @@ namespace MvvmCross.Binding
             this.target = target;
             this.converter = converter;
             path = sourcePath.Split('.', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            targetProperty = target.GetType().GetProperty(targetName)
-                ?? throw new ArgumentException($"{target.GetType().Name} has no property {targetName} to bind");
+            targetProperty = target.GetType().GetProperty(targetName);
+            if (targetProperty == null && target.GetType().GetEvent(targetName) is EventInfo command)
+            {
+                // An event target ("Click") runs the bound command.
+                targetEvent = command;
+                targetHandler = Delegate.CreateDelegate(targetEvent.EventHandlerType, this, typeof(MvxFullBinding).GetMethod(nameof(OnCommandEvent), BindingFlags.Instance | BindingFlags.NonPublic));
+                targetEvent.AddEventHandler(target, targetHandler);
+                return;
+            }
+            if (targetProperty == null) throw new ArgumentException($"{target.GetType().Name} has no property {targetName} to bind");
             if (Mvx.IoCProvider.TryResolve(out IMvxTargetBindingFactoryRegistry registry) && registry.TryCreateBinding(target, targetName, out targetBinding))
             {
                 if (targetBinding.DefaultMode == MvxBindingMode.TwoWay)
@@ -60,6 +68,13 @@ namespace MvvmCross.Binding
         }
 
         void OnTargetEvent(object sender, EventArgs e) => UpdateSource(targetProperty.GetValue(target));
+
+        void OnCommandEvent(object sender, EventArgs e)
+        {
+            var owner = Owner(out var property);
+            if (owner != null && property.GetValue(owner) is System.Windows.Input.ICommand command && command.CanExecute(null))
+                command.Execute(null);
+        }
 
         // Listens to every object along the source path; a change anywhere re-subscribes and updates the target.
         void Subscribe()
@@ -100,7 +115,7 @@ namespace MvvmCross.Binding
         void UpdateTarget()
         {
             var owner = Owner(out var property);
-            if (owner == null) return;
+            if (owner == null || targetProperty == null) return;
             object value;
             try { value = property.GetValue(owner); }
             catch (TargetInvocationException) { return; } // a source getter that throws leaves the target unset

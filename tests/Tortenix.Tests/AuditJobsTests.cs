@@ -196,12 +196,12 @@ namespace Tortenix.Tests
             q.LastAuditTrackerCommand.Execute(null);
             Assert.Equal((2, DateTime.Today.AddDays(14)), (Saved(q).IDAuditTrackBearbeiter, Saved(q).Termin.Date));
 
-            q.OnAudittrack();
+            Click(pager, Id.auditTrackButton);
             var trackers = Top<AuditTrackListView>().ViewModel;
             Until(() => trackers.ItemsSource != null);
             Search(Top<AuditTrackListView>(), Id.search, "demo");
             Until(() => trackers.ItemsSource.Count == 1);
-            trackers.ItemClicked.Execute(trackers.ItemsSource[0]);
+            Rows(Top<AuditTrackListView>()).GetChildAt(0).PerformClick();
             Assert.Same(pager, Top<QuestionDetailContainerView>());
             Assert.Equal(1, Saved(q).IDAuditTrackBearbeiter);
         }
@@ -214,7 +214,7 @@ namespace Tortenix.Tests
             Click(pager, Id.textModuleButton);
             var modules = Top<TextModuleListView>().ViewModel;
             Until(() => modules.TextModules?.Count == 2);
-            modules.ItemClicked.Execute(modules.TextModules[0]);
+            Rows(Top<TextModuleListView>()).GetChildAt(0).PerformClick();
             modules.TextModules.ForEach(m => m.IsSelected = true);
             Top<TextModuleListView>().OnBackPressed();
             Assert.Same(pager, Top<QuestionDetailContainerView>());
@@ -229,7 +229,7 @@ namespace Tortenix.Tests
             Click(pager, Id.textModuleButton);
             modules = Top<TextModuleListView>().ViewModel;
             Until(() => modules.TextModules?.Count == 1);
-            modules.ItemClicked.Execute(modules.TextModules[0]);
+            Rows(Top<TextModuleListView>()).GetChildAt(0).PerformClick();
             Assert.Same(pager, Top<QuestionDetailContainerView>());
             Assert.Equal("Protokoll lückenhaft.", Saved(pager.ViewModel.SelectedQuestion).Beanstandungen);
         }
@@ -291,7 +291,7 @@ namespace Tortenix.Tests
                 Until(() => saved == (scan ? 1 : 2));
                 Top<ArticleListView>();
             }
-            list.ViewModel.ItemClicked.Execute(list.ViewModel.ItemsSource[0]);
+            Rows(list).GetChildAt(0).PerformClick();
             Top<ArticleView>().ViewModel.Fields[2].Content = "1.29";
             Top<ArticleView>().OnBackPressed();
             Until(() => saved == 3);

@@ -115,7 +115,7 @@ namespace Tortenix.Tests
             AppHost.Until(() => list.ViewModel.ItemsSource?.Count == 1);
             var row = list.ViewModel.ItemsSource[0];
             row.Content = "Anna Koch";
-            row.SignatureButtonPressed.Execute(null);
+            ((ViewGroup)Rows(list).GetChildAt(0)).GetChildAt(2).PerformClick();
             var pad = AppHost.Top<SignatureView>();
             pad.FindViewById<SignaturePadView>(Resource.Id.signature_pad).AddStroke(new PointF(2, 2), new PointF(40, 12));
             Back(pad);

@@ -95,8 +95,8 @@ namespace Tortenix.Tests
             // A sync with "unprocessed checklists" (phase 4) brings the deleted open checklist back.
             root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[1]);
             var sync = AppHost.Top<SyncView>();
-            sync.ViewModel.SyncOfflineChecklisten = true;
-            sync.ViewModel.StartSyncMasterDataCommand.Execute(null);
+            sync.FindViewById<View>(Resource.Id.syncOfflineCheckBox).PerformClick();
+            sync.FindViewById<View>(Resource.Id.syncButton).PerformClick();
             AppHost.Until(() => Rows(root).ChildCount == 2 && !sync.ViewModel.IsSyncing);
             Assert.Equal(0, db.GetPkByIdServer(deleted).Status);
             sync.OnBackPressed();
@@ -148,7 +148,7 @@ namespace Tortenix.Tests
             mail.FindViewById<View>(Resource.Id.ccButton).PerformClick();
             var users = AppHost.Top<AuditTrackListView>().ViewModel;
             AppHost.Until(() => users.ItemsSource != null);
-            users.ItemClicked.Execute(users.ItemsSource.First(u => u.Aname == "pruefer"));
+            Rows(AppHost.Top<AuditTrackListView>()).GetChildAt(users.ItemsSource.FindIndex(u => u.Aname == "pruefer")).PerformClick();
             AppHost.Until(() => Application.Activities.LastOrDefault() == mail && mail.ViewModel.MailCC != null);
             Assert.Equal("pruefer@example.invalid", mail.ViewModel.MailCC);
             mail.SelectMenuItem(Resource.Id.action_send);
@@ -182,7 +182,7 @@ namespace Tortenix.Tests
             sync.SyncFinished += (s, e) => finished = true;
 
             AddStore(data, 3, "Filiale West");
-            sync.StartSyncMasterDataCommand.Execute(null);
+            AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
             AppHost.Until(() => finished);
             Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
             Assert.True(sync.LastSync > before);
@@ -196,7 +196,7 @@ namespace Tortenix.Tests
             // Cancelled in the last step, while the tables go into the backup database.
             sync.PropertyChanged += (s, e) => { if (steps.Count > 0 && steps.Last().StartsWith("11/")) sync.CancleSync.Execute(null); };
             steps.Clear();
-            sync.StartSyncMasterDataCommand.Execute(null);
+            AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
             AppHost.Until(() => finished);
             Assert.DoesNotContain("Filiale Ost", db.GetAllFi().Select(f => f.Bezeichnung));
             Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));

@@ -59,6 +59,7 @@ namespace Tortenix.Droid.Views
             FindViewById<Button>(Resource.Id.nextButton).Click += (s, e) => ViewModel.NextQuestion.Execute();
             FindViewById<Button>(Resource.Id.textModuleButton).Click += (s, e) => ViewModel.SelectedQuestion.TextModuleCommand.Execute();
             FindViewById<Button>(Resource.Id.historyButton).Click += (s, e) => ViewModel.SelectedQuestion.HistoryCommand.Execute();
+            FindViewById<Button>(Resource.Id.auditTrackButton).Click += (s, e) => ViewModel.SelectedQuestion.OnAudittrack();
             FindViewById<Button>(Resource.Id.cameraButton).Click += (s, e) => ViewModel.CameraButtonPressed.Execute();
             FindViewById<Button>(Resource.Id.barcodeButton).Click += (s, e) => ViewModel.BarcodeButtonPressed.Execute();
             var set = this.CreateBindingSet<QuestionDetailContainerView, QuestionDetailContainerViewModel>();
