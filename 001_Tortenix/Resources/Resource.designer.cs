@@ -53,6 +53,7 @@ namespace Tortenix.Droid
             public const int action_delete = 0x7f030011;
             public const int action_save = 0x7f030012;
             public const int action_share = 0x7f030013;
+            public const int action_mail = 0x7f030064;
             public const int additionalFieldsContainer = 0x7f030014;
             public const int articleFieldContainer = 0x7f030015;
             public const int btn_Cancel = 0x7f030016;

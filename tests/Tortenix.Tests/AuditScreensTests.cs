@@ -48,7 +48,7 @@ namespace Tortenix.Tests
 
             AppHost.Run(Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<ReportViewModel, ReportViewModelParameters>(
                 new ReportViewModelParameters { IdServer = questions.ViewModel.Parameter.PkIdServer, ChecklistTitle = template, ReportLocalPath = "r.pdf" }));
-            AppHost.Top<ReportView>().ViewModel.OpenMail();
+            AppHost.Top<ReportView>().SelectMenuItem(Resource.Id.action_mail);
             Assert.Equal(template, AppHost.Top<MailView>().ViewModel.MailSubject);
             AppHost.Run(server.StopAsync());
         }

@@ -141,7 +141,7 @@ namespace Tortenix.Tests
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
 
             root.ViewModel.ShowReportView(new ReportViewModelParameters { ReportLocalPath = pdf, IdServer = idServer, ChecklistTitle = pk.CKBezeichnung });
-            AppHost.Top<ReportView>().ViewModel.OpenMail();
+            AppHost.Top<ReportView>().SelectMenuItem(Resource.Id.action_mail);
             var mail = AppHost.Top<MailView>();
             Assert.Equal(("filiale-nord@example.invalid", null), (mail.ViewModel.MailTo, mail.ViewModel.MailBcc));
             Assert.EndsWith(db.GetSyAnmByName("demo").Signatur, mail.ViewModel.MailBody);

@@ -181,6 +181,16 @@ namespace Tortenix.Droid.Views
         }
 
         /// <summary>
+        /// The mail item hands the report to the mail screen.
+        /// </summary>
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == Resource.Id.action_mail)
+                ViewModel.OpenMail();
+            return base.OnOptionsItemSelected(item);
+        }
+
+        /// <summary>
         /// Choosing a share target clears the cache and removes the WebView; only SetWebView puts a
         /// viewer back.
         /// </summary>
