@@ -64,6 +64,35 @@ namespace Tortenix.Tests
             login.OnEditorAction(null, Android.Views.InputMethods.ImeAction.Go, null);
         }
 
+        /// <summary>Types the text into the field with that id on the screen, as the keyboard does.</summary>
+        public static void Type(Activity screen, int id, string text)
+        {
+            var field = Shown<Android.Widget.TextView>(screen.FindViewById<Android.Views.View>(id));
+            field.Text = text;
+        }
+
+        /// <summary>Taps the view with that id on the screen; it must be shown, enabled and react.</summary>
+        public static void Tap(Activity screen, int id) => Tap(screen.FindViewById<Android.Views.View>(id));
+
+        public static void Tap(Android.Views.View view)
+        {
+            Assert.True(Shown<Android.Views.View>(view).Enabled, "the view is disabled");
+            Assert.True(view.PerformClick(), "the tap does nothing");
+        }
+
+        /// <summary>The view, which the user sees: it and each view around it are visible.</summary>
+        private static T Shown<T>(Android.Views.View view) where T : Android.Views.View
+        {
+            Assert.NotNull(view);
+            for (var v = view; v != null; v = v.Parent)
+                Assert.Equal(Android.Views.ViewStates.Visible, v.Visibility);
+            return Assert.IsAssignableFrom<T>(view);
+        }
+
+        /// <summary>Opens the item of the root screen's main menu ("Neue Checkliste", "Synchronisieren", "Info",
+        /// "Einstellungen", "Abmelden").</summary>
+        public static void Menu(RootView root, int item) => root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[item]);
+
         /// <summary>Turns the main loop until the task is done.</summary>
         public static T Run<T>(Task<T> task)
         {

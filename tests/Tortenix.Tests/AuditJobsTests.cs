@@ -53,7 +53,7 @@ namespace Tortenix.Tests
         /// <summary>Creates checklists of the templates at the given rows for the store (last inspector), returns the new overview.</summary>
         private RootView Create(RootView root, string store, params int[] templateRows)
         {
-            root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[0]);
+            AppHost.Menu(root, 0);
             var stores = Top<StoreListView>();
             Until(() => Rows(stores).ChildCount == 2);
             Search(stores, Id.search, store);

@@ -26,7 +26,7 @@ namespace Tortenix.Tests
             var root = AppHost.LogIn(out var server);
             AppHost.Until(() => root.ViewModel.bListloaded);
 
-            root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[0]);
+            AppHost.Menu(root, 0);
             FirstRow(AppHost.Top<StoreListView>()).PerformClick();
             var templates = AppHost.Top<ChecklistTemplateListView>();
             FirstRow(templates).GetChildAt(0).PerformClick();

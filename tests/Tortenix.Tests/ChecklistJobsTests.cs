@@ -72,7 +72,7 @@ namespace Tortenix.Tests
             var root = AppHost.LogIn(out server);
             db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             AppHost.Until(() => root.ViewModel.bListloaded);
-            root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[0]);
+            AppHost.Menu(root, 0);
             var stores = AppHost.Top<StoreListView>();
             AppHost.Until(() => Rows(stores).ChildCount > 0);
             Rows(stores).GetChildAt(0).PerformClick();

@@ -26,8 +26,6 @@ namespace Tortenix.Tests
             return output.ToString();
         }
 
-        private static void Menu(RootView root, int item) => root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[item]);
-
         /// <summary>The zip handed to the share sheet holds the day's error log.</summary>
         private static void AssertErrorLogsShared(string shown)
         {
@@ -48,7 +46,7 @@ namespace Tortenix.Tests
             Assert.Equal(1, AppSettings.BiometricLogin);
 
             AppHost.Run(server.StopAsync());
-            Menu(root, 4);
+            AppHost.Menu(root, 4);
             AppHost.Until(() => Application.Activities.LastOrDefault() is RootView next && next != root);
             Assert.Equal(id, AppSettings.CurrentUserID);
             Assert.Equal(2, db.GetAllFi().Count);
@@ -101,7 +99,7 @@ namespace Tortenix.Tests
         {
             Console.SetIn(new StringReader(""));
             var root = AppHost.LogIn(out var server);
-            Menu(root, 4);
+            AppHost.Menu(root, 4);
             var login = AppHost.Top<LoginView>();
             Assert.Equal(-1, AppSettings.CurrentUserID);
             Assert.Null(Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser);
@@ -146,7 +144,7 @@ namespace Tortenix.Tests
             Console.SetIn(new StringReader(""));
             var root = AppHost.LogIn(out var server);
             AppHost.Run(server.StopAsync());
-            Menu(root, 2);
+            AppHost.Menu(root, 2);
             var info = AppHost.Top<InfoView>();
             Assert.Equal(("1.0.0.0", "5.7.0.0"), (info.ViewModel.AppVersion, info.ViewModel.ServerVersion));
             Assert.Equal(Mvx.IoCProvider.Resolve<IFileService>().LoggingDirectoryPath, info.ViewModel.ErrorLogDirectory);
@@ -171,7 +169,7 @@ namespace Tortenix.Tests
             int element = db.InsertEntry(new UIElement { FormNr = 175, ObjName = "RootView_LogoutButton" }, typeof(UIElement));
             db.InsertEntry(new UICaption { IDUIElement = element, IDSK = sk, Bezeichnung = "Log out" }, typeof(UICaption));
 
-            Menu(root, 3);
+            AppHost.Menu(root, 3);
             var settings = AppHost.Top<Tortenix.Droid.Views.Activities.SettingsView>();
             AppHost.Until(() => settings.ViewModel.LanguageDescriptions != null);
             settings.ViewModel.BiometricLogin = true;

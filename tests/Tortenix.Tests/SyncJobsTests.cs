@@ -51,7 +51,7 @@ namespace Tortenix.Tests
             var root = AppHost.LogIn(out server);
             db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             AppHost.Until(() => root.ViewModel.bListloaded);
-            root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[0]);
+            AppHost.Menu(root, 0);
             var stores = AppHost.Top<StoreListView>();
             AppHost.Until(() => Rows(stores).ChildCount == 2);
             Rows(stores).GetChildAt(0).PerformClick();
@@ -93,7 +93,7 @@ namespace Tortenix.Tests
             int deleted = sent.Single(pk => db.GetPkById(pk.ID) == null).IdServer;
 
             // A sync with "unprocessed checklists" (phase 4) brings the deleted open checklist back.
-            root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[1]);
+            AppHost.Menu(root, 1);
             var sync = AppHost.Top<SyncView>();
             sync.FindViewById<View>(Resource.Id.syncOfflineCheckBox).PerformClick();
             sync.FindViewById<View>(Resource.Id.syncButton).PerformClick();
@@ -173,7 +173,7 @@ namespace Tortenix.Tests
             var root = AppHost.LogIn(out server, serverData: data);
             db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             AppHost.Until(() => root.ViewModel.bListloaded);
-            root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[1]);
+            AppHost.Menu(root, 1);
             var sync = AppHost.Top<SyncView>().ViewModel;
             var before = sync.LastSync;
             var steps = new List<string>();
