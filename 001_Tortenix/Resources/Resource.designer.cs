@@ -68,19 +68,39 @@ namespace Tortenix.Droid
             public const int downloadDialogFrameLayout = 0x7f03001f;
             public const int drawer_layout = 0x7f030020;
             public const int getReport = 0x7f030021;
+            public const int infoAppName = 0x7f03010c;
+            public const int infoAppVersion = 0x7f03010d;
+            public const int infoCreateErrorButton = 0x7f030112;
+            public const int infoErrorLogDirectory = 0x7f03010f;
+            public const int infoPrivacyNoticeButton = 0x7f030110;
+            public const int infoSendErrorLogsButton = 0x7f030111;
+            public const int infoServerVersion = 0x7f03010e;
             public const int loginButton = 0x7f030022;
             public const int loginPasswordEdit = 0x7f030023;
+            public const int loginPrivacyNoticeButton = 0x7f030103;
+            public const int loginResetPasswordButton = 0x7f030102;
+            public const int loginSendErrorLogsButton = 0x7f030104;
+            public const int loginServerUrlEdit = 0x7f030100;
+            public const int loginUserNameEdit = 0x7f030101;
             public const int mainFrame = 0x7f030024;
             public const int main_toolbar = 0x7f030025;
             public const int popUpCancelBtn = 0x7f030026;
+            public const int privacyNoticeText = 0x7f03010b;
             public const int progressBarSync = 0x7f030027;
             public const int progressState = 0x7f030028;
             public const int refresh = 0x7f030029;
+            public const int resetPasswordButton = 0x7f030106;
+            public const int resetPasswordCancelButton = 0x7f030107;
             public const int resetPasswordToolbar = 0x7f03002a;
+            public const int resetPasswordUserNameEdit = 0x7f030105;
             public const int rootToolbar = 0x7f03002b;
             public const int scan_barcode = 0x7f03002c;
             public const int search = 0x7f03002d;
+            public const int setNewPasswordAcceptButton = 0x7f03010a;
+            public const int setNewPasswordNewEdit = 0x7f030109;
+            public const int setNewPasswordOldEdit = 0x7f030108;
             public const int setNewPasswordToolbar = 0x7f03002e;
+            public const int settingsBiometricSwitch = 0x7f030113;
             public const int settings_text_view_language = 0x7f03002f;
             public const int settings_text_view_theme = 0x7f030030;
             public const int sign = 0x7f030031;
@@ -147,6 +167,8 @@ namespace Tortenix.Droid
             public const int V_CameraDetail = 0x7f040016;
             public const int activity_article = 0x7f040017;
             public const int details_view = 0x7f040018;
+            public const int fragment_dialog_picker_data_languages = 0x7f040161;
+            public const int fragment_dialog_picker_languages = 0x7f040160;
             public const int fragment_dialog_picker_sort = 0x7f040019;
             public const int fragment_dialog_picker_statuses = 0x7f04001a;
             public const int history_list = 0x7f04001b;
@@ -209,8 +231,6 @@ namespace Tortenix.Droid
         {
             public const int close_drawer = 0x7f060000;
             public const int open_drawer = 0x7f060001;
-            public const int select_language = 0x7f060002;
-            public const int select_theme = 0x7f060003;
         }
 
         public partial class Style

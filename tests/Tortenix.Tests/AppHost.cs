@@ -55,13 +55,15 @@ namespace Tortenix.Tests
             return root;
         }
 
-        /// <summary>Types server, user and password into the login screen and presses Go.</summary>
+        /// <summary>Types the server (where the screen asks for it), user and password into the login screen and taps the
+        /// login button.</summary>
         public static void Enter(LoginView login, string url, string user, string password)
         {
-            login.ViewModel.ServerUrl = url;
-            login.ViewModel.UserName = user;
-            login.ViewModel.Password = password;
-            login.OnEditorAction(null, Android.Views.InputMethods.ImeAction.Go, null);
+            if (login.FindViewById<Android.Views.View>(Resource.Id.loginServerUrlEdit).Visibility == Android.Views.ViewStates.Visible)
+                Type(login, Resource.Id.loginServerUrlEdit, url);
+            Type(login, Resource.Id.loginUserNameEdit, user);
+            Type(login, Resource.Id.loginPasswordEdit, password);
+            Tap(login, Resource.Id.loginButton);
         }
 
         /// <summary>Types the text into the field with that id on the screen, as the keyboard does.</summary>
@@ -71,13 +73,14 @@ namespace Tortenix.Tests
             field.Text = text;
         }
 
-        /// <summary>Taps the view with that id on the screen; it must be shown, enabled and react.</summary>
+        /// <summary>Taps the view with that id on the screen; it must be shown, enabled and react (a check box or switch
+        /// reacts by toggling).</summary>
         public static void Tap(Activity screen, int id) => Tap(screen.FindViewById<Android.Views.View>(id));
 
         public static void Tap(Android.Views.View view)
         {
             Assert.True(Shown<Android.Views.View>(view).Enabled, "the view is disabled");
-            Assert.True(view.PerformClick(), "the tap does nothing");
+            Assert.True(view.PerformClick() || view is Android.Widget.CompoundButton, "the tap does nothing");
         }
 
         /// <summary>The view, which the user sees: it and each view around it are visible.</summary>
@@ -87,6 +90,14 @@ namespace Tortenix.Tests
             for (var v = view; v != null; v = v.Parent)
                 Assert.Equal(Android.Views.ViewStates.Visible, v.Visibility);
             return Assert.IsAssignableFrom<T>(view);
+        }
+
+        /// <summary>Turns the picker of the dialog the screen shows last to the entry and confirms.</summary>
+        public static void Pick(AndroidX.Fragment.App.FragmentActivity screen, int index)
+        {
+            var dialog = ((AndroidX.Fragment.App.DialogFragment)screen.SupportFragmentManager.Fragments.Last()).Dialog;
+            ((Android.Widget.NumberPicker)dialog.FindViewById<Android.Views.ViewGroup>(Resource.Id.downloadDialogFrameLayout).GetChildAt(0)).Value = index;
+            dialog.FindViewById<Android.Widget.Button>(Resource.Id.confirmBtn).PerformClick();
         }
 
         /// <summary>Opens the item of the root screen's main menu ("Neue Checkliste", "Synchronisieren", "Info",

@@ -3,10 +3,14 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Android.App;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
 using MvvmCross;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Utils.Settings;
+using Tortenix.Droid;
 using Tortenix.Droid.Views;
 using Xunit;
 
@@ -57,9 +61,10 @@ namespace Tortenix.Tests
         {
             Console.SetIn(new StringReader(""));
             var login = AppHost.Start();
-            login.ViewModel.ShowPrivacyNotice.Execute(null);
+            Assert.Equal(ViewStates.Gone, login.FindViewById<View>(Resource.Id.loginResetPasswordButton).Visibility);
+            AppHost.Tap(login, Resource.Id.loginPrivacyNoticeButton);
             var notice = AppHost.Top<PrivacyNoticeView>();
-            Assert.StartsWith("DATENSCHUTZHINWEISE AUDIT MOBILE", notice.ViewModel.PrivacyNoticeText);
+            Assert.StartsWith("DATENSCHUTZHINWEISE AUDIT MOBILE", notice.FindViewById<TextView>(Resource.Id.privacyNoticeText).Text);
             notice.OnBackPressed();
             Assert.Same(login, AppHost.Top<LoginView>());
 
@@ -67,17 +72,19 @@ namespace Tortenix.Tests
             string shown = Shown(() =>
             {
                 AppHost.Enter(login, server.BaseUrl, null, "demo1234");
-                AppHost.Enter(login, server.BaseUrl, "demo", "falsch");
+                AppHost.Type(login, Resource.Id.loginUserNameEdit, "demo");
+                AppHost.Type(login, Resource.Id.loginPasswordEdit, "falsch");
+                login.FindViewById<EditText>(Resource.Id.loginPasswordEdit).OnEditorAction(ImeAction.Go);
                 AppHost.Until(() => login.ViewModel.ButtonsEnabled && !login.ViewModel.IsValidatingUserData);
             });
             AppHost.Run(server.StopAsync());
             Assert.DoesNotContain("passwort=demo1234", shown);
+            Assert.Contains("username=demo&passwort=falsch", shown);
             Assert.Contains("Ungültiger Benutzer", shown);
             Assert.Same(login, Application.Activities.Last());
             Assert.Equal(-1, AppSettings.CurrentUserID);
 
-            Assert.True(login.ViewModel.IsBtnSendErrorLogsVisible);
-            AssertErrorLogsShared(Shown(() => login.ViewModel.SendErrorLogs.Execute(null)));
+            AssertErrorLogsShared(Shown(() => AppHost.Tap(login, Resource.Id.loginSendErrorLogsButton)));
         }
 
         [Fact]
@@ -95,7 +102,7 @@ namespace Tortenix.Tests
         }
 
         [Fact]
-        public void Reset_password_then_set_a_new_one_by_its_rules()
+        public void Reset_password_then_set_a_new_one_by_its_rules_and_log_in_with_it_offline()
         {
             Console.SetIn(new StringReader(""));
             var root = AppHost.LogIn(out var server);
@@ -104,38 +111,50 @@ namespace Tortenix.Tests
             Assert.Equal(-1, AppSettings.CurrentUserID);
             Assert.Null(Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser);
 
-            login.ViewModel.ResetPassword.Execute(null);
+            AppHost.Tap(login, Resource.Id.loginResetPasswordButton);
             var reset = AppHost.Top<ResetPasswordView>();
-            reset.ViewModel.UserName = "demo";
-            reset.ViewModel.ResetPassword.Execute(null);
+            AppHost.Type(reset, Resource.Id.resetPasswordUserNameEdit, "demo");
+            AppHost.Tap(reset, Resource.Id.resetPasswordButton);
             AppHost.Until(() => Directory.GetFiles(server.StateDir, "mail.txt", SearchOption.AllDirectories).Length > 0);
             string password = File.ReadAllText(Directory.GetFiles(server.StateDir, "mail.txt", SearchOption.AllDirectories)[0]).Split(": ").Last().Trim();
-            reset.OnBackPressed();
+            AppHost.Tap(reset, Resource.Id.resetPasswordCancelButton);
             AppHost.Enter(AppHost.Top<LoginView>(), server.BaseUrl, "demo", password);
             var set = AppHost.Top<SetNewPasswordView>();
             Assert.Equal((int)SyAnm.FirstLoginStates.PasswordReset, set.ViewModel.Model.syAnm.FirstLoginStatus);
 
-            set.ViewModel.OldPassword = password;
+            // The server asks for complexity 2: upper and lower case letters and a digit.
+            AppHost.Type(set, Resource.Id.setNewPasswordOldEdit, password);
             string shown = Shown(() =>
             {
-                foreach (var bad in new[] { password, "ab12" })
+                foreach (var bad in new[] { password, "Ab12", "Abcdefgh" })
                 {
-                    set.ViewModel.NewPassword = bad;
-                    set.ViewModel.Accept.Execute(null);
+                    AppHost.Type(set, Resource.Id.setNewPasswordNewEdit, bad);
+                    AppHost.Tap(set, Resource.Id.setNewPasswordAcceptButton);
                 }
             });
             Assert.Contains("Neues Passwort gleicht dem alten", shown);
             Assert.Contains("mindestens 6 Zeichen", shown);
+            Assert.Contains("Passwort braucht mindestens 8 Zeichen mit Groß- und Kleinbuchstaben und einer Ziffer", shown);
             set.OnBackPressed();
             AppHost.Enter(AppHost.Top<LoginView>(), server.BaseUrl, "demo", password);
             set = AppHost.Top<SetNewPasswordView>();
-            set.ViewModel.OldPassword = password;
-            set.ViewModel.NewPassword = "geheim99";
-            set.ViewModel.Accept.Execute(null);
-            AppHost.Top<RootView>();
+            AppHost.Type(set, Resource.Id.setNewPasswordOldEdit, password);
+            AppHost.Type(set, Resource.Id.setNewPasswordNewEdit, "Geheim99");
+            AppHost.Tap(set, Resource.Id.setNewPasswordAcceptButton);
+            root = AppHost.Top<RootView>();
             AppHost.Run(server.StopAsync());
             Assert.Equal((int)SyAnm.FirstLoginStates.PasswordChanged, Mvx.IoCProvider.Resolve<IDatabaseService>().GetSyAnmByName("demo").FirstLoginStatus);
-            Assert.Contains("\"Password\":\"geheim99\"", File.ReadAllText(Path.Combine(server.StateDir, "users.json")));
+            Assert.Contains("\"Password\":\"Geheim99\"", File.ReadAllText(Path.Combine(server.StateDir, "users.json")));
+
+            // Offline, the replaced password is refused and the new one lets the user in.
+            AppHost.Menu(root, 4);
+            login = AppHost.Top<LoginView>();
+            AppHost.Enter(login, server.BaseUrl, "demo", password);
+            AppHost.Until(() => login.ViewModel.ButtonsEnabled && !login.ViewModel.IsValidatingUserData);
+            Assert.Same(login, Application.Activities.Last());
+            AppHost.Enter(login, server.BaseUrl, "demo", "Geheim99");
+            AppHost.Top<RootView>();
+            Assert.Equal("demo", Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser.Name);
         }
 
         [Fact]
@@ -146,15 +165,15 @@ namespace Tortenix.Tests
             AppHost.Run(server.StopAsync());
             AppHost.Menu(root, 2);
             var info = AppHost.Top<InfoView>();
-            Assert.Equal(("1.0.0.0", "5.7.0.0"), (info.ViewModel.AppVersion, info.ViewModel.ServerVersion));
-            Assert.Equal(Mvx.IoCProvider.Resolve<IFileService>().LoggingDirectoryPath, info.ViewModel.ErrorLogDirectory);
+            Assert.Equal(("1.0.0.0", "5.7.0.0"), (info.FindViewById<TextView>(Resource.Id.infoAppVersion).Text, info.FindViewById<TextView>(Resource.Id.infoServerVersion).Text));
+            Assert.Equal(Mvx.IoCProvider.Resolve<IFileService>().LoggingDirectoryPath, info.FindViewById<TextView>(Resource.Id.infoErrorLogDirectory).Text);
 
-            info.ViewModel.ShowPrivacyNotice.Execute(null);
+            AppHost.Tap(info, Resource.Id.infoPrivacyNoticeButton);
             var notice = AppHost.Top<PrivacyNoticeView>();
-            Assert.StartsWith("Datenschutzhinweise Audit mobile", notice.ViewModel.PrivacyNoticeText);
+            Assert.StartsWith("Datenschutzhinweise Audit mobile", notice.FindViewById<TextView>(Resource.Id.privacyNoticeText).Text);
             notice.OnBackPressed();
             Assert.Same(info, AppHost.Top<InfoView>());
-            AssertErrorLogsShared(Shown(() => info.ViewModel.SendErrorLogs.Execute(null)));
+            AssertErrorLogsShared(Shown(() => AppHost.Tap(info, Resource.Id.infoSendErrorLogsButton)));
         }
 
         [Fact]
@@ -172,12 +191,15 @@ namespace Tortenix.Tests
             AppHost.Menu(root, 3);
             var settings = AppHost.Top<Tortenix.Droid.Views.Activities.SettingsView>();
             AppHost.Until(() => settings.ViewModel.LanguageDescriptions != null);
-            settings.ViewModel.BiometricLogin = true;
+            AppHost.Tap(settings, Resource.Id.settingsBiometricSwitch);
             Assert.Equal((1, "demo"), (AppSettings.BiometricLogin, AppSettings.BiometricUsername));
-            settings.ViewModel.BiometricLogin = false;
+            AppHost.Tap(settings, Resource.Id.settingsBiometricSwitch);
             Assert.Equal(0, AppSettings.BiometricLogin);
-            settings.ViewModel.SelectedLanguageIndex = 1;
-            settings.ViewModel.SelectedLanguageDataIndex = 1;
+            AppHost.Tap(settings, Resource.Id.settings_text_view_language);
+            AppHost.Pick(settings, 1);
+            AppHost.Tap(settings, Resource.Id.settings_text_view_theme);
+            AppHost.Pick(settings, 1);
+            Assert.Equal(("E", "E"), (settings.FindViewById<TextView>(Resource.Id.settings_text_view_language).Text, settings.FindViewById<TextView>(Resource.Id.settings_text_view_theme).Text));
             settings.OnBackPressed();
             Assert.Same(root, AppHost.Top<RootView>());
             var syAnm = db.GetSyAnmByName("demo");

@@ -117,6 +117,7 @@ namespace Tortenix.Core.ViewModels
 
 					User = Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser;
 					User.Password = newPassword;
+					DbManager.UpdateLocalUser(User);
 
                     bIsFinished = true;
                     await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RootViewModel>();

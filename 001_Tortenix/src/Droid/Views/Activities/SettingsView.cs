@@ -23,8 +23,8 @@ namespace Tortenix.Droid.Views.Activities
     public class SettingsView : BaseToolbarActivity<SettingsViewModel, object>
     {
         /// <summary>
-        /// Maps each clickable setting TextView to the string resource id handed to the picker
-        /// dialog for that setting.
+        /// Maps each clickable setting TextView to the picker layout handed to the picker dialog for
+        /// that setting.
         /// </summary>
         Dictionary<TextView, int> stringPickerTextViews;
 
@@ -61,8 +61,8 @@ namespace Tortenix.Droid.Views.Activities
             // instances are the keys ShowStringPicker reads.
             stringPickerTextViews = new Dictionary<TextView, int>()
             {
-                {FindViewById<TextView>(Resource.Id.settings_text_view_language), Resource.String.select_language},
-                {FindViewById<TextView>(Resource.Id.settings_text_view_theme), Resource.String.select_theme},
+                {FindViewById<TextView>(Resource.Id.settings_text_view_language), Resource.Layout.fragment_dialog_picker_languages},
+                {FindViewById<TextView>(Resource.Id.settings_text_view_theme), Resource.Layout.fragment_dialog_picker_data_languages},
             };
 
             foreach (var textView in stringPickerTextViews)
