@@ -209,6 +209,8 @@ namespace Tortenix.Tests
             Assert.NotNull(db.GetPkById(pk.ID));
             Assert.NotEmpty(db.GetPkZusatzfelder());
 
+            // A history checklist of the same template goes with it.
+            db.InsertPk(new Pk { IDFi = pk.IDFi, CKBezeichnung = pk.CKBezeichnung, Status = -20 });
             Console.SetIn(new StringReader("y\n"));
             root.SelectMenuItem(Resource.Id.deleteChecklist);
             AppHost.Until(() => Rows(root).ChildCount == 0);
