@@ -1,7 +1,9 @@
-// Stand-in for the device side of Xamarin.Essentials: this machine is the device. Permissions are
-// granted, the network state comes from the machine's interfaces (loopback counts, so a server on
-// this machine is reachable), the machine has no location fix (null), distances are great-circle,
-// sharing prints the file.
+// Stand-in for the device side of Xamarin.Essentials: this machine is the device. A permission is
+// the user's answer on standard input (a line "y" grants it; anything else or end of input denies
+// it), kept as Android keeps it, in <app data folder>/.xamarin_essentials/permissions.json; one not
+// asked yet is Unknown. The network state comes from the machine's interfaces (loopback counts, so
+// a server on this machine is reachable), the machine has no location fix (null), distances are
+// great-circle, sharing prints the file.
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -44,9 +46,17 @@ namespace Xamarin.Essentials
         {
         }
 
-        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => Task.FromResult(PermissionStatus.Granted);
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
+            Task.FromResult(FileStore.Get("permissions", typeof(TPermission).Name, PermissionStatus.Unknown));
 
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => Task.FromResult(PermissionStatus.Granted);
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
+        {
+            Console.Write("Allow the app the permission " + typeof(TPermission).Name + "? [allow: y] > ");
+            var status = Console.ReadLine()?.Trim().ToLowerInvariant() == "y" ? PermissionStatus.Granted : PermissionStatus.Denied;
+            Console.WriteLine();
+            FileStore.Set("permissions", typeof(TPermission).Name, status);
+            return Task.FromResult(status);
+        }
     }
 
     public class FeatureNotSupportedException : Exception

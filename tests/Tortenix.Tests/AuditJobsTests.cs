@@ -271,7 +271,7 @@ namespace Tortenix.Tests
             Click(pager, Id.barcodeButton);
             var list = Top<ArticleListView>();
             Until(() => list.ViewModel.ItemsSource?.Count == 1);
-            Console.SetIn(new StringReader("4001234500029\ny\n"));
+            Console.SetIn(new StringReader("y\n4001234500029\ny\n"));
             int saved = 0;
             var token = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<ChecklistChangedMessage>(m => saved++);
             foreach (var (scan, name) in new[] { (true, "Butter 250 g"), (false, "Joghurt natur 500 g") })
