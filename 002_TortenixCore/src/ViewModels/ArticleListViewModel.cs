@@ -147,7 +147,8 @@ namespace Tortenix.Core.ViewModels
                 {
                     Model.Pl = await DataService.SaveArticlesAsync(ItemsSource, Model.Pl, Model.XlsPath);
 
-                    // Every change marks the checklist edited: Status 0 -> 10, AufServerAktuell 1 -> 2.
+                    // Every change moves a fully captured checklist back to partially captured and
+                    // marks a local order change as changed on both sides.
                     Pk pk = Resolve<IDatabaseService>().GetPkById(Model.Pl.IDPk);
 
                     if (pk.Status == (Int32)BasisMerkmal.ChecklisteErfasst)

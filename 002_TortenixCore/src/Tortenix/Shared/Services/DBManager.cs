@@ -31,9 +31,6 @@ namespace Tortenix.Shared.Services
         private void TaskResultHandling(bool printException = false, bool showMessgeBox = true,
                                      bool confirm = false, Action okClicked = null, Action cancelClicked = null, bool rethrowException = false, bool withProgressBar = false)
         {
-            // A loading overlay still up would cover the error message.
-            if (withProgressBar && !taskResult.Success)
-                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             IExceptionHandler eh = MvvmCross.Mvx.IoCProvider.Resolve<IExceptionHandler>();
             eh.TaskResultHandling(taskResult, printException, showMessgeBox, confirm, okClicked, cancelClicked, rethrowException);
             // Without this reset, every later call to TaskResultHandling would report the same
