@@ -17,15 +17,17 @@ namespace Tortenix.Droid.Views
     [Activity]
     public class CameraView : BaseToolbarActivity<CameraViewModel, CameraViewModel.CameraParameter>
     {
+        private ObservableCollection<PLAnhang> pictures;
+
         /// <summary>
         /// The rows follow the collection, to which new photos are added.
         /// </summary>
         public ObservableCollection<PLAnhang> Pictures
         {
-            get;
+            get { return pictures; }
             set
             {
-                field = value;
+                pictures = value;
                 if (Pictures != null)
                     Pictures.CollectionChanged += (s, e) => ShowPictures();
                 ShowPictures();

@@ -16,12 +16,14 @@ namespace Tortenix.Droid.Views
     [Activity]
     public class ChecklistTemplateListView : BaseToolbarActivity<ChecklistTemplateListViewModel, object>
     {
+        private List<ChecklistTemplateViewModel> templates;
+
         public List<ChecklistTemplateViewModel> Templates
         {
-            get;
+            get { return templates; }
             set
             {
-                field = value;
+                templates = value;
                 new RowAdapter(this, (IMvxAndroidBindingContext)BindingContext).Fill(FindViewById<LinearLayout>(Resource.Id.listContainer), value, Resource.Layout.item_template);
             }
         }

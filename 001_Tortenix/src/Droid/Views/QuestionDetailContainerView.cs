@@ -17,16 +17,18 @@ namespace Tortenix.Droid.Views
     [Activity]
     public class QuestionDetailContainerView : BaseToolbarActivity<QuestionDetailContainerViewModel, object>
     {
+        private BaseQuestionViewModel question;
+
         /// <summary>
         /// The question's container layout with the cell of its type inside, both bound to the question; a tapped
         /// decision is saved through Update.
         /// </summary>
         public BaseQuestionViewModel Question
         {
-            get;
+            get { return question; }
             set
             {
-                field = value;
+                question = value;
                 var frame = FindViewById<FrameLayout>(Resource.Id.questionFrame);
                 frame.RemoveAllViews();
                 if (value == null)

@@ -20,12 +20,14 @@ namespace Tortenix.Droid.Views
     [Activity]
     public class QuestionListView : BaseToolbarActivity<QuestionListViewModel, QuestionListModelParameter>
     {
+        private List<BaseQuestionViewModel> questions;
+
         public List<BaseQuestionViewModel> Questions
         {
-            get;
+            get { return questions; }
             set
             {
-                field = value;
+                questions = value;
                 new RowAdapter(this, (IMvxAndroidBindingContext)BindingContext).Fill(FindViewById<LinearLayout>(Resource.Id.listContainer), value, Resource.Layout.item_question, item => ((BaseQuestionViewModel)item).NextClicked.Execute());
             }
         }

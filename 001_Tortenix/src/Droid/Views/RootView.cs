@@ -62,6 +62,7 @@ namespace Tortenix.Droid.Views
         private IMenu menu;
         private SearchView searchView;
         private ObservableCollection<MenuItemModel> navgationBarMenuItems;
+        private List<ChecklistDescriptionViewModel> checklists;
 
       
 
@@ -110,10 +111,10 @@ namespace Tortenix.Droid.Views
         /// </summary>
         public List<ChecklistDescriptionViewModel> Checklists
         {
-            get;
+            get { return checklists; }
             set
             {
-                field = value;
+                checklists = value;
                 new Adapters.RowAdapter(this, (MvvmCross.Platforms.Android.Binding.BindingContext.IMvxAndroidBindingContext)BindingContext).Fill(FindViewById<ViewGroup>(Resource.Id.listContainer), value, Resource.Layout.item_checklist, item => ViewModel.Model.ChecklistsViewModel.ItemClicked.Execute(item));
             }
         }

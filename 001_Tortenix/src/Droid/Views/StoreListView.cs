@@ -19,12 +19,14 @@ namespace Tortenix.Droid.Views
     [Activity]
     public class StoreListView : BaseToolbarActivity<StoreListViewModel, object>
     {
+        private List<StoreViewModel> stores;
+
         public List<StoreViewModel> Stores
         {
-            get;
+            get { return stores; }
             set
             {
-                field = value;
+                stores = value;
                 new RowAdapter(this, (IMvxAndroidBindingContext)BindingContext).Fill(FindViewById<LinearLayout>(Resource.Id.listContainer), value, Resource.Layout.item_store, item => ViewModel.ItemClicked.Execute(item));
             }
         }
