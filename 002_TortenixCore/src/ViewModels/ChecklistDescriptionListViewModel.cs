@@ -31,7 +31,7 @@ namespace Tortenix.Core.ViewModels
 
         /// <summary>
         /// Server ids of checklists a sync left out because they already exist here; shown once
-        /// the sync is done.
+        /// the sync (sync screen or history load) is done.
         /// </summary>
         public static List<int> IdNonSyncedPks = null;
 
@@ -135,7 +135,11 @@ namespace Tortenix.Core.ViewModels
 
             mvxChecklistChangedToken = Subscribe<ChecklistChangedMessage>(OnChecklistChanged);
             mvxModelChangedToken = Subscribe<ModelChangedMessage>(OnModelChanged);
-            mvxSyncExecutedToken = Subscribe<SyncExecutedMessage>(message => SetCreateModelTask(DataService.CreateChecklistDescriptionListModelAsync(true), false));
+            mvxSyncExecutedToken = Subscribe<SyncExecutedMessage>(message =>
+            {
+                SetCreateModelTask(DataService.CreateChecklistDescriptionListModelAsync(true), false);
+                ShowNonSyncedPks();
+            });
         }
 
         private MenuItemModel CreateMenuItem(MenuItemModel.OptionType type, string caption, bool singleSelect, bool multiSelect, bool historySelect, bool writeProtectSelect)

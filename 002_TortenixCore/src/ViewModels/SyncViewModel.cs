@@ -25,7 +25,6 @@ namespace Tortenix.Core.ViewModels
     public class SyncViewModel : BaseSyncViewModel<SyncModel>
     {
         #region Fields
-        public static List<int> IdNonSyncedPks = null;
         bool activateSyncOfflineChecklisten = false;
         string serverUrl;
         bool syncOfflineChecklisten;
@@ -221,13 +220,8 @@ namespace Tortenix.Core.ViewModels
 
             if (await SyncMasterData())
             {
+                // The overview reloads and shows the checklists the sync left out.
                 FireMessage(new SyncExecutedMessage(this));
-
-                if (ChecklistDescriptionListViewModel.IdNonSyncedPks != null)
-                {
-                    UserDialogs.Instance.Alert(GetText("DialogSyncOfflineAlreadyExists1") + " " + string.Join(",", ChecklistDescriptionListViewModel.IdNonSyncedPks) + " " + GetText("DialogSyncOfflineAlreadyExists2"), GetText("Dialog_Info"));
-                    ChecklistDescriptionListViewModel.IdNonSyncedPks = null;
-                }
             }
 
             SyncFinished?.Invoke(this, EventArgs.Empty);
