@@ -118,6 +118,9 @@ namespace Tortenix.Droid
             public const int action_send = 0x7f030061;
             public const int syncOfflineCheckBox = 0x7f030062;
             public const int auditTrackButton = 0x7f030063;
+            public const int mainMenuList = 0x7f030140;
+            public const int menuUserName = 0x7f030141;
+            public const int menuUserMail = 0x7f030142;
         }
 
         public partial class Layout
@@ -188,6 +191,7 @@ namespace Tortenix.Droid
             public const int fragment_dialog_picker_checklist_options = 0x7f040078;
             public const int fragment_dialog_picker_test_levels = 0x7f040079;
             public const int fragment_dialog_picker_ap_profiles = 0x7f04007a;
+            public const int item_menu = 0x7f040100;
         }
 
         public partial class Menu

@@ -157,7 +157,10 @@ namespace Android.Views
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent.");
             child.Parent = this;
             children.Add(child);
+            OnViewAdded(child);
         }
+
+        internal virtual void OnViewAdded(View child) { }
 
         public void RemoveAllViews()
         {

@@ -81,7 +81,19 @@ namespace AndroidX.AppCompat.App
 
     public class ActionBarDrawerToggle : Java.Lang.Object, AndroidX.DrawerLayout.Widget.DrawerLayout.IDrawerListener
     {
-        public ActionBarDrawerToggle(Activity activity, AndroidX.DrawerLayout.Widget.DrawerLayout drawerLayout, Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes) { }
+        // With a toolbar, the toggle puts the navigation button into it: a tap opens the drawer, or closes it when open.
+        public ActionBarDrawerToggle(Activity activity, AndroidX.DrawerLayout.Widget.DrawerLayout drawerLayout, Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes)
+        {
+            if (toolbar == null) return;
+            var navigation = new ImageButton(activity);
+            navigation.Click += (s, e) =>
+            {
+                if (drawerLayout.IsDrawerOpen(AndroidX.Core.View.GravityCompat.Start)) drawerLayout.CloseDrawer(AndroidX.Core.View.GravityCompat.Start);
+                else drawerLayout.OpenDrawer(AndroidX.Core.View.GravityCompat.Start);
+            };
+            toolbar.AddView(navigation);
+        }
+
         public void SyncState() { }
         public void OnConfigurationChanged(Configuration newConfig) { }
         public void OnDrawerOpened(View drawerView) { }
@@ -206,6 +218,12 @@ namespace AndroidX.DrawerLayout.Widget
         bool open;
         public DrawerLayout(Context context, IAttributeSet attrs = null, int defStyleAttr = 0) : base(context, attrs, defStyleAttr) { }
 
+        // The first child is the content; each later one is a drawer, out of sight while the drawers are closed.
+        internal override void OnViewAdded(View child)
+        {
+            if (ChildCount > 1) child.Visibility = open ? ViewStates.Visible : ViewStates.Invisible;
+        }
+
         public void AddDrawerListener(IDrawerListener listener) => listeners.Add(listener);
         public bool IsDrawerOpen(int drawerGravity) => open;
         public void OpenDrawer(int gravity) => SetOpen(true);
@@ -216,6 +234,7 @@ namespace AndroidX.DrawerLayout.Widget
         {
             if (open == value) return;
             open = value;
+            for (int i = 1; i < ChildCount; i++) GetChildAt(i).Visibility = value ? ViewStates.Visible : ViewStates.Invisible;
             foreach (var l in listeners)
                 if (value) l.OnDrawerOpened(this);
                 else l.OnDrawerClosed(this);

@@ -89,9 +89,13 @@ namespace Tortenix.Tests
             return Assert.IsAssignableFrom<T>(view);
         }
 
-        /// <summary>Opens the item of the root screen's main menu ("Neue Checkliste", "Synchronisieren", "Info",
-        /// "Einstellungen", "Abmelden").</summary>
-        public static void Menu(RootView root, int item) => root.ViewModel.ItemSelectedCommand.Execute(root.ViewModel.MainMenuItems[item]);
+        /// <summary>Opens the root screen's main menu with the toolbar's drawer button and taps its item ("Neue Checkliste",
+        /// "Synchronisieren", "Info", "Einstellungen", "Abmelden").</summary>
+        public static void Menu(RootView root, int item)
+        {
+            Tap(root.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.rootToolbar).GetChildAt(0));
+            Tap(root.FindViewById<Android.Views.ViewGroup>(Resource.Id.mainMenuList).GetChildAt(item));
+        }
 
         /// <summary>Turns the main loop until the task is done.</summary>
         public static T Run<T>(Task<T> task)

@@ -105,18 +105,6 @@ namespace Tortenix.Droid.Views
         }
 
        
-        /// <summary>
-        /// The overview rows; a tapped row opens its checklist.
-        /// </summary>
-        public List<ChecklistDescriptionViewModel> Checklists
-        {
-            get;
-            set
-            {
-                field = value;
-                new Adapters.RowAdapter(this, (MvvmCross.Platforms.Android.Binding.BindingContext.IMvxAndroidBindingContext)BindingContext).Fill(FindViewById<ViewGroup>(Resource.Id.listContainer), value, Resource.Layout.item_checklist, item => ViewModel.Model.ChecklistsViewModel.ItemClicked.Execute(item));
-            }
-        }
 
         #endregion
 
@@ -265,7 +253,6 @@ namespace Tortenix.Droid.Views
 
                 var set = this.CreateBindingSet<RootView, RootViewModel>();
                 set.Bind(this).For(v => v.NavigationBarMenuItems).To(vm => vm.Model.ChecklistsViewModel.NavigationBarMenuItems);
-                set.Bind(this).For(v => v.Checklists).To(vm => vm.Model.ChecklistsViewModel.ItemsSource);
                 set.Apply();
                 // The search view may not exist yet; if it doesn't, OnCreateOptionsMenu attaches
                 // the handler once the menu is inflated.
