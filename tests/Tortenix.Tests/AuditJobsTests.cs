@@ -37,6 +37,20 @@ namespace Tortenix.Tests
 
         private static void Search(Activity view, int id, string text) => ((SearchView)view.OptionsMenu.FindItem(id).ActionView).SetQuery(text, false);
 
+        /// <summary>Opens the overview's sort dialog, turns its picker from the entry it shows to the one of the sort type and
+        /// confirms; returns the sort type shown first and the first row's template.</summary>
+        private static (SortItem.SortTypes, string) Sort(RootView root, SortItem.SortTypes by)
+        {
+            var list = root.ViewModel.Model.ChecklistsViewModel;
+            root.SelectMenuItem(Id.sortList);
+            var dialog = ((AndroidX.Fragment.App.DialogFragment)root.SupportFragmentManager.Fragments.Last()).Dialog;
+            var picker = (Android.Widget.NumberPicker)dialog.FindViewById<ViewGroup>(Id.downloadDialogFrameLayout).GetChildAt(0);
+            var shown = list.Model.SortItems[picker.Value].SortType;
+            picker.Value = picker.DisplayedValues.ToList().IndexOf(list.Model.SortItems.Single(s => s.SortType == by).Description);
+            dialog.FindViewById<View>(Id.confirmBtn).PerformClick();
+            return (shown, list.ItemsSource[0].Model.Template);
+        }
+
         private Pl Saved(BaseQuestionViewModel question) => db.GetPlById(question.Model.Pl.ID);
 
         private RootView LogIn()
@@ -104,12 +118,11 @@ namespace Tortenix.Tests
             Assert.Equal(new[] { 5, 2 }, pks.Select(p => db.GetPlListByIdPk(p.ID).Count));
             Assert.Equal(3, db.GetPkZusatzfelder().Count);
 
-            var list = root.ViewModel.Model.ChecklistsViewModel;
             Search(root, Id.actionSearch, "kühlkette");
             Until(() => Rows(root).ChildCount == 1);
             Search(root, Id.actionSearch, "");
-            var first = list.Model.SortItems.Select((s, i) => { list.SortChecklistCommand.Execute(i); return (s.SortType, list.ItemsSource[0].Model.Template); }).ToDictionary(t => t.SortType, t => t.Template);
-            Assert.Equal(("Kühlkette Wiederholung", "Hygienekontrolle"), (first[SortItem.SortTypes.CHECKLIST_NUMBER], first[SortItem.SortTypes.TEMPLATE]));
+            Assert.Equal((SortItem.SortTypes.CHECKLIST_NUMBER, "Hygienekontrolle"), Sort(root, SortItem.SortTypes.TEMPLATE));
+            Assert.Equal((SortItem.SortTypes.TEMPLATE, "Kühlkette Wiederholung"), Sort(root, SortItem.SortTypes.CHECKLIST_NUMBER));
             Until(() => Rows(root).ChildCount == 2 && Shown(root, Id.sortList));
             Assert.False(Shown(root, Id.deleteChecklist));
             Tick(root, 0);

@@ -84,6 +84,13 @@ namespace Tortenix.Core.ViewModels
         /// </summary>
         public ICommand SortChecklistCommand => sortChecklistCommand = sortChecklistCommand ?? new MvxCommand<int>(OnSortChecklist);
 
+        /// <summary>
+        /// The sort picker's entries (the captions of Model.SortItems) and the entry the list is sorted by (-1: none).
+        /// </summary>
+        public List<string> SortDescriptions => Model.SortItems.Select(s => s.Description).ToList();
+
+        public int SelectedSortIndex => Model.SortItems.FindIndex(s => s.SortType == sortType);
+
         public IMvxCommand SendChecklistsCommand => sendChecklistsCommand = sendChecklistsCommand ?? new MvxCommand(OnSendChecklists);
 
         public IMvxCommand GetReportCommand => getReportCommand = getReportCommand ?? new MvxCommand(OnGetReport);
