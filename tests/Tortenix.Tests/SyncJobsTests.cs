@@ -135,14 +135,15 @@ namespace Tortenix.Tests
 
             Application.StartedIntents.Clear();
             root.SelectMenuItem(Resource.Id.getReport);
-            AppHost.Until(() => Application.StartedIntents.Count == 1);
+            var report = AppHost.Top<ReportView>().ViewModel;
             var viewer = Application.StartedIntents[0];
             Assert.Equal((Intent.ActionView, "application/pdf"), (viewer.Action, viewer.Type));
             string pdf = Directory.GetFiles(Mvx.IoCProvider.Resolve<IFileService>().ReportDirectory).Single();
             Assert.EndsWith(pdf, viewer.Data.ToString());
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+            Assert.Equal((pdf, server.BaseUrl + "/Daten/Berichte/" + Path.GetFileName(pdf), idServer, pk.CKBezeichnung),
+                (report.ReportLocalPath, report.ReportWebUrl, report.IdServer, report.ChecklistTitle));
 
-            root.ViewModel.ShowReportView(new ReportViewModelParameters { ReportLocalPath = pdf, IdServer = idServer, ChecklistTitle = pk.CKBezeichnung });
             AppHost.Top<ReportView>().SelectMenuItem(Resource.Id.action_mail);
             var mail = AppHost.Top<MailView>();
             Assert.Equal(("filiale-nord@example.invalid", null), (mail.ViewModel.MailTo, mail.ViewModel.MailBcc));

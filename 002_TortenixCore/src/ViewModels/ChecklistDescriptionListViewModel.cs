@@ -281,6 +281,7 @@ namespace Tortenix.Core.ViewModels
         private async void OnGetReport()
         {
             var sessionService = Mvx.IoCProvider.Resolve<ISessionService>();
+            var checklist = SelectedChecklists[0].Model;
             ShowLoading(GetText(ViewCaptions.ChecklistDescriptionListView_LoadReport));
             var result = await Mvx.IoCProvider.Resolve<ISyncManagerService>().GetReportAsync(sessionService.CurrentLocalUser.Name,
                 sessionService.CurrentLocalUser.Password, SelectedChecklists.Select(c => c.Model.IdServer).ToList(), CancellationToken.None);
@@ -289,6 +290,9 @@ namespace Tortenix.Core.ViewModels
             if (result.Success)
             {
                 ReportCreated?.Invoke(this, result.Result.PDFLocalPath);
+                // The report screen (share, mail) gets the report of the first selected checklist.
+                await _navigationService.Navigate<ReportViewModel, ReportViewModelParameters>(new ReportViewModelParameters { ReportWebUrl = result.Result.PDFWebUrl,
+                    ReportLocalPath = result.Result.PDFLocalPath, IdServer = checklist.IdServer, ChecklistTitle = checklist.Template });
                 return;
             }
             taskResult.SetError(result);
