@@ -9,7 +9,9 @@ using Android.Widget;
 using AndroidX.Core.View;
 using AndroidX.DrawerLayout.Widget;
 using MvvmCross;
+using MvvmCross.Plugin.Messenger;
 using Tortenix.Core.Services.Interfaces;
+using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Core.ViewModels;
 using Tortenix.Droid;
@@ -199,15 +201,23 @@ namespace Tortenix.Tests
             Assert.All(steps, step => Assert.Matches(@"^\d+/11: ", step));
 
             AddStore(data, 4, "Filiale Ost");
-            finished = false;
-            // Cancelled in the last step, while the tables go into the backup database.
-            sync.PropertyChanged += (s, e) => { if (steps.Count > 0 && steps.Last().StartsWith("11/")) sync.CancleSync.Execute(null); };
-            steps.Clear();
-            AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
-            AppHost.Until(() => finished);
-            Assert.DoesNotContain("Filiale Ost", db.GetAllFi().Select(f => f.Bezeichnung));
-            Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
-            Assert.Contains(sync.SyncCancledText, output.ToString());
+            // Cancelled in the last step, while the tables go into the backup database (run 0), and as the sync service
+            // begins to read the server's data (run 1); run 2 brings the store and tells of no cancelled sync.
+            int run = 0;
+            sync.PropertyChanged += (s, e) => { if (run == 0 && steps.Count > 0 && steps.Last().StartsWith("11/")) sync.CancleSync.Execute(null); };
+            var reading = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<SyncProgressChanged>(m => { if (run == 1) sync.CancleSync.Execute(null); });
+            for (; run < 3; run++)
+            {
+                finished = false;
+                steps.Clear();
+                output.GetStringBuilder().Clear();
+                AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
+                AppHost.Until(() => finished);
+                Assert.Equal(run == 2, db.GetAllFi().Any(f => f.Bezeichnung == "Filiale Ost"));
+                Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
+                Assert.Equal(run < 2, output.ToString().Contains(sync.SyncCancledText));
+            }
+            GC.KeepAlive(reading);
         }
     }
 }

@@ -826,6 +826,7 @@ namespace Tortenix.Shared.Services
             // Iterations: 0 = ids to delete (art 1), 1 = deleted checklists (art 2), 2 = local
             // clean-up without a server call, 3 = data (art 4). Each server answer is a session id
             // that is then read in chunks and resolved to a zip file.
+            taskResult = new TaskResult<bool>(); // a new sync starts without the last one's result (e.g. SYNC_CANCELED)
             Sync syncTable = null;
             var localUser = dbManager.GetLocalUserByName(name, password);
             DateTime lastSync = Constants.DefaultDate;
