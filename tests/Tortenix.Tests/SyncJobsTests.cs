@@ -6,8 +6,12 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
+using AndroidX.Core.View;
+using AndroidX.DrawerLayout.Widget;
 using MvvmCross;
+using MvvmCross.Plugin.Messenger;
 using Tortenix.Core.Services.Interfaces;
+using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Core.ViewModels;
 using Tortenix.Droid;
@@ -133,14 +137,15 @@ namespace Tortenix.Tests
 
             Application.StartedIntents.Clear();
             root.SelectMenuItem(Resource.Id.getReport);
-            AppHost.Until(() => Application.StartedIntents.Count == 1);
+            var report = AppHost.Top<ReportView>().ViewModel;
             var viewer = Application.StartedIntents[0];
             Assert.Equal((Intent.ActionView, "application/pdf"), (viewer.Action, viewer.Type));
             string pdf = Directory.GetFiles(Mvx.IoCProvider.Resolve<IFileService>().ReportDirectory).Single();
             Assert.EndsWith(pdf, viewer.Data.ToString());
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+            Assert.Equal((pdf, server.BaseUrl + "/Daten/Berichte/" + Path.GetFileName(pdf), idServer, pk.CKBezeichnung),
+                (report.ReportLocalPath, report.ReportWebUrl, report.IdServer, report.ChecklistTitle));
 
-            root.ViewModel.ShowReportView(new ReportViewModelParameters { ReportLocalPath = pdf, IdServer = idServer, ChecklistTitle = pk.CKBezeichnung });
             AppHost.Top<ReportView>().SelectMenuItem(Resource.Id.action_mail);
             var mail = AppHost.Top<MailView>();
             Assert.Equal(("filiale-nord@example.invalid", null), (mail.ViewModel.MailTo, mail.ViewModel.MailBcc));
@@ -173,7 +178,11 @@ namespace Tortenix.Tests
             var root = AppHost.LogIn(out server, serverData: data);
             db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             AppHost.Until(() => root.ViewModel.bListloaded);
+            var menu = root.FindViewById<ViewGroup>(Resource.Id.mainMenuList);
+            Assert.Equal(new[] { "Neue Checkliste", "Synchronisieren", "Info", "Einstellungen", "Abmelden" }, Enumerable.Range(0, menu.ChildCount).Select(i => ((TextView)menu.GetChildAt(i)).Text));
+            Assert.Equal(("Frau", "demo@example.invalid"), (root.FindViewById<TextView>(Resource.Id.menuUserName).Text, root.FindViewById<TextView>(Resource.Id.menuUserMail).Text));
             AppHost.Menu(root, 1);
+            Assert.False(root.FindViewById<DrawerLayout>(Resource.Id.drawer_layout).IsDrawerOpen(GravityCompat.Start));
             var sync = AppHost.Top<SyncView>().ViewModel;
             var before = sync.LastSync;
             var steps = new List<string>();
@@ -192,15 +201,23 @@ namespace Tortenix.Tests
             Assert.All(steps, step => Assert.Matches(@"^\d+/11: ", step));
 
             AddStore(data, 4, "Filiale Ost");
-            finished = false;
-            // Cancelled in the last step, while the tables go into the backup database.
-            sync.PropertyChanged += (s, e) => { if (steps.Count > 0 && steps.Last().StartsWith("11/")) sync.CancleSync.Execute(null); };
-            steps.Clear();
-            AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
-            AppHost.Until(() => finished);
-            Assert.DoesNotContain("Filiale Ost", db.GetAllFi().Select(f => f.Bezeichnung));
-            Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
-            Assert.Contains(sync.SyncCancledText, output.ToString());
+            // Cancelled in the last step, while the tables go into the backup database (run 0), and as the sync service
+            // begins to read the server's data (run 1); run 2 brings the store and tells of no cancelled sync.
+            int run = 0;
+            sync.PropertyChanged += (s, e) => { if (run == 0 && steps.Count > 0 && steps.Last().StartsWith("11/")) sync.CancleSync.Execute(null); };
+            var reading = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<SyncProgressChanged>(m => { if (run == 1) sync.CancleSync.Execute(null); });
+            for (; run < 3; run++)
+            {
+                finished = false;
+                steps.Clear();
+                output.GetStringBuilder().Clear();
+                AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
+                AppHost.Until(() => finished);
+                Assert.Equal(run == 2, db.GetAllFi().Any(f => f.Bezeichnung == "Filiale Ost"));
+                Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
+                Assert.Equal(run < 2, output.ToString().Contains(sync.SyncCancledText));
+            }
+            GC.KeepAlive(reading);
         }
     }
 }

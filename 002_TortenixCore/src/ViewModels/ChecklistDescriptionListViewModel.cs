@@ -84,6 +84,13 @@ namespace Tortenix.Core.ViewModels
         /// </summary>
         public ICommand SortChecklistCommand => sortChecklistCommand = sortChecklistCommand ?? new MvxCommand<int>(OnSortChecklist);
 
+        /// <summary>
+        /// The sort picker's entries (the captions of Model.SortItems) and the entry the list is sorted by (-1: none).
+        /// </summary>
+        public List<string> SortDescriptions => Model.SortItems.Select(s => s.Description).ToList();
+
+        public int SelectedSortIndex => Model.SortItems.FindIndex(s => s.SortType == sortType);
+
         public IMvxCommand SendChecklistsCommand => sendChecklistsCommand = sendChecklistsCommand ?? new MvxCommand(OnSendChecklists);
 
         public IMvxCommand GetReportCommand => getReportCommand = getReportCommand ?? new MvxCommand(OnGetReport);
@@ -278,6 +285,7 @@ namespace Tortenix.Core.ViewModels
         private async void OnGetReport()
         {
             var sessionService = Mvx.IoCProvider.Resolve<ISessionService>();
+            var checklist = SelectedChecklists[0].Model;
             ShowLoading(GetText(ViewCaptions.ChecklistDescriptionListView_LoadReport));
             var result = await Mvx.IoCProvider.Resolve<ISyncManagerService>().GetReportAsync(sessionService.CurrentLocalUser.Name,
                 sessionService.CurrentLocalUser.Password, SelectedChecklists.Select(c => c.Model.IdServer).ToList(), CancellationToken.None);
@@ -286,6 +294,9 @@ namespace Tortenix.Core.ViewModels
             if (result.Success)
             {
                 ReportCreated?.Invoke(this, result.Result.PDFLocalPath);
+                // The report screen (share, mail) gets the report of the first selected checklist.
+                await _navigationService.Navigate<ReportViewModel, ReportViewModelParameters>(new ReportViewModelParameters { ReportWebUrl = result.Result.PDFWebUrl,
+                    ReportLocalPath = result.Result.PDFLocalPath, IdServer = checklist.IdServer, ChecklistTitle = checklist.Template });
                 return;
             }
             taskResult.SetError(result);

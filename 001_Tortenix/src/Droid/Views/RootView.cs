@@ -62,7 +62,6 @@ namespace Tortenix.Droid.Views
         private IMenu menu;
         private SearchView searchView;
         private ObservableCollection<MenuItemModel> navgationBarMenuItems;
-        private List<ChecklistDescriptionViewModel> checklists;
 
       
 
@@ -106,18 +105,6 @@ namespace Tortenix.Droid.Views
         }
 
        
-        /// <summary>
-        /// The overview rows; a tapped row opens its checklist.
-        /// </summary>
-        public List<ChecklistDescriptionViewModel> Checklists
-        {
-            get { return checklists; }
-            set
-            {
-                checklists = value;
-                new Adapters.RowAdapter(this, (MvvmCross.Platforms.Android.Binding.BindingContext.IMvxAndroidBindingContext)BindingContext).Fill(FindViewById<ViewGroup>(Resource.Id.listContainer), value, Resource.Layout.item_checklist, item => ViewModel.Model.ChecklistsViewModel.ItemClicked.Execute(item));
-            }
-        }
 
         #endregion
 
@@ -266,7 +253,6 @@ namespace Tortenix.Droid.Views
 
                 var set = this.CreateBindingSet<RootView, RootViewModel>();
                 set.Bind(this).For(v => v.NavigationBarMenuItems).To(vm => vm.Model.ChecklistsViewModel.NavigationBarMenuItems);
-                set.Bind(this).For(v => v.Checklists).To(vm => vm.Model.ChecklistsViewModel.ItemsSource);
                 set.Apply();
                 // The search view may not exist yet; if it doesn't, OnCreateOptionsMenu attaches
                 // the handler once the menu is inflated.
