@@ -206,6 +206,9 @@ namespace Android.Views
         View Create(XElement element, View parent)
         {
             var name = element.Name.LocalName;
+            // <include layout="@layout/x"/> stands for the views of layout x.
+            if (name == "include")
+                return Create(ResourceTable.Xml("Layout", ResourceTable.Id("Layout", ((string)element.Attribute("layout")).Substring("@layout/".Length))), parent);
             var view = OnCreateView(Context, parent, name, new XmlAttributeSet(element)) ?? throw new InflateException("Error inflating class " + name);
             foreach (var child in element.Elements())
                 (view as ViewGroup ?? throw new InflateException(name + " cannot hold child views")).AddView(Create(child, view));

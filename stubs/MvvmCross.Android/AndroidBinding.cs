@@ -1,6 +1,6 @@
 // Replacement of MvvmCross (Android part): binding on Android — binding contexts that inflate layouts and apply their
-// MvxBind attributes ("Target Path; Target2 Converter(Path2)") against the DataContext, the view factory, adapters and
-// the Mvx widgets the app derives from.
+// MvxBind attributes ("Target Path; Target2 Converter(Path2)") against the DataContext, the view factory, adapters,
+// the Mvx widgets the app derives from and the ImageView "Bitmap" target.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Android.Content;
+using Bitmap = Android.Graphics.Bitmap;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
@@ -229,6 +230,23 @@ namespace MvvmCross.Platforms.Android.Binding.Views
 
         public IMvxAdapterWithChangedEvent Adapter { get; }
         public IEnumerable ItemsSource { get; set; }
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Binding.Target
+{
+    using MvvmCross.Binding.Bindings.Target;
+
+    /// <summary>"Bitmap" of an ImageView: shows the bound bitmap.</summary>
+    public class MvxImageViewBitmapTargetBinding : MvxPropertyInfoTargetBinding<ImageView>
+    {
+        public MvxImageViewBitmapTargetBinding(object target, PropertyInfo targetPropertyInfo) : base(target, targetPropertyInfo)
+        {
+        }
+
+        public override Type TargetValueType => typeof(Bitmap);
+
+        public override void SetValue(object value) => View.SetImageBitmap((Bitmap)value);
     }
 }
 

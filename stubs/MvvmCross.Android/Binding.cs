@@ -44,13 +44,13 @@ namespace MvvmCross.Binding
                 targetEvent.AddEventHandler(target, targetHandler);
                 return;
             }
-            if (targetProperty == null) throw new ArgumentException($"{target.GetType().Name} has no property {targetName} to bind");
             if (Mvx.IoCProvider.TryResolve(out IMvxTargetBindingFactoryRegistry registry) && registry.TryCreateBinding(target, targetName, out targetBinding))
             {
                 if (targetBinding.DefaultMode == MvxBindingMode.TwoWay)
                     targetBinding.ValueChanged += (s, e) => UpdateSource(e.Value);
                 return;
             }
+            if (targetProperty == null) throw new ArgumentException($"{target.GetType().Name} has no property {targetName} to bind");
             targetEvent = target.GetType().GetEvent(targetName + "Changed") ?? target.GetType().GetEvent(targetName + "Change");
             if (targetEvent == null) return;
             targetHandler = Delegate.CreateDelegate(targetEvent.EventHandlerType, this, typeof(MvxFullBinding).GetMethod(nameof(OnTargetEvent), BindingFlags.Instance | BindingFlags.NonPublic));
@@ -115,15 +115,16 @@ namespace MvvmCross.Binding
         void UpdateTarget()
         {
             var owner = Owner(out var property);
-            if (owner == null || targetProperty == null) return;
+            if (owner == null || targetProperty == null && targetBinding == null) return;
+            var targetType = targetBinding?.TargetValueType ?? targetProperty.PropertyType;
             object value;
             try { value = property.GetValue(owner); }
             catch (TargetInvocationException) { return; } // a source getter that throws leaves the target unset
-            if (converter != null) value = converter.Convert(value, targetProperty.PropertyType, null, CultureInfo.CurrentUICulture);
+            if (converter != null) value = converter.Convert(value, targetType, null, CultureInfo.CurrentUICulture);
             updatingTarget = true;
             try
             {
-                value = Coerce(value, targetProperty.PropertyType);
+                value = Coerce(value, targetType);
                 if (targetBinding != null) targetBinding.SetValue(value);
                 else targetProperty.SetValue(target, value);
             }
@@ -137,7 +138,9 @@ namespace MvvmCross.Binding
         {
             if (updatingTarget || converter != null) return;
             var owner = Owner(out var property);
-            if (owner != null && property.CanWrite) property.SetValue(owner, Coerce(value, property.PropertyType));
+            if (owner == null || !property.CanWrite) return;
+            try { property.SetValue(owner, Coerce(value, property.PropertyType)); }
+            catch (Exception e) when (e is FormatException || e is OverflowException) { } // text that is no number leaves the source as it was
         }
 
         static object Coerce(object value, Type type)
@@ -279,6 +282,7 @@ namespace MvvmCross.Binding.Bindings.Target
 
     public interface IMvxTargetBinding : IDisposable
     {
+        Type TargetValueType { get; }
         MvxBindingMode DefaultMode { get; }
         void SetValue(object value);
         event EventHandler<MvxTargetChangedEventArgs> ValueChanged;
@@ -296,6 +300,7 @@ namespace MvvmCross.Binding.Bindings.Target
         protected object Target { get; }
         protected PropertyInfo TargetPropertyInfo { get; }
         public virtual MvxBindingMode DefaultMode => MvxBindingMode.OneWay;
+        public virtual Type TargetValueType => TargetPropertyInfo.PropertyType;
         public event EventHandler<MvxTargetChangedEventArgs> ValueChanged;
 
         public virtual void SetValue(object value) => TargetPropertyInfo.SetValue(Target, value);

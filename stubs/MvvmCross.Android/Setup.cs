@@ -46,8 +46,10 @@ namespace MvvmCross.Platforms.Android.Core
 
         protected abstract IMvxApplication CreateApp();
 
+        /// <summary>The app adds its target bindings, then calls this for MvvmCross's own (ImageView "Bitmap").</summary>
         protected virtual void FillTargetFactories(IMvxTargetBindingFactoryRegistry registry)
         {
+            registry.RegisterFactory(new MvxSimplePropertyInfoTargetBindingFactory(typeof(MvvmCross.Platforms.Android.Binding.Target.MvxImageViewBitmapTargetBinding), typeof(global::Android.Widget.ImageView), "Bitmap"));
         }
 
         protected virtual IEnumerable<Assembly> ValueConverterAssemblies => new[] { GetType().Assembly };
