@@ -118,6 +118,33 @@ namespace Tortenix.Droid
             public const int action_send = 0x7f030061;
             public const int syncOfflineCheckBox = 0x7f030062;
             public const int auditTrackButton = 0x7f030063;
+            public const int inspectorPicker = 0x7f030180;
+            public const int hundredPercentCheckBox = 0x7f030181;
+            public const int pictureImageView = 0x7f030182;
+            public const int diagnosisEditText = 0x7f030183;
+            public const int diagnosis2EditText = 0x7f030184;
+            public const int actionEditText = 0x7f030185;
+            public const int action2EditText = 0x7f030186;
+            public const int riskEditText = 0x7f030187;
+            public const int responsibleEditText = 0x7f030188;
+            public const int inspectionEffortEditText = 0x7f030189;
+            public const int riskFactorEditText = 0x7f03018a;
+            public const int priorityEditText = 0x7f03018b;
+            public const int actionsCompatibleCheckBox = 0x7f03018c;
+            public const int actionsImplementedCheckBox = 0x7f03018d;
+            public const int useRiskFactorKOCheckBox = 0x7f03018e;
+            public const int importantCheckBox = 0x7f03018f;
+            public const int flag1CheckBox = 0x7f030190;
+            public const int flag2CheckBox = 0x7f030191;
+            public const int notTestableCheckBox = 0x7f030192;
+            public const int foreignErrorCheckBox = 0x7f030193;
+            public const int appointmentTextView = 0x7f030194;
+            public const int deleteAppointmentButton = 0x7f030195;
+            public const int reminderTextView = 0x7f030196;
+            public const int deleteReminderButton = 0x7f030197;
+            public const int auditTrackAgentTextView = 0x7f030198;
+            public const int lastAuditTrackerButton = 0x7f030199;
+            public const int deleteAuditTrackerButton = 0x7f03019a;
         }
 
         public partial class Layout
@@ -188,6 +215,7 @@ namespace Tortenix.Droid
             public const int fragment_dialog_picker_checklist_options = 0x7f040078;
             public const int fragment_dialog_picker_test_levels = 0x7f040079;
             public const int fragment_dialog_picker_ap_profiles = 0x7f04007a;
+            public const int question_fields = 0x7f040140;
         }
 
         public partial class Menu

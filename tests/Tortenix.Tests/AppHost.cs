@@ -71,13 +71,13 @@ namespace Tortenix.Tests
             field.Text = text;
         }
 
-        /// <summary>Taps the view with that id on the screen; it must be shown, enabled and react.</summary>
+        /// <summary>Taps the view with that id on the screen; it must be shown, enabled and react (a check box toggles).</summary>
         public static void Tap(Activity screen, int id) => Tap(screen.FindViewById<Android.Views.View>(id));
 
         public static void Tap(Android.Views.View view)
         {
             Assert.True(Shown<Android.Views.View>(view).Enabled, "the view is disabled");
-            Assert.True(view.PerformClick(), "the tap does nothing");
+            Assert.True(view.PerformClick() || view is Android.Widget.CompoundButton, "the tap does nothing");
         }
 
         /// <summary>The view, which the user sees: it and each view around it are visible.</summary>

@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Android.App;
+using Android.Graphics.Drawables;
 using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using AndroidX.Fragment.App;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using Tortenix.Core.Database.Tables;
@@ -10,6 +15,7 @@ using Tortenix.Core.Services.Interfaces;
 using Tortenix.Core.Services.Messages;
 using Tortenix.Core.ViewModels;
 using Tortenix.Droid;
+using Tortenix.Droid.Controls;
 using Tortenix.Droid.Views;
 using Xunit;
 using static Tortenix.Droid.Resource;
@@ -31,9 +37,36 @@ namespace Tortenix.Tests
 
         private static void Click(Activity view, int id) => view.FindViewById<View>(id).PerformClick();
 
-        private static void Tick(Activity view, int row) => ((ViewGroup)Rows(view).GetChildAt(row)).GetChildAt(0).PerformClick();
+        /// <summary>Taps the check box that leads the row.</summary>
+        private static void Tick(Activity view, int row) => Tap(((ViewGroup)Rows(view).GetChildAt(row)).GetChildAt(0));
 
         private static bool Shown(Activity view, int id) => view.OptionsMenu.FindItem(id).IsVisible;
+
+        /// <summary>Taps the date field, types the date into the dialog it opens and confirms.</summary>
+        private static void Date(FragmentActivity view, int field, DateTime date)
+        {
+            Tap(view, field);
+            var dialog = ((DialogFragment)view.SupportFragmentManager.Fragments.Last()).Dialog.FindViewById<ViewGroup>(View.NoId);
+            ((EditText)dialog.GetChildAt(0)).Text = date.ToString("d");
+            Tap(dialog.GetChildAt(1));
+        }
+
+        /// <summary>The views of the article screen's fields: per field a label and a text box, the number's check button.</summary>
+        private static IEnumerable<View> Fields(ArticleView view)
+        {
+            var fields = view.FindViewById<ViewGroup>(Id.articleFieldContainer);
+            return Enumerable.Range(0, fields.ChildCount).Select(fields.GetChildAt);
+        }
+
+        /// <summary>The text box of the article's field at that place.</summary>
+        private static EditText Field(ArticleView view, int field) => (EditText)Fields(view).OfType<ViewGroup>().ElementAt(field).GetChildAt(1);
+
+        /// <summary>Presses Done on the keyboard of the field, which saves the question.</summary>
+        private static void Done(Activity view, int field)
+        {
+            var text = view.FindViewById<CustomEditText>(field);
+            text.OnEditorAction(text, ImeAction.Done, null);
+        }
 
         private static void Search(Activity view, int id, string text) => ((SearchView)view.OptionsMenu.FindItem(id).ActionView).SetQuery(text, false);
 
@@ -51,7 +84,10 @@ namespace Tortenix.Tests
         private RootView Create(params int[] templateRows) => Create(LogIn(), "Süd", templateRows);
 
         /// <summary>Creates checklists of the templates at the given rows for the store (last inspector), returns the new overview.</summary>
-        private RootView Create(RootView root, string store, params int[] templateRows)
+        private RootView Create(RootView root, string store, params int[] templateRows) => Save(root, NewChecklists(root, store, templateRows));
+
+        /// <summary>The create screen for the templates at the given rows and the store, its inspector picker turned to the last.</summary>
+        private CreateChecklistView NewChecklists(RootView root, string store, params int[] templateRows)
         {
             AppHost.Menu(root, 0);
             var stores = Top<StoreListView>();
@@ -65,9 +101,15 @@ namespace Tortenix.Tests
                 Tick(templates, row);
             templates.SelectMenuItem(Id.action_save);
             var create = Top<CreateChecklistView>();
-            Until(() => create.ViewModel.InspectorDescriptions != null);
-            create.ViewModel.SelectedInspectorIndex = create.ViewModel.InspectorDescriptions.Count - 1;
+            var picker = create.FindViewById<StringPicker>(Id.inspectorPicker);
+            Until(() => picker.DisplayedValues != null);
+            picker.Value = picker.DisplayedValues.Length - 1;
             inspector = create.ViewModel.Model.Inspectors.Last().ID;
+            return create;
+        }
+
+        private static RootView Save(RootView root, CreateChecklistView create)
+        {
             create.SelectMenuItem(Id.action_save);
             Until(() => Application.Activities.LastOrDefault() is RootView overview && overview != root);
             return Top<RootView>();
@@ -97,11 +139,14 @@ namespace Tortenix.Tests
         [Fact]
         public void Created_checklists_have_their_rows_and_the_overview_searches_sorts_and_selects_them()
         {
-            var root = Create(0, 1);
+            var root = LogIn();
+            var create = NewChecklists(root, "Süd", 0, 1);
+            Tap(create, Id.hundredPercentCheckBox);
+            root = Save(root, create);
             var pks = db.GetAllPk().OrderBy(p => p.CKBezeichnung).ToList();
             Assert.Equal(new[] { "Hygienekontrolle", "Kühlkette Wiederholung" }, pks.Select(p => p.CKBezeichnung));
             Assert.All(pks, p => Assert.True(p.IDFi == 2 && p.IDRv == inspector && p.IdServer < 0 && p.Status == 0));
-            Assert.Equal(new[] { 5, 2 }, pks.Select(p => db.GetPlListByIdPk(p.ID).Count));
+            Assert.Equal(new[] { "True False True False True", "False False" }, pks.Select(p => string.Join(" ", db.GetPlListByIdPk(p.ID).Select(pl => pl.Durchgefuehrt && pl.Bewertung == 100))));
             Assert.Equal(3, db.GetPkZusatzfelder().Count);
 
             var list = root.ViewModel.Model.ChecklistsViewModel;
@@ -174,29 +219,35 @@ namespace Tortenix.Tests
         {
             var pager = Page(Open(Create(0)), 0);
             var q = pager.ViewModel.SelectedQuestion;
-            q.NotTestable = true;
-            q.InspectionEffort = 1.5f;
-            q.ActionsCompatible = q.ActionsImplemented = q.Important = q.Flag1 = q.Flag2 = q.ForeignError = true;
-            q.RiskFactor = 3;
-            q.UseRiskFactorKO = true;
-            (q.Diaognosis, q.Action, q.Risk, q.Responsible, q.Prioritaet) = ("Etikett fehlt", "Nachdrucken", "Reklamation", "Marktleitung", 2);
-            q.Update.Execute(null);
+            Type(pager, Id.riskFactorEditText, "3");
+            foreach (int box in new[] { Id.notTestableCheckBox, Id.actionsCompatibleCheckBox, Id.actionsImplementedCheckBox, Id.importantCheckBox, Id.flag1CheckBox, Id.flag2CheckBox, Id.useRiskFactorKOCheckBox })
+                Tap(pager, box);
+            Type(pager, Id.inspectionEffortEditText, 1.5f.ToString());
+            foreach (var (field, text) in new[] { (Id.diagnosisEditText, "Etikett fehlt"), (Id.diagnosis2EditText, "Label missing"), (Id.actionEditText, "Nachdrucken"),
+                (Id.action2EditText, "Reprint"), (Id.riskEditText, "Reklamation"), (Id.responsibleEditText, "Marktleitung"), (Id.priorityEditText, "2") })
+                Type(pager, field, text);
+            Done(pager, Id.priorityEditText);
             var pl = Saved(q);
-            Assert.Equal((true, 1.5f, true, true, true, true, true, true), (pl.Entfaellt, pl.Pruefdauer, pl.MassnahmeVereinbart, pl.LetzteMassnahmeUmgesetzt, pl.Wichtig, pl.KZ1, pl.KZ2, pl.FremdFehler));
+            Assert.Equal((true, 1.5f, true, true, true, true, true), (pl.Entfaellt, pl.Pruefdauer, pl.MassnahmeVereinbart, pl.LetzteMassnahmeUmgesetzt, pl.Wichtig, pl.KZ1, pl.KZ2));
             Assert.Equal((true, 5, 3), (pl.KoKriterium, pl.Risikofaktor, pl.RisikofaktorTemp));
-            Assert.Equal(("Etikett fehlt", "Nachdrucken", "Reklamation", "Marktleitung", 2), (pl.Beanstandungen, pl.Massnahme, pl.Argumentation, pl.Verantwortlich, pl.Prioritaet));
+            Assert.Equal(("Etikett fehlt", "Label missing", "Nachdrucken", "Reprint", "Reklamation", "Marktleitung", 2),
+                (pl.Beanstandungen, pl.BeanstandungenSprache2, pl.Massnahme, pl.MassnahmeSprache2, pl.Argumentation, pl.Verantwortlich, pl.Prioritaet));
 
             var day = new DateTime(2027, 1, 15);
-            q.AppointmentDateSelectedCommand.Execute(day);
-            q.ReminderDateSelectedCommand.Execute(day.AddDays(-7));
+            Date(pager, Id.appointmentTextView, day);
+            Date(pager, Id.reminderTextView, day.AddDays(-7));
             Assert.Equal((day, day.AddDays(-7)), (Saved(q).Termin.Date, Saved(q).Erinnerungstermin.Date));
-            q.DeleteAppointmentCommand.Execute(null);
-            q.DeleteReminderCommand.Execute(null);
-            Assert.Equal((1899, 1899), (Saved(q).Termin.Year, Saved(q).Erinnerungstermin.Year));
-            q.LastAuditTrackerCommand.Execute(null);
+            Assert.Equal(day.ToString("d"), pager.FindViewById<TextView>(Id.appointmentTextView).Text);
+            Tap(pager, Id.deleteAppointmentButton);
+            Tap(pager, Id.deleteReminderButton);
+            Assert.Equal((1899, 1899, ""), (Saved(q).Termin.Year, Saved(q).Erinnerungstermin.Year, pager.FindViewById<TextView>(Id.reminderTextView).Text));
+            Tap(pager, Id.lastAuditTrackerButton);
             Assert.Equal((2, DateTime.Today.AddDays(14)), (Saved(q).IDAuditTrackBearbeiter, Saved(q).Termin.Date));
+            Assert.NotEmpty(pager.FindViewById<TextView>(Id.auditTrackAgentTextView).Text);
+            Tap(pager, Id.deleteAuditTrackerButton);
+            Assert.Equal((0, ""), (Saved(q).IDAuditTrackBearbeiter, pager.FindViewById<TextView>(Id.auditTrackAgentTextView).Text));
 
-            Click(pager, Id.auditTrackButton);
+            Tap(pager, Id.auditTrackButton);
             var trackers = Top<AuditTrackListView>().ViewModel;
             Until(() => trackers.ItemsSource != null);
             Search(Top<AuditTrackListView>(), Id.search, "demo");
@@ -204,6 +255,12 @@ namespace Tortenix.Tests
             Rows(Top<AuditTrackListView>()).GetChildAt(0).PerformClick();
             Assert.Same(pager, Top<QuestionDetailContainerView>());
             Assert.Equal(1, Saved(q).IDAuditTrackBearbeiter);
+
+            Assert.Equal(ViewStates.Gone, pager.FindViewById<View>(Id.foreignErrorCheckBox).Visibility);
+            Next<CountQuestionViewModel>(pager);
+            var decision = Next<DecisionQuestionViewModel>(pager);
+            Tap(pager, Id.foreignErrorCheckBox);
+            Assert.True(Saved(decision).FremdFehler);
         }
 
         [Fact]
@@ -215,7 +272,8 @@ namespace Tortenix.Tests
             var modules = Top<TextModuleListView>().ViewModel;
             Until(() => modules.TextModules?.Count == 2);
             Rows(Top<TextModuleListView>()).GetChildAt(0).PerformClick();
-            modules.TextModules.ForEach(m => m.IsSelected = true);
+            Tick(Top<TextModuleListView>(), 0);
+            Tick(Top<TextModuleListView>(), 1);
             Top<TextModuleListView>().OnBackPressed();
             Assert.Same(pager, Top<QuestionDetailContainerView>());
             var pl = Saved(q);
@@ -229,6 +287,7 @@ namespace Tortenix.Tests
             Click(pager, Id.textModuleButton);
             modules = Top<TextModuleListView>().ViewModel;
             Until(() => modules.TextModules?.Count == 1);
+            Assert.Equal(ViewStates.Gone, ((ViewGroup)Rows(Top<TextModuleListView>()).GetChildAt(0)).GetChildAt(0).Visibility);
             Rows(Top<TextModuleListView>()).GetChildAt(0).PerformClick();
             Assert.Same(pager, Top<QuestionDetailContainerView>());
             Assert.Equal("Protokoll lückenhaft.", Saved(pager.ViewModel.SelectedQuestion).Beanstandungen);
@@ -238,7 +297,8 @@ namespace Tortenix.Tests
         public void Photos_taken_or_chosen_are_stored_shown_and_deleted_after_confirmation()
         {
             string image = Path.Combine(Directory.CreateTempSubdirectory("photo").FullName, "p.jpg");
-            File.WriteAllBytes(image, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0, 11, 8, 0, 64, 0, 48, 1, 1, 0x11, 0, 0xFF, 0xD9 }; // 48 x 64 pixels
+            File.WriteAllBytes(image, jpeg);
             var pager = Page(Open(Create(0)), 0);
             var q = pager.ViewModel.SelectedQuestion;
             Click(pager, Id.cameraButton);
@@ -248,11 +308,12 @@ namespace Tortenix.Tests
             Click(camera, Id.chosePictureButton);
             Until(() => Rows(camera).ChildCount == 2);
             var pictures = db.ExecuteTortenixDbQuery<PLAnhang>("PLAnhang", "select * from PLAnhang").Result;
-            Assert.All(pictures, p => Assert.Equal((q.Model.Pl.ID, 4), (p.IDPL, p.Anhang.Length)));
+            Assert.All(pictures, p => Assert.Equal((q.Model.Pl.ID, jpeg.Length), (p.IDPL, p.Anhang.Length)));
             Assert.Equal((true, pictures[0].DateiName), (Saved(q).BildVorhanden, Saved(q).BildName));
 
             Rows(camera).GetChildAt(1).PerformClick();
             Assert.Equal(pictures[1].DateiName, Top<CameraDetailView>().PictureItem.DateiName);
+            Assert.NotNull(Assert.IsType<BitmapDrawable>(Top<CameraDetailView>().FindViewById<ImageView>(Id.pictureImageView).Drawable).Bitmap);
             Top<CameraDetailView>().OnBackPressed();
             Assert.Same(camera, Top<CameraView>());
             foreach (int left in new[] { 2, 2, 1, 0 })
@@ -271,7 +332,7 @@ namespace Tortenix.Tests
             Click(pager, Id.barcodeButton);
             var list = Top<ArticleListView>();
             Until(() => list.ViewModel.ItemsSource?.Count == 1);
-            Console.SetIn(new StringReader("4001234500029\ny\n"));
+            Console.SetIn(new StringReader("4001234500029\n\ny\n"));
             int saved = 0;
             var token = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<ChecklistChangedMessage>(m => saved++);
             foreach (var (scan, name) in new[] { (true, "Butter 250 g"), (false, "Joghurt natur 500 g") })
@@ -283,8 +344,11 @@ namespace Tortenix.Tests
                     added.SelectMenuItem(Id.scan_barcode);
                 else
                 {
-                    added.ViewModel.Fields[0].Content = "1003";
-                    added.ViewModel.CheckArticleNumber.Execute(null);
+                    Field(added, 1).Text = "Joghurt";
+                    added.OnBackPressed();
+                    Assert.Same(added, Top<ArticleView>());
+                    Field(added, 0).Text = "1003";
+                    Tap(Fields(added).OfType<Button>().Single());
                 }
                 Until(() => added.ViewModel.Fields[1].Content == name);
                 added.OnBackPressed();
@@ -292,11 +356,11 @@ namespace Tortenix.Tests
                 Top<ArticleListView>();
             }
             Rows(list).GetChildAt(0).PerformClick();
-            Top<ArticleView>().ViewModel.Fields[2].Content = "1.29";
+            Field(Top<ArticleView>(), 2).Text = "1.29";
             Top<ArticleView>().OnBackPressed();
             Until(() => saved == 3);
             Assert.Same(list, Top<ArticleListView>());
-            list.ViewModel.ItemsSource[1].IsSelected = true;
+            Tick(list, 1);
             list.SelectMenuItem(Id.action_delete);
             Until(() => saved == 4);
             GC.KeepAlive(token);

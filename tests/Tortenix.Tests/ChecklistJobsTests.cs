@@ -64,6 +64,8 @@ namespace Tortenix.Tests
             dialog.GetChildAt(1).PerformClick();
         }
 
+        private static string Text(Activity view, int id) => view.FindViewById<TextView>(id).Text;
+
         private static EditText Comment(CommentView view) => (EditText)view.FindViewById<ViewGroup>(View.NoId).GetChildAt(1);
 
         /// <summary>Logs in, creates a checklist of the first template for the first store, ticks it in the overview.</summary>
@@ -145,6 +147,8 @@ namespace Tortenix.Tests
             Assert.Equal((10, 2, view.ViewModel.Model.FiList[other].ID), (saved.Status, saved.IDRv, saved.IDFi));
             Assert.Equal(new DateTime(2026, 3, 2), saved.Pruefdatum.Date);
             Assert.Equal("14:30", saved.Pruefuhrzeit.ToString("HH:mm"));
+            Assert.Equal(("In Bearbeitung", "Max Beispiel", new DateTime(2026, 3, 2).ToString("d"), "14:30"),
+                (Text(view, Resource.Id.StatusTextView), Text(view, Resource.Id.InspectorTextView), Text(view, Resource.Id.DateTime), Text(view, Resource.Id.TextTime)));
 
             Back(view);
             Assert.Same(root, AppHost.Top<RootView>());

@@ -30,7 +30,8 @@ namespace Tortenix.Core.ViewModels
         private bool newArticle;
         private string content;
         /// <summary>
-        /// Cleared at the start of each save and set again only when the date check fails.
+        /// Cleared at the start of each save and set again when the save is refused, so that back
+        /// tries again.
         /// </summary>
         public bool bSaveArticle = true;
 
@@ -189,6 +190,7 @@ namespace Tortenix.Core.ViewModels
                     if (fieldNotEmpty != 0)
                     {
                         taskResult.SetError(ErrorCode.OTHER_ERROR, GetText("Dialog_ArticleInsertField"));
+                        bSaveArticle = true;
                     }
                     else
                     {
@@ -209,6 +211,7 @@ namespace Tortenix.Core.ViewModels
                 else if (!newArticle)
                 {
                     taskResult.SetError(ErrorCode.OTHER_ERROR, GetText("Dialog_ArticleInsertField"));
+                    bSaveArticle = true;
                 }
                 else
                 {

@@ -267,35 +267,21 @@ namespace Tortenix.Core.ViewModels
         public override void UpdateData()
         {
             base.UpdateData();
-                                                   
-            int count = 0;
 
-            ReportOptionsDescriptions = new List<string>();
-            for (count = 0; count < Model.Profiles.Count; count++)
-            {
-                ReportOptionsDescriptions.Add(Model.Profiles[count].Bezeichnung);
-            }
+            // Each list is assigned once it is filled: the picker copies it when it is assigned.
+            ReportOptionsDescriptions = Model.Profiles.Select(profile => profile.Bezeichnung).ToList();
 
             // The index starts at 0, so setting 0 does not pass the inequality check and
             // SelectedReportOptions stays unset on first load.
             SelectedReportOptionsIndex = 0;
 
-            ChecklistOptionsDescriptions = new List<string>();
-            for (count = 0; count < Model.OptionProfiles.Count; count++)
-            {
-                ChecklistOptionsDescriptions.Add(Model.OptionProfiles[count].Bezeichnung);
-            }
+            ChecklistOptionsDescriptions = Model.OptionProfiles.Select(profile => profile.Bezeichnung).ToList();
 
             // Same as the report profile: an index of 0 on first load leaves
             // SelectedChecklistOptions unset.
             SelectedChecklistOptionsIndex = 0;
 
-            InspectorDescriptions = new List<string>();
-
-            for (count = 0; count < Model.Inspectors.Count; count++)
-            {
-                InspectorDescriptions.Add(Model.Inspectors[count].Bezeichnung);
-            }
+            InspectorDescriptions = Model.Inspectors.Select(inspector => inspector.Bezeichnung).ToList();
 
             SyAnm user = Mvx.IoCProvider.Resolve<IDatabaseService>().GetSyAnmById(Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser.IDSyAnm);
             // The default inspector is the one the current user is restricted to; if there is no
@@ -519,9 +505,9 @@ namespace Tortenix.Core.ViewModels
                 // The last character of Art selects the control kind, for example "E", "B", "Z",
                 // "K", "T", "W" or "M". An empty Art throws here.
                 string controlIdentifier = newPl.Art.Substring(newPl.Art.Length - 1);
-                if (selectedChecklist.SofortAufErledigt)
+                if (SetHundredPercent)
                 {
-                    // With SofortAufErledigt set, only question kinds "E" and "B" start as done
+                    // With the box ticked on screen, only question kinds "E" and "B" start as done
                     // with a score of 100.
                     if (controlIdentifier == "E" || controlIdentifier == "B")
                     {

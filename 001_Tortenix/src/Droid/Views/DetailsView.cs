@@ -68,22 +68,22 @@ namespace Tortenix.Droid.Views
 
 
 
-            // Maps each picker field to the resource it offers. A view missing from the
+            // Maps each picker field to the picker layout its handler below opens. A view missing from the
             // layout gives a null key, and Add then throws. Two entries resolving to the same view
             // make Add throw on the duplicate key.
             this.stringPickerTextViews = new Dictionary<TextView, int>{
-                {FindViewById<TextView>(Resource.Id.StoreTextView),Resource.Array.store_array},
-                {FindViewById<TextView>(Resource.Id.DepartmentTextView),Resource.Array.dep_array},            
-                {FindViewById<TextView>(Resource.Id.InspectorTextView),Resource.Array.insp_array},
-                {FindViewById<TextView>(Resource.Id.TestTypeTextView),Resource.Array.test_type_array},
+                {FindViewById<TextView>(Resource.Id.StoreTextView),Resource.Layout.fragment_dialog_picker_stores},
+                {FindViewById<TextView>(Resource.Id.DepartmentTextView),Resource.Layout.fragment_dialog_picker_departments},            
+                {FindViewById<TextView>(Resource.Id.InspectorTextView),Resource.Layout.fragment_dialog_picker_inspectors},
+                {FindViewById<TextView>(Resource.Id.TestTypeTextView),Resource.Layout.fragment_dialog_picker_test_types},
                 {FindViewById<TextView>(Resource.Id.StatusTextView),Resource.Layout.fragment_dialog_picker_statuses},
-                {FindViewById<TextView>(Resource.Id.TestSystemTextView),Resource.Array.test_system_array},
-                {FindViewById<TextView>(Resource.Id.DistributionChanelTextView),Resource.Array.dis_chan_array},
-                {FindViewById<TextView>(Resource.Id.ClientTextView),Resource.Array.client_array},
-                {FindViewById<TextView>(Resource.Id.ReportOptionsTextView),Resource.Array.report_options},
-                {FindViewById<TextView>(Resource.Id.ChecklistOptionTextView),Resource.Array.checklist_options},
-                {FindViewById<TextView>(Resource.Id.TestLevelTextView),Resource.Array.test_level},
-                {FindViewById<TextView>(Resource.Id.ApTextView),Resource.Array.AP_Profil_Followup_Options}
+                {FindViewById<TextView>(Resource.Id.TestSystemTextView),Resource.Layout.fragment_dialog_picker_test_systems},
+                {FindViewById<TextView>(Resource.Id.DistributionChanelTextView),Resource.Layout.fragment_dialog_picker_distribution_channels},
+                {FindViewById<TextView>(Resource.Id.ClientTextView),Resource.Layout.fragment_dialog_picker_clients},
+                {FindViewById<TextView>(Resource.Id.ReportOptionsTextView),Resource.Layout.fragment_dialog_picker_report_options},
+                {FindViewById<TextView>(Resource.Id.ChecklistOptionTextView),Resource.Layout.fragment_dialog_picker_checklist_options},
+                {FindViewById<TextView>(Resource.Id.TestLevelTextView),Resource.Layout.fragment_dialog_picker_test_levels},
+                {FindViewById<TextView>(Resource.Id.ApTextView),Resource.Layout.fragment_dialog_picker_ap_profiles}
              };
 
 

@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Input;
 using Android.App;
 using Android.Views;
 using Android.Widget;
@@ -5,6 +7,7 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using Tortenix.Core.ViewModels;
 using Tortenix.Droid.Adapters;
+using Tortenix.Droid.Controls;
 using Tortenix.Droid.Utils;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
@@ -19,7 +22,7 @@ namespace Tortenix.Droid.Views
     {
         /// <summary>
         /// The question's container layout with the cell of its type inside, both bound to the question; a tapped
-        /// decision is saved through Update.
+        /// decision is saved through Update, a tapped follow-up date or reminder opens the date dialog.
         /// </summary>
         public BaseQuestionViewModel Question
         {
@@ -34,9 +37,20 @@ namespace Tortenix.Droid.Views
                 var adapter = new RowAdapter(this, (IMvxAndroidBindingContext)BindingContext);
                 adapter.Fill(frame, new[] { value }, Constants.QuestionContainerLayoutIds[value.Type]);
                 adapter.Fill(frame.FindViewById<FrameLayout>(Resource.Id.questionCell), new[] { value }, Constants.QuestionLayoutIds[value.Type]);
+                frame.FindViewById<TextView>(Resource.Id.appointmentTextView).Click += (s, e) => ShowDatePicker(value.Appointment, value.AppointmentValue, value.AppointmentDateSelectedCommand);
+                frame.FindViewById<TextView>(Resource.Id.reminderTextView).Click += (s, e) => ShowDatePicker(value.Reminder, value.ReminderValue, value.ReminderDateSelectedCommand);
                 if (value is DecisionQuestionViewModel decision)
                     adapter.Fill(frame.FindViewById<RadioGroup>(Resource.Id.decisionGroup), decision.DecisionItems, Resource.Layout.item_decision, item => decision.Update.Execute());
             }
+        }
+
+        /// <summary>
+        /// The date dialog as DetailsView opens it: at the current moment while no date is shown, else at the date.
+        /// </summary>
+        void ShowDatePicker(string shown, DateTime date, ICommand dateSelectedCommand)
+        {
+            var fragment = new DatePickerDialogFragment(string.IsNullOrEmpty(shown) ? DateTime.Now : date, dateSelectedCommand);
+            fragment.Show(SupportFragmentManager, "Date");
         }
 
         public override void SetToolbar()
