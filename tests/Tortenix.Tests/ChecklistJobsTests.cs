@@ -40,19 +40,11 @@ namespace Tortenix.Tests
         /// <summary>The dialog the view shows last.</summary>
         private static Dialog Shown(FragmentActivity view) => ((DialogFragment)view.SupportFragmentManager.Fragments.Last()).Dialog;
 
-        /// <summary>Turns the picker of the dialog shown to the entry and confirms.</summary>
-        private static void Pick(FragmentActivity view, int index)
-        {
-            var dialog = Shown(view);
-            ((NumberPicker)dialog.FindViewById<ViewGroup>(Resource.Id.downloadDialogFrameLayout).GetChildAt(0)).Value = index;
-            dialog.FindViewById<Button>(Resource.Id.confirmBtn).PerformClick();
-        }
-
         /// <summary>Taps the field of the view and picks the entry of the picker it opens.</summary>
         private static void Choose(FragmentActivity view, int field, int index)
         {
             view.FindViewById<TextView>(field).PerformClick();
-            Pick(view, index);
+            AppHost.Pick(view, index);
         }
 
         /// <summary>Taps the field of the view, types the text into the dialog it opens and confirms.</summary>
@@ -193,14 +185,14 @@ namespace Tortenix.Tests
             Console.SetIn(new StringReader(""));
             var row = root.ViewModel.Model.ChecklistsViewModel.ItemsSource[0];
             root.SelectMenuItem(Resource.Id.changeStatus);
-            Pick(root, row.StateDescriptions.IndexOf("Komplett erfasst"));
+            AppHost.Pick(root, row.StateDescriptions.IndexOf("Komplett erfasst"));
             Console.SetOut(stdout);
             Assert.Contains("Komplett erfasst", output.ToString());
             Assert.Equal(0, db.GetPkById(pk.ID).Status);
 
             Tick(root);
             root.SelectMenuItem(Resource.Id.changeStatus);
-            Pick(root, row.StateDescriptions.IndexOf("In Bearbeitung"));
+            AppHost.Pick(root, row.StateDescriptions.IndexOf("In Bearbeitung"));
             Assert.Equal(10, db.GetPkById(pk.ID).Status);
         }
 

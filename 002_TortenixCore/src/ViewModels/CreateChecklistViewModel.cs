@@ -267,21 +267,39 @@ namespace Tortenix.Core.ViewModels
         public override void UpdateData()
         {
             base.UpdateData();
+                                                   
+            int count = 0;
 
             // Each list is assigned once it is filled: the picker copies it when it is assigned.
-            ReportOptionsDescriptions = Model.Profiles.Select(profile => profile.Bezeichnung).ToList();
+            var reportOptionsDescriptions = new List<string>();
+            for (count = 0; count < Model.Profiles.Count; count++)
+            {
+                reportOptionsDescriptions.Add(Model.Profiles[count].Bezeichnung);
+            }
+            ReportOptionsDescriptions = reportOptionsDescriptions;
 
             // The index starts at 0, so setting 0 does not pass the inequality check and
             // SelectedReportOptions stays unset on first load.
             SelectedReportOptionsIndex = 0;
 
-            ChecklistOptionsDescriptions = Model.OptionProfiles.Select(profile => profile.Bezeichnung).ToList();
+            var checklistOptionsDescriptions = new List<string>();
+            for (count = 0; count < Model.OptionProfiles.Count; count++)
+            {
+                checklistOptionsDescriptions.Add(Model.OptionProfiles[count].Bezeichnung);
+            }
+            ChecklistOptionsDescriptions = checklistOptionsDescriptions;
 
             // Same as the report profile: an index of 0 on first load leaves
             // SelectedChecklistOptions unset.
             SelectedChecklistOptionsIndex = 0;
 
-            InspectorDescriptions = Model.Inspectors.Select(inspector => inspector.Bezeichnung).ToList();
+            var inspectorDescriptions = new List<string>();
+
+            for (count = 0; count < Model.Inspectors.Count; count++)
+            {
+                inspectorDescriptions.Add(Model.Inspectors[count].Bezeichnung);
+            }
+            InspectorDescriptions = inspectorDescriptions;
 
             SyAnm user = Mvx.IoCProvider.Resolve<IDatabaseService>().GetSyAnmById(Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser.IDSyAnm);
             // The default inspector is the one the current user is restricted to; if there is no
