@@ -92,12 +92,24 @@ namespace Tortenix.Tests
             return Assert.IsAssignableFrom<T>(view);
         }
 
+        /// <summary>The dialog the screen shows last.</summary>
+        public static Dialog Dialog(AndroidX.Fragment.App.FragmentActivity screen) => ((AndroidX.Fragment.App.DialogFragment)screen.SupportFragmentManager.Fragments.Last()).Dialog;
+
         /// <summary>Turns the picker of the dialog the screen shows last to the entry and confirms.</summary>
         public static void Pick(AndroidX.Fragment.App.FragmentActivity screen, int index)
         {
-            var dialog = ((AndroidX.Fragment.App.DialogFragment)screen.SupportFragmentManager.Fragments.Last()).Dialog;
+            var dialog = Dialog(screen);
             ((Android.Widget.NumberPicker)dialog.FindViewById<Android.Views.ViewGroup>(Resource.Id.downloadDialogFrameLayout).GetChildAt(0)).Value = index;
             dialog.FindViewById<Android.Widget.Button>(Resource.Id.confirmBtn).PerformClick();
+        }
+
+        /// <summary>Taps the field of the screen, types the text into the dialog it opens and confirms.</summary>
+        public static void EnterInDialog(AndroidX.Fragment.App.FragmentActivity screen, int field, string text)
+        {
+            Tap(screen, field);
+            var dialog = Dialog(screen).FindViewById<Android.Views.ViewGroup>(Android.Views.View.NoId);
+            ((Android.Widget.EditText)dialog.GetChildAt(0)).Text = text;
+            Tap(dialog.GetChildAt(1));
         }
 
         /// <summary>Opens the root screen's main menu with the toolbar's drawer button and taps its item ("Neue Checkliste",

@@ -42,15 +42,6 @@ namespace Tortenix.Tests
 
         private static bool Shown(Activity view, int id) => view.OptionsMenu.FindItem(id).IsVisible;
 
-        /// <summary>Taps the date field, types the date into the dialog it opens and confirms.</summary>
-        private static void Date(FragmentActivity view, int field, DateTime date)
-        {
-            Tap(view, field);
-            var dialog = ((DialogFragment)view.SupportFragmentManager.Fragments.Last()).Dialog.FindViewById<ViewGroup>(View.NoId);
-            ((EditText)dialog.GetChildAt(0)).Text = date.ToString("d");
-            Tap(dialog.GetChildAt(1));
-        }
-
         /// <summary>The views of the article screen's fields: per field a label and a text box, the number's check button.</summary>
         private static IEnumerable<View> Fields(ArticleView view)
         {
@@ -76,7 +67,7 @@ namespace Tortenix.Tests
         {
             var list = root.ViewModel.Model.ChecklistsViewModel;
             root.SelectMenuItem(Id.sortList);
-            var dialog = ((AndroidX.Fragment.App.DialogFragment)root.SupportFragmentManager.Fragments.Last()).Dialog;
+            var dialog = Dialog(root);
             var picker = (Android.Widget.NumberPicker)dialog.FindViewById<ViewGroup>(Id.downloadDialogFrameLayout).GetChildAt(0);
             var shown = list.Model.SortItems[picker.Value].SortType;
             picker.Value = picker.DisplayedValues.ToList().IndexOf(list.Model.SortItems.Single(s => s.SortType == by).Description);
@@ -247,8 +238,8 @@ namespace Tortenix.Tests
                 (pl.Beanstandungen, pl.BeanstandungenSprache2, pl.Massnahme, pl.MassnahmeSprache2, pl.Argumentation, pl.Verantwortlich, pl.Prioritaet));
 
             var day = new DateTime(2027, 1, 15);
-            Date(pager, Id.appointmentTextView, day);
-            Date(pager, Id.reminderTextView, day.AddDays(-7));
+            EnterInDialog(pager, Id.appointmentTextView, day.ToString("d"));
+            EnterInDialog(pager, Id.reminderTextView, day.AddDays(-7).ToString("d"));
             Assert.Equal((day, day.AddDays(-7)), (Saved(q).Termin.Date, Saved(q).Erinnerungstermin.Date));
             Assert.Equal(day.ToString("d"), pager.FindViewById<TextView>(Id.appointmentTextView).Text);
             Tap(pager, Id.deleteAppointmentButton);

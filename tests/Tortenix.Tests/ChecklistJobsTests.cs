@@ -37,23 +37,11 @@ namespace Tortenix.Tests
             view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back));
         }
 
-        /// <summary>The dialog the view shows last.</summary>
-        private static Dialog Shown(FragmentActivity view) => ((DialogFragment)view.SupportFragmentManager.Fragments.Last()).Dialog;
-
         /// <summary>Taps the field of the view and picks the entry of the picker it opens.</summary>
         private static void Choose(FragmentActivity view, int field, int index)
         {
             view.FindViewById<TextView>(field).PerformClick();
             AppHost.Pick(view, index);
-        }
-
-        /// <summary>Taps the field of the view, types the text into the dialog it opens and confirms.</summary>
-        private static void Enter(FragmentActivity view, int field, string text)
-        {
-            view.FindViewById<TextView>(field).PerformClick();
-            var dialog = Shown(view).FindViewById<ViewGroup>(View.NoId);
-            ((EditText)dialog.GetChildAt(0)).Text = text;
-            dialog.GetChildAt(1).PerformClick();
         }
 
         private static string Text(Activity view, int id) => view.FindViewById<TextView>(id).Text;
@@ -132,8 +120,8 @@ namespace Tortenix.Tests
             Choose(view, Resource.Id.InspectorTextView, view.ViewModel.InspectorDescriptions.IndexOf("Max Beispiel"));
             int other = 1 - view.ViewModel.SelectedStoreIndex;
             Choose(view, Resource.Id.StoreTextView, other);
-            Enter(view, Resource.Id.DateTime, new DateTime(2026, 3, 2).ToString("d"));
-            Enter(view, Resource.Id.TextTime, new DateTime(1, 1, 1, 14, 30, 0).ToString("t"));
+            AppHost.EnterInDialog(view, Resource.Id.DateTime, new DateTime(2026, 3, 2).ToString("d"));
+            AppHost.EnterInDialog(view, Resource.Id.TextTime, new DateTime(1, 1, 1, 14, 30, 0).ToString("t"));
 
             var saved = db.GetPkById(pk.ID);
             Assert.Equal((10, 2, view.ViewModel.Model.FiList[other].ID), (saved.Status, saved.IDRv, saved.IDFi));
