@@ -168,6 +168,9 @@ namespace Tortenix.Droid
             public const int auditTrackAgentTextView = 0x7f030198;
             public const int lastAuditTrackerButton = 0x7f030199;
             public const int deleteAuditTrackerButton = 0x7f03019a;
+            public const int evaluationEditText = 0x7f0301c0;
+            public const int syncServerUrlEdit = 0x7f0301c1;
+            public const int lastSyncTextView = 0x7f0301c2;
         }
 
         public partial class Layout

@@ -16,6 +16,7 @@ namespace Android.Widget
     {
         string text;
         IOnEditorActionListener editorActionListener;
+        IInputFilter[] filters = new IInputFilter[0];
 
         public TextView(Context context, IAttributeSet attrs = null, int defStyleAttr = 0) : base(context, attrs, defStyleAttr)
         {
@@ -43,6 +44,15 @@ namespace Android.Widget
         }
 
         public void SetText(char[] text, int start, int len) => Text = new string(text, start, len);
+        public void SetFilters(IInputFilter[] filters) => this.filters = filters;
+
+        // A typed key: each filter may replace the text added at the end (null keeps it), as the editable text does.
+        public void Append(string added)
+        {
+            foreach (var filter in filters)
+                added = filter.FilterFormatted(new Java.Lang.String(added), 0, added.Length, new SpannedString(text), text.Length, text.Length)?.ToString() ?? added;
+            Text = text + added;
+        }
         public void SetOnEditorActionListener(IOnEditorActionListener l) => editorActionListener = l;
 
         // The keyboard's action key (Done, Next, Go ...).

@@ -83,6 +83,13 @@ namespace Android.Text
 {
     public interface ISpanned : Java.Lang.ICharSequence { }
 
+    public class SpannedString : Java.Lang.Object, ISpanned
+    {
+        readonly string text;
+        public SpannedString(string text) { this.text = text; }
+        public override string ToString() => text;
+    }
+
     public interface IInputFilter : IJavaObject
     {
         Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend);

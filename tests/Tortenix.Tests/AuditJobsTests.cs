@@ -176,13 +176,18 @@ namespace Tortenix.Tests
             Search(questions, Id.search, "");
             Until(() => Rows(questions).ChildCount == 5);
             int idPk = questions.ViewModel.Parameter.IdPk;
-            Click(questions, Id.erfasstButton);
+            Assert.Equal("Erfasst", questions.FindViewById<Button>(Id.erfasstButton).Text);
+            Tap(questions, Id.erfasstButton);
             Assert.Equal(0, db.GetPkById(idPk).Status);
 
             var pager = Page(questions, 0);
             var evaluation = (EvaluationQuestionViewModel)pager.ViewModel.SelectedQuestion;
-            evaluation.EvaluationInput = "2";
-            evaluation.Update.Execute(null);
+            var score = pager.FindViewById<EditText>(Id.evaluationEditText);
+            foreach (char key in "150")
+                score.Append(key.ToString());
+            Assert.Equal("15", score.Text);
+            Type(pager, Id.evaluationEditText, "2");
+            Done(pager, Id.evaluationEditText);
             Assert.Same(evaluation, Next<BaseQuestionViewModel>(pager));
             evaluation.Diaognosis = "Boden verschmutzt";
             evaluation.Update.Execute(null);
@@ -402,10 +407,17 @@ namespace Tortenix.Tests
             root = Answer(Create(Top<RootView>(), "Süd", 0), "3", "Boden stark verschmutzt");
 
             var pager = Page(Open(Create(root, "Süd", 0)), 0);
-            Click(pager, Id.historyButton);
-            var history = Top<HistoryListView>().ViewModel;
-            Until(() => history.Histories != null);
-            Assert.Equal(new[] { "Boden stark verschmutzt", "Boden verschmutzt" }, history.Histories.Select(h => h.Model.Pl.Beanstandungen));
+            Tap(pager, Id.historyButton);
+            var history = Top<HistoryListView>();
+            Until(() => Rows(history).ChildCount == 2);
+            var rows = Enumerable.Range(0, 2).Select(r => (ViewGroup)Rows(history).GetChildAt(r)).ToList();
+            Assert.Equal(new[] { "Boden stark verschmutzt", "Boden verschmutzt" }, rows.Select(r => ((TextView)r.GetChildAt(5)).Text));
+            var values = Enumerable.Range(0, 8).Select(v => ((TextView)rows[1].GetChildAt(2 * v + 1)).Text).ToList();
+            var pk = history.ViewModel.Histories[1].Model.Pl.Pk;
+            Assert.Equal(new[] { DateTime.Today.AddDays(-7).ToString("d"), "50", "Boden verschmutzt", "", "", "Max Beispiel", "", pk.IdServer.ToString() }, values);
+            history.OnBackPressed();
+            Next<BaseQuestionViewModel>(pager);
+            Assert.False(pager.FindViewById<View>(Id.historyButton).Enabled);
         }
     }
 }

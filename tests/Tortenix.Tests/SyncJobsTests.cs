@@ -184,6 +184,9 @@ namespace Tortenix.Tests
             AppHost.Menu(root, 1);
             Assert.False(root.FindViewById<DrawerLayout>(Resource.Id.drawer_layout).IsDrawerOpen(GravityCompat.Start));
             var sync = AppHost.Top<SyncView>().ViewModel;
+            Assert.Equal(server.BaseUrl, AppHost.Top<SyncView>().FindViewById<EditText>(Resource.Id.syncServerUrlEdit).Text);
+            Assert.StartsWith(DateTime.Today.ToString("d"), AppHost.Top<SyncView>().FindViewById<TextView>(Resource.Id.lastSyncTextView).Text);
+            Assert.True(AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncOfflineCheckBox).Enabled);
             var before = sync.LastSync;
             var steps = new List<string>();
             sync.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(sync.SyncStatus) && sync.SyncStatus != "") steps.Add(sync.SyncStatus); };

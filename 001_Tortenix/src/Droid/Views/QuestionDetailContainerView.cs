@@ -24,7 +24,8 @@ namespace Tortenix.Droid.Views
 
         /// <summary>
         /// The question's container layout with the cell of its type inside, both bound to the question; a tapped
-        /// decision is saved through Update, a tapped follow-up date or reminder opens the date dialog.
+        /// decision is saved through Update, a tapped follow-up date or reminder opens the date dialog, a score takes
+        /// keys only while it stays within 0 to 100.
         /// </summary>
         public BaseQuestionViewModel Question
         {
@@ -41,6 +42,7 @@ namespace Tortenix.Droid.Views
                 adapter.Fill(frame.FindViewById<FrameLayout>(Resource.Id.questionCell), new[] { value }, Constants.QuestionLayoutIds[value.Type]);
                 frame.FindViewById<TextView>(Resource.Id.appointmentTextView).Click += (s, e) => ShowDatePicker(value.Appointment, value.AppointmentValue, value.AppointmentDateSelectedCommand);
                 frame.FindViewById<TextView>(Resource.Id.reminderTextView).Click += (s, e) => ShowDatePicker(value.Reminder, value.ReminderValue, value.ReminderDateSelectedCommand);
+                frame.FindViewById<EditText>(Resource.Id.evaluationEditText)?.SetFilters(new Android.Text.IInputFilter[] { new EvaluationInputFilter(0, 100) });
                 if (value is DecisionQuestionViewModel decision)
                     adapter.Fill(frame.FindViewById<RadioGroup>(Resource.Id.decisionGroup), decision.DecisionItems, Resource.Layout.item_decision, item => decision.Update.Execute());
             }
