@@ -61,7 +61,7 @@ namespace Tortenix.Tests
         {
             Console.SetIn(new StringReader(""));
             var login = AppHost.Start();
-            Assert.Equal(ViewStates.Gone, login.FindViewById<View>(Resource.Id.loginResetPasswordButton).Visibility);
+            Assert.All(new[] { Resource.Id.loginResetPasswordButton, Resource.Id.buttonSync, Resource.Id.buttonAuditList }, id => Assert.Equal(ViewStates.Gone, login.FindViewById<View>(id).Visibility));
             AppHost.Tap(login, Resource.Id.loginPrivacyNoticeButton);
             var notice = AppHost.Top<PrivacyNoticeView>();
             Assert.StartsWith("DATENSCHUTZHINWEISE AUDIT MOBILE", notice.FindViewById<TextView>(Resource.Id.privacyNoticeText).Text);
