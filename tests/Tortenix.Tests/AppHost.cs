@@ -55,6 +55,15 @@ namespace Tortenix.Tests
             return root;
         }
 
+        /// <summary>A copy of the server's data folder, for a test to change.</summary>
+        public static string ServerData()
+        {
+            string data = Directory.CreateTempSubdirectory("tortenix-data").FullName;
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data")))
+                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            return data;
+        }
+
         /// <summary>Types the server (where the screen asks for it), user and password into the login screen and taps the
         /// login button.</summary>
         public static void Enter(LoginView login, string url, string user, string password)

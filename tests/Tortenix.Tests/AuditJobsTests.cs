@@ -249,7 +249,7 @@ namespace Tortenix.Tests
             Assert.Equal(day.ToString("d"), pager.FindViewById<TextView>(Id.appointmentTextView).Text);
             Tap(pager, Id.deleteAppointmentButton);
             Tap(pager, Id.deleteReminderButton);
-            Assert.Equal((1899, 1899, ""), (Saved(q).Termin.Year, Saved(q).Erinnerungstermin.Year, pager.FindViewById<TextView>(Id.reminderTextView).Text));
+            Assert.Equal((1899, 1899, "", ""), (Saved(q).Termin.Year, Saved(q).Erinnerungstermin.Year, pager.FindViewById<TextView>(Id.appointmentTextView).Text, pager.FindViewById<TextView>(Id.reminderTextView).Text));
             Tap(pager, Id.lastAuditTrackerButton);
             Assert.Equal((2, DateTime.Today.AddDays(14)), (Saved(q).IDAuditTrackBearbeiter, Saved(q).Termin.Date));
             Assert.NotEmpty(pager.FindViewById<TextView>(Id.auditTrackAgentTextView).Text);

@@ -90,9 +90,7 @@ namespace Tortenix.Tests
         [Fact]
         public void Two_factor_login_refuses_a_wrong_code_and_takes_the_right_one()
         {
-            string data = Directory.CreateTempSubdirectory("server").FullName;
-            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data")))
-                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            string data = AppHost.ServerData();
             File.WriteAllText(Path.Combine(data, "settings.json"), "{\"Google2FA\":true}");
             Console.SetIn(new StringReader("111111\n246810\n"));
             string shown = Shown(() => AppHost.LogIn(out var server, "pruefer", "pruefer1234", data));
@@ -155,6 +153,21 @@ namespace Tortenix.Tests
             AppHost.Enter(login, server.BaseUrl, "demo", "Geheim99");
             AppHost.Top<RootView>();
             Assert.Equal("demo", Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser.Name);
+
+            // A password older than the server's 30 days is changed at login, and the next login is let in.
+            string data = AppHost.ServerData(), options = Path.Combine(data, "OptionenWebPos.xml");
+            File.WriteAllText(options, File.ReadAllText(options).Replace("PasswortAblaufNachxTagen</Bezeichnung><WertInt>0<", "PasswortAblaufNachxTagen</Bezeichnung><WertInt>30<"));
+            login = AppHost.Start();
+            server = AppHost.Run(TortenixServer.ServerHost.StartAsync(dataDir: data));
+            AppHost.Enter(login, server.BaseUrl, "demo", "demo1234");
+            set = AppHost.Top<SetNewPasswordView>();
+            AppHost.Type(set, Resource.Id.setNewPasswordOldEdit, "demo1234");
+            AppHost.Type(set, Resource.Id.setNewPasswordNewEdit, "Geheim99");
+            AppHost.Tap(set, Resource.Id.setNewPasswordAcceptButton);
+            AppHost.Menu(AppHost.Top<RootView>(), 4);
+            AppHost.Enter(AppHost.Top<LoginView>(), server.BaseUrl, "demo", "Geheim99");
+            AppHost.Top<RootView>();
+            AppHost.Run(server.StopAsync());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Views;
@@ -172,9 +173,7 @@ namespace Tortenix.Tests
         [Fact]
         public void Sync_from_the_root_menu_brings_a_new_store_and_a_cancelled_sync_keeps_the_old_data()
         {
-            string data = Directory.CreateTempSubdirectory("tortenix-data").FullName;
-            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data")))
-                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            string data = AppHost.ServerData();
             var root = AppHost.LogIn(out server, serverData: data);
             db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             AppHost.Until(() => root.ViewModel.bListloaded);
@@ -205,10 +204,22 @@ namespace Tortenix.Tests
 
             AddStore(data, 4, "Filiale Ost");
             // Cancelled in the last step, while the tables go into the backup database (run 0), and as the sync service
-            // begins to read the server's data (run 1); run 2 brings the store and tells of no cancelled sync.
-            int run = 0;
-            sync.PropertyChanged += (s, e) => { if (run == 0 && steps.Count > 0 && steps.Last().StartsWith("11/")) sync.CancleSync.Execute(null); };
-            var reading = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<SyncProgressChanged>(m => { if (run == 1) sync.CancleSync.Execute(null); });
+            // begins to read the server's data (run 1); run 2 brings the store and tells of no cancelled sync. Cancelled as a
+            // user does, once a run: the back key, and yes to the question it asks; the sync waits until it is answered.
+            int run = 0, cancelled = -1;
+            void Cancel()
+            {
+                if (cancelled == run || !sync.IsSyncing)
+                    return;
+                cancelled = run;
+                var answer = new StringReader("y\n");
+                Console.SetIn(answer);
+                AppHost.Top<SyncView>().OnBackPressed();
+                Assert.True(SpinWait.SpinUntil(() => answer.Peek() < 0, 10000));
+                Thread.Sleep(100);
+            }
+            sync.PropertyChanged += (s, e) => { if (run == 0 && steps.Count > 0 && steps.Last().StartsWith("11/")) Cancel(); };
+            var reading = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<SyncProgressChanged>(m => { if (run == 1) Cancel(); });
             for (; run < 3; run++)
             {
                 finished = false;

@@ -30,6 +30,8 @@ using Tortenix.Shared.Services;
 using CheckBox = Android.Widget.CheckBox;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using MvvmCross.Binding;
+using MvvmCross;
+using Tortenix.Core.Services.Interfaces;
 
 namespace Tortenix.Droid
 {
@@ -42,6 +44,7 @@ namespace Tortenix.Droid
             // Services are registered before the relaunch check, so they exist even on the start
             // that triggers a restart.
             ServiceManager.Instance.RegisterServices();
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) => Mvx.IoCProvider.Resolve<IExceptionHandler>().ErrorHandling(e.ExceptionObject);
             InitPlugins();
 
             // When the previous process was flagged as sent to the background, the flag is cleared

@@ -831,8 +831,8 @@ namespace Tortenix.Core.ViewModels
         /// </summary>
         protected virtual void OnDeleteAppointment()
         {
-            Appointment = "";
             Model.Pl.Termin = Constants.DefaultAppointmentDateTime;
+            Appointment = "";
             SaveDataToDb();
         }
 

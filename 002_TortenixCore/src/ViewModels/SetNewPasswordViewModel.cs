@@ -112,6 +112,7 @@ namespace Tortenix.Core.ViewModels
                 if (response.Result == 0)
                 {
                     Model.syAnm.FirstLoginStatus = (int)SyAnm.FirstLoginStates.PasswordChanged;
+                    Model.syAnm.DatePWChanged = System.DateTime.Now;
                     DbManager.UpdateEntry(Model.syAnm);
                     await UserDialogs.Instance.AlertAsync(GetText("SetNewPassword_Succeeded"));
 
