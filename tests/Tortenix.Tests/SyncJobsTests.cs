@@ -182,10 +182,11 @@ namespace Tortenix.Tests
             Assert.Equal(("Frau", "demo@example.invalid"), (root.FindViewById<TextView>(Resource.Id.menuUserName).Text, root.FindViewById<TextView>(Resource.Id.menuUserMail).Text));
             AppHost.Menu(root, 1);
             Assert.False(root.FindViewById<DrawerLayout>(Resource.Id.drawer_layout).IsDrawerOpen(GravityCompat.Start));
-            var sync = AppHost.Top<SyncView>().ViewModel;
-            Assert.Equal(server.BaseUrl, AppHost.Top<SyncView>().FindViewById<EditText>(Resource.Id.syncServerUrlEdit).Text);
-            Assert.StartsWith(DateTime.Today.ToString("d"), AppHost.Top<SyncView>().FindViewById<TextView>(Resource.Id.lastSyncTextView).Text);
-            Assert.True(AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncOfflineCheckBox).Enabled);
+            var screen = AppHost.Top<SyncView>();
+            var sync = screen.ViewModel;
+            Assert.Equal(server.BaseUrl, screen.FindViewById<EditText>(Resource.Id.syncServerUrlEdit).Text);
+            Assert.StartsWith(DateTime.Today.ToString("d"), screen.FindViewById<TextView>(Resource.Id.lastSyncTextView).Text);
+            Assert.True(screen.FindViewById<View>(Resource.Id.syncOfflineCheckBox).Enabled);
             var before = sync.LastSync;
             var steps = new List<string>();
             sync.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(sync.SyncStatus) && sync.SyncStatus != "") steps.Add(sync.SyncStatus); };
@@ -193,7 +194,7 @@ namespace Tortenix.Tests
             sync.SyncFinished += (s, e) => finished = true;
 
             AddStore(data, 3, "Filiale West");
-            AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
+            screen.FindViewById<View>(Resource.Id.syncButton).PerformClick();
             AppHost.Until(() => finished);
             Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
             Assert.True(sync.LastSync > before);
@@ -214,7 +215,7 @@ namespace Tortenix.Tests
                 cancelled = run;
                 var answer = new StringReader("y\n");
                 Console.SetIn(answer);
-                AppHost.Top<SyncView>().OnBackPressed();
+                screen.OnBackPressed();
                 Assert.True(SpinWait.SpinUntil(() => answer.Peek() < 0, 10000));
                 Thread.Sleep(100);
             }
@@ -225,7 +226,7 @@ namespace Tortenix.Tests
                 finished = false;
                 steps.Clear();
                 output.GetStringBuilder().Clear();
-                AppHost.Top<SyncView>().FindViewById<View>(Resource.Id.syncButton).PerformClick();
+                screen.FindViewById<View>(Resource.Id.syncButton).PerformClick();
                 AppHost.Until(() => finished);
                 Assert.Equal(run == 2, db.GetAllFi().Any(f => f.Bezeichnung == "Filiale Ost"));
                 Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
