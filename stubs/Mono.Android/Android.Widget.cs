@@ -1,5 +1,6 @@
 // Stand-in for the Android host (Mono.Android): Android.Widget — widgets keeping their state and raising their change events.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
@@ -304,8 +305,10 @@ namespace Android.Widget
         public PopupWindow(View contentView, int width, int height) { ContentView = contentView; }
         public View ContentView { get; }
         public bool IsShowing { get; private set; }
-        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) => IsShowing = true;
-        public void Dismiss() => IsShowing = false;
+        // The popups on the screen, above the activities, as the window manager holds them.
+        public static List<PopupWindow> Showing { get; } = new List<PopupWindow>();
+        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) { IsShowing = true; Showing.Add(this); }
+        public void Dismiss() { IsShowing = false; Showing.Remove(this); }
     }
 
     public enum ToastLength { Short = 0, Long = 1 }

@@ -251,6 +251,12 @@ namespace MvvmCross.Binding.BindingContext
             return this;
         }
 
+        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
+        {
+            targetName = targetPropertyName;
+            return this;
+        }
+
         public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourcePropertyPath)
         {
             sourcePath = Path(sourcePropertyPath.Body);

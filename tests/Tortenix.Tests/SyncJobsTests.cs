@@ -194,8 +194,11 @@ namespace Tortenix.Tests
             sync.SyncFinished += (s, e) => finished = true;
 
             AddStore(data, 3, "Filiale West");
+            // The line shows seconds: the sync starts in a later second than the first login's, so the new time shows.
+            AppHost.Until(() => DateTime.Now.ToString() != before.ToString());
             screen.FindViewById<View>(Resource.Id.syncButton).PerformClick();
             AppHost.Until(() => finished);
+            AppHost.Until(() => screen.FindViewById<TextView>(Resource.Id.lastSyncTextView).Text == sync.LastSync.ToString());
             Assert.Contains("Filiale West", db.GetAllFi().Select(f => f.Bezeichnung));
             Assert.True(sync.LastSync > before);
             Assert.True(AppSettings.LastSyncCompleted);
@@ -206,13 +209,19 @@ namespace Tortenix.Tests
             AddStore(data, 4, "Filiale Ost");
             // Cancelled in the last step, while the tables go into the backup database (run 0), and as the sync service
             // begins to read the server's data (run 1); run 2 brings the store and tells of no cancelled sync. Cancelled as a
-            // user does, once a run: the back key, and yes to the question it asks; the sync waits until it is answered.
+            // user does, once a run: a tap on the popup's cancel line (run 0); the back key, and yes to the question it asks
+            // (run 1), where the sync waits until it is answered.
             int run = 0, cancelled = -1;
             void Cancel()
             {
                 if (cancelled == run || !sync.IsSyncing)
                     return;
                 cancelled = run;
+                if (run == 0)
+                {
+                    AppHost.Tap(PopupWindow.Showing.Last().ContentView.FindViewById<View>(Resource.Id.btn_Cancel));
+                    return;
+                }
                 var answer = new StringReader("y\n");
                 Console.SetIn(answer);
                 screen.OnBackPressed();

@@ -222,6 +222,7 @@ namespace Tortenix.Core.ViewModels
             {
                 // The overview reloads and shows the checklists the sync left out.
                 FireMessage(new SyncExecutedMessage(this));
+                RaisePropertyChanged(() => LastSync);
             }
 
             SyncFinished?.Invoke(this, EventArgs.Empty);

@@ -78,6 +78,7 @@ namespace Tortenix.Droid.Views
             var set = this.CreateBindingSet<LoginView, LoginViewModel>();
             set.Bind(this).For(v => v.ShowSyncPopUp).To(vm => vm.IsSyncing);
             set.Bind(popUpCancelButton).For(v => v.Text).To(vm => vm.SyncPopUpTitle);
+            set.Bind(popUpCancelButton).For("Click").To(vm => vm.CancleSync);
             set.Apply();
 
             // The package name selects the customer setting; the comparison ignores case.

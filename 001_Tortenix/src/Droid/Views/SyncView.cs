@@ -95,6 +95,7 @@ public class SyncView : BaseToolbarActivity<SyncViewModel, object>
         // Show or dismiss of the popup follows IsSyncing through the ShowSyncPopUp setter.
         set.Bind(this).For(v => v.ShowSyncPopUp).To(vm => vm.IsSyncing);
         set.Bind(cancelButton).For(v => v.Text).To(vm => vm.SyncPopUpTitle);
+        set.Bind(cancelButton).For("Click").To(vm => vm.CancleSync);
         set.Apply();
     }
 
