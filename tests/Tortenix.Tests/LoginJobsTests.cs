@@ -7,8 +7,10 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using MvvmCross;
+using MvvmCross.Plugin.Messenger;
 using Tortenix.Core.Database.Tables;
 using Tortenix.Core.Services.Interfaces;
+using Tortenix.Core.Services.Messages;
 using Tortenix.Core.Utils.Settings;
 using Tortenix.Droid;
 using Tortenix.Droid.Views;
@@ -41,8 +43,28 @@ namespace Tortenix.Tests
         [Fact]
         public void First_login_syncs_offers_the_fingerprint_then_logout_and_fingerprint_login_offline()
         {
+            // The first sync, cancelled on its popup's cancel line: no user is logged in and the login screen stays.
+            var login = AppHost.Start();
+            var server = AppHost.Run(TortenixServer.ServerHost.StartAsync());
+            bool cancelled = false;
+            var reading = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<SyncProgressChanged>(m =>
+            {
+                if (!cancelled && login.ViewModel.IsSyncing)
+                {
+                    cancelled = true;
+                    AppHost.Tap(PopupWindow.Showing.Last().ContentView.FindViewById<View>(Resource.Id.popUpCancelBtn));
+                }
+            });
+            AppHost.Enter(login, server.BaseUrl, "demo", "demo1234");
+            AppHost.Until(() => cancelled && !login.ViewModel.IsValidatingUserData);
+            Assert.Equal(-1, AppSettings.CurrentUserID);
+            Assert.Same(login, Application.Activities.Last());
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<SyncProgressChanged>(reading);
+
             Console.SetIn(new StringReader("y\ny\ny\n\n"));
-            var root = AppHost.LogIn(out var server);
+            AppHost.Enter(login, server.BaseUrl, "demo", "demo1234");
+            var root = AppHost.Top<RootView>();
+            AppHost.Until(() => root.ViewModel.bListloaded);
             var db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             int id = AppSettings.CurrentUserID;
             Assert.True(db.GetLocalUserByName("demo", "demo1234").InitialSyncComplete);
