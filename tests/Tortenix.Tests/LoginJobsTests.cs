@@ -47,16 +47,18 @@ namespace Tortenix.Tests
             var login = AppHost.Start();
             var server = AppHost.Run(TortenixServer.ServerHost.StartAsync());
             bool cancelled = false;
+            Exception tapFailed = null;
             var reading = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<SyncProgressChanged>(m =>
             {
                 if (!cancelled && login.ViewModel.IsSyncing)
                 {
                     cancelled = true;
-                    AppHost.Tap(PopupWindow.Showing.Last().ContentView.FindViewById<View>(Resource.Id.popUpCancelBtn));
+                    tapFailed = Record.Exception(() => AppHost.Tap(PopupWindow.Showing.Last().ContentView.FindViewById<View>(Resource.Id.popUpCancelBtn)));
                 }
             });
             AppHost.Enter(login, server.BaseUrl, "demo", "demo1234");
             AppHost.Until(() => cancelled && !login.ViewModel.IsValidatingUserData);
+            Assert.Null(tapFailed);
             Assert.Equal(-1, AppSettings.CurrentUserID);
             Assert.Same(login, Application.Activities.Last());
             Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<SyncProgressChanged>(reading);
