@@ -132,11 +132,11 @@ namespace Tortenix.Droid.Controls
 	  // A field that has lost focus was already handled by its focus-loss handler.
 	  if (CurrentTextFied?.IsInFocus == false)
 		return;
-	  // After a save PreviousText is null, so a repeated call runs Update again.
+	  // After a save PreviousText holds the saved text, so a repeated call saves only new edits.
 	  if (PreviousText != CurrentTextFied.Text)
 	  {
 		CurrentTextFied.Update.Execute(null);
-		PreviousText = null;
+		PreviousText = CurrentTextFied.Text;
 	  }
 	}
 	#region Eventhandling von EditText ... OnKeyPreIme und OnEditorAction          
