@@ -25,9 +25,10 @@ namespace Tortenix.Droid.Controls
 		// A null or empty list leaves the previous displayed values and range in place.
 		if (itemsSource != null && itemsSource.Count > 0)
 		{
-		  SetDisplayedValues(itemsSource.ToArray());
+		  SetDisplayedValues(null);
 		  MinValue = 0;
 		  MaxValue = itemsSource.Count - 1;
+		  SetDisplayedValues(itemsSource.ToArray());
 		  RemoveAllViews();
 		}
 	  }
