@@ -131,7 +131,7 @@ namespace Tortenix.Droid.Views
         protected override void OnPause()
         {
             if (ViewModel != null)
-                ViewModel.IsVisible = true;
+                ViewModel.IsVisible = false;
             base.OnPause();
         }
     }
