@@ -147,3 +147,14 @@ namespace Xamarin.Essentials
         }
     }
 }
+
+namespace Xamarin.Essentials
+{
+    public static class Platform
+    {
+        // RequestAsync above takes its answer at once, so no request waits for the activity's result.
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+    }
+}

@@ -342,6 +342,8 @@ namespace Tortenix.Droid.Views
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
+            Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             switch (requestCode)
             {
                 // After a grant for request code 1, the flag is cleared first so that scan() is
