@@ -147,7 +147,9 @@ namespace Tortenix.Tests
             Assert.Equal((pdf, server.BaseUrl + "/Daten/Berichte/" + Path.GetFileName(pdf), idServer, pk.CKBezeichnung),
                 (report.ReportLocalPath, report.ReportWebUrl, report.IdServer, report.ChecklistTitle));
 
-            AppHost.Top<ReportView>().SelectMenuItem(Resource.Id.action_mail);
+            var reportView = AppHost.Top<ReportView>();
+            reportView.SelectMenuItem(Resource.Id.action_share);
+            reportView.SelectMenuItem(Resource.Id.action_mail);
             var mail = AppHost.Top<MailView>();
             Assert.Equal(("filiale-nord@example.invalid", null), (mail.ViewModel.MailTo, mail.ViewModel.MailBcc));
             Assert.EndsWith(db.GetSyAnmByName("demo").Signatur, mail.ViewModel.MailBody);
@@ -168,6 +170,13 @@ namespace Tortenix.Tests
             mail.SelectMenuItem(Resource.Id.action_send);
             Assert.Contains(mail.ViewModel.GetText("MailView_ErrorNoAdress"), output.ToString());
             Assert.Single(Directory.GetDirectories(outbox));
+
+            // Back from the mail screen, the report screen shows its viewer again after the share.
+            mail.OnBackPressed();
+            AppHost.Until(() => Application.Activities.LastOrDefault() == reportView);
+            var container = reportView.FindViewById<FrameLayout>(Resource.Id.web_view_container);
+            Assert.Equal(1, container.ChildCount);
+            Assert.EndsWith(Uri.EscapeDataString(report.ReportWebUrl), ((Android.Webkit.WebView)container.GetChildAt(0)).Url);
         }
 
         [Fact]

@@ -111,7 +111,7 @@ namespace Tortenix.Droid.Views
             UserDialogs.Instance.ShowLoading(ViewModel?.LoadingCaption);
             // The PDF is not rendered on the device; the Google Docs viewer fetches ReportWebUrl
             // itself and renders it inside the page.
-            webView.LoadUrl(@"https://docs.google.com/gview?embedded=true&chrome=false&ui=2&url=" + ViewModel.ReportWebUrl);
+            webView.LoadUrl(@"https://docs.google.com/gview?embedded=true&chrome=false&ui=2&url=" + System.Uri.EscapeDataString(ViewModel.ReportWebUrl ?? string.Empty));
             webViewContainer.AddView(webView);
         }
 
@@ -141,6 +141,15 @@ namespace Tortenix.Droid.Views
         {
             webView.ClearCache(true);
             base.OnPause();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (webViewContainer != null && webViewContainer.ChildCount == 0)
+            {
+                SetWebView();
+            }
         }
 
         /// <summary>
