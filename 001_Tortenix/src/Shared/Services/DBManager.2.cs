@@ -360,7 +360,7 @@ namespace Tortenix.Shared.Services
             // The template comes from the WebPos option "PruefberichtDateiNameBericht" in the
             // default profile (state 3). The placeholders below are swapped for data from the
             // selected checks, and a file-type suffix is appended at the end.
-            string _return = GetOptionenWebPos("PruefberichtDateiNameBericht").WertText;
+            string _return = GetOptionenWebPos("PruefberichtDateiNameBericht")?.WertText ?? string.Empty;
 
             // Placeholder order must match the order of the value list built further down: /1
             // branch number, /2 branch name, /3 check type, /4 place, /5 template file names, /6
