@@ -56,9 +56,8 @@ namespace Tortenix.Shared.Services
 
                 if (uiElement != null)
                 {
-                    // The second argument has no matching placeholder in this query, so captions
-                    // come back for every language, not only the session's content language.
-                    List<UICaption> uiCaption = tortenixDB?.Query<UICaption>("SELECT id, IDUIElement, IDSK, Bezeichnung FROM UICaption WHERE IDUIElement=?", uiElement.id, sessionService.IDContentLanguage);
+                    // Only captions in the session's content language are returned.
+                    List<UICaption> uiCaption = tortenixDB?.Query<UICaption>("SELECT id, IDUIElement, IDSK, Bezeichnung FROM UICaption WHERE IDUIElement=? AND IDSK=?", uiElement.id, sessionService.IDContentLanguage);
 
                     if (CheckIfNullOrEmpty(uiCaption))
                     {
