@@ -50,8 +50,8 @@ namespace Tortenix.Shared.Services
         {
             lock (locker)
             {
-                if (tortenixDB == null)
-                    ReopenTortenixDatabase();
+                if (localUsersDB == null)
+                    ReopenLocalUserDatabase();
 
                 List<LocalUser> localUsers = null;
                 try
