@@ -113,9 +113,13 @@ namespace Tortenix.Shared.Services
                     Thread.Sleep(4000);
                 }
 
-                // Clears any Fi_old left by an interrupted earlier run, otherwise the rename below
+                // Restores any Fi_old left by an interrupted earlier run, otherwise the rename below
                 // would fail.
-                tortenixDB?.Execute("drop table if exists FI_old");
+                if ((tortenixDB?.ExecuteScalar<int>("SELECT count(*) FROM sqlite_master WHERE type='table' AND lower(name)='fi_old'") ?? 0) > 0)
+                {
+                    tortenixDB?.Execute("drop table if exists Fi");
+                    tortenixDB?.Execute("ALTER TABLE Fi_old RENAME TO Fi;");
+                }
                 tortenixDB?.Execute("ALTER TABLE Fi RENAME TO Fi_old;");
 
                 var assembly = Assembly.GetAssembly(typeof(LocalUser));
@@ -128,8 +132,8 @@ namespace Tortenix.Shared.Services
                                  "SELECT ID,Nummer,Bezeichnung,Ort,Kommentar,AeDat,Statuspassiv,Land,Strasse,PLZ,AeNam,Zusatzinfo,ExportKanzlei,ExportLKA,VertragsstrOrFangpr,Zusatzinfo2,Zusatzinfo3,Zusatzinfo4,Result,Latitude,Longitude,NummerAlpha " +
                                  "FROM Fi_old; ");
                 tortenixDB?.Execute("DROP TABLE FI_old");
-                // Seeds NummerAlpha from the numeric Nummer for every row before any conversion.
-                tortenixDB?.Execute("update fi set nummeralpha = nummer");
+                // Seeds NummerAlpha from the numeric Nummer for every row not yet converted.
+                tortenixDB?.Execute("update fi set nummeralpha = nummer where nummer <> 0 or nummeralpha is null");
 
                 // The alphanumeric option and number conversion apply only to this customer.
                 if (Mvx.IoCProvider.Resolve<IAppService>().GetKunde() == "ELVONIA")
