@@ -199,7 +199,7 @@ namespace Tortenix.Shared.Services
 
                         //falls auf dem Container gearbeitet wird und ein älterer Server genutzt wird, wird hierüber der Inhalt aus der Risikobibliothek geholt, da dieser Inhalt nicht in den PkZusatzfelder liegt, sondern ausschließliche auf der Client in die Componente geladen wird.
                         //needed for classic risk and autoevolution risk
-                        if (Constants.IsContainerApp && AppSettings.ServerVersion <= new Version("5.0.1.9") && zusatzfeld.PkZusatzfeld == null || string.IsNullOrEmpty(zusatzfeld.PkZusatzfeld.Inhalt))
+                        if (Constants.IsContainerApp && AppSettings.ServerVersion <= new Version("5.0.1.9") && zusatzfeld.PkZusatzfeld == null || string.IsNullOrEmpty(zusatzfeld.PkZusatzfeld?.Inhalt))
                         {
                             if (item.IDRisiko != 0)
                             {
@@ -232,7 +232,10 @@ namespace Tortenix.Shared.Services
 
                         // Runs after the model is attached, so the content the view model exposes
                         // is written back into the PK entry.
-                        vm.Model.PkZusatzfeld.Inhalt = vm.Content;
+                        if (vm.Model.PkZusatzfeld != null)
+                        {
+                            vm.Model.PkZusatzfeld.Inhalt = vm.Content;
+                        }
                     }
                 }
                 catch (Exception e)
@@ -242,7 +245,7 @@ namespace Tortenix.Shared.Services
                 }
 
                 //sort displayed additionalFields by Bezeichnung
-                return vmList.OrderBy(x => x.Model.Zusatzfeld.Zusatzfelder_Bez[0].Bezeichnung).ToList();
+                return vmList.OrderBy(x => x.Model.Zusatzfeld.Zusatzfelder_Bez?.FirstOrDefault()?.Bezeichnung).ToList();
             }
         }
 
@@ -280,6 +283,10 @@ namespace Tortenix.Shared.Services
 
                         // Label comes from the content language and content and blob come from the
                         // PK row, so both rows must exist for the field to be listed.
+                        if (zusatzfeld_bez == null || pkZusatzfeld == null)
+                        {
+                            continue;
+                        }
                         var signatureModel = new SignatureModel()
                         {
                             Label = zusatzfeld_bez.Bezeichnung,
