@@ -33,13 +33,22 @@ namespace Tortenix.Shared.Services
         {
             var telephonyManager = (TelephonyManager)Application.Context.GetSystemService(global::Android.Content.Context.TelephonyService);
 
-            // The handler runs before the id is read, so it only processes whatever taskResult
-            // held at that moment.
-            TaskResultHandling();
-
             // DeviceId requires phone-state permission. Newer Android versions restrict it
             // further, and it may return null or throw there.
-            return telephonyManager.DeviceId;
+            string deviceId = null;
+            try
+            {
+                deviceId = telephonyManager.DeviceId;
+            }
+            catch (Exception ex)
+            {
+                Android.Util.Log.Warn(nameof(DeviceService), ex.ToString());
+            }
+
+            // The handler runs after the id is read.
+            TaskResultHandling();
+
+            return deviceId;
         }
     }
 }
