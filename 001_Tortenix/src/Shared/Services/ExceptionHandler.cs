@@ -174,9 +174,9 @@ namespace Tortenix.Shared.Services
                     if (!string.IsNullOrEmpty(taskResult.ErrorMessage))
                     {
                         // The "TaskResult Default Exception" text marks the placeholder exception,
-                        // whose details are never added. The non-short-circuit & still reads
-                        // Exception.Message, so a null Exception throws here.
-                        if (taskResult.Exception.Message != "TaskResult Default Exception" & printException)
+                        // whose details are never added. A null Exception uses the error message
+                        // alone.
+                        if (taskResult.Exception != null && taskResult.Exception.Message != "TaskResult Default Exception" & printException)
                             message = $"{taskResult.ErrorMessage}{Environment.NewLine}{taskResult.Exception.Message}{Environment.NewLine}{taskResult.Exception.StackTrace}";
                         else
                             message = taskResult.ErrorMessage;
@@ -239,10 +239,9 @@ namespace Tortenix.Shared.Services
                 if (confirm)
                 {
                     var result = await UserDialogs.Instance.ConfirmAsync(message, null, CaptionsManager.Instance.GetText("Button_Confirm"), CaptionsManager.Instance.GetText("Button_Cancle"));
-                    // If the user confirms but okClicked is null, control falls to the else branch
-                    // and cancelClicked runs.
-                    if (result && okClicked != null)
-                        okClicked.Invoke();
+                    // Each choice runs only its own callback, if one was given.
+                    if (result)
+                        okClicked?.Invoke();
                     else
                         cancelClicked?.Invoke();
                 }
