@@ -87,12 +87,12 @@ namespace Tortenix.Shared.Services
                     // so each listed element carries a caption.
                     for (int row = 2; row <= xls.RowCount; row++)
                     {
-                        // This cast throws if the cell holds a number or other non-string value.
-                        string objName = (string)xls.GetCellValue(row, objNameColumn);
+                        // Numbers and other non-string values are read as their text.
+                        string objName = xls.GetCellValue(row, objNameColumn)?.ToString();
 
                         if (!string.IsNullOrWhiteSpace(objName))
                         {
-                            string caption = (string)xls.GetCellValue(row, captionDescColumn);
+                            string caption = xls.GetCellValue(row, captionDescColumn)?.ToString();
 
                             if (string.IsNullOrWhiteSpace(caption))
                             {
@@ -321,13 +321,6 @@ namespace Tortenix.Shared.Services
                             // collection, and articles not in it are lost.
                             TXlsCellRange contentRange = new TXlsCellRange(contentStartRow, 1, lastRow, GetLastColInRow(xls, labelRow));
                             xls.DeleteRange(contentRange, TFlxInsertMode.ShiftRangeDown);
-                        }
-
-                        // The emptied workbook is saved to disk before the new rows are written.
-                        // If writing then fails, the file on disk is left with no articles.
-                        if (stream == null)
-                        {
-                            xls.Save(xlsPath);
                         }
 
                         int row = contentStartRow;
