@@ -380,12 +380,15 @@ namespace Tortenix.Shared.Services
                     idFilialenString += "" + filiale.ID + ",";
                 }
 
-                // This needs at least one store. With none, the string is empty and Remove(-1, 1)
-                // throws before any sync starts.
-                idFilialenString = idFilialenString.Remove(idFilialenString.Length - 1, 1);
+                // The trailing comma is removed and the checklist dates are read only when at least
+                // one store exists; with none, no checklist dates are sent.
+                if (idFilialenString.Length > 0)
+                {
+                    idFilialenString = idFilialenString.Remove(idFilialenString.Length - 1, 1);
 
-                zuletztGespeicherteSynchronisation =
-                    this.GetChecklistNumberWithDateByStoreIds(idFilialenString);
+                    zuletztGespeicherteSynchronisation =
+                        this.GetChecklistNumberWithDateByStoreIds(idFilialenString);
+                }
             }
             else
             {
@@ -1123,7 +1126,7 @@ namespace Tortenix.Shared.Services
                                                         // PLAnhang and PL_TB rows are filtered by them
                                                         // through IDPL. A table with no matching type keeps
                                                         // an empty Table and is skipped below.
-                                                        zuEnfernendeIdPls.Add(pl.ID);
+                                                        zuEnfernendeIdPls.Add(pl.IdServer);
                                                     }
                                                 }
                                                 else if (tablesResult.Result[j].Entries as List<PLAnhang> != null)
@@ -1514,7 +1517,7 @@ namespace Tortenix.Shared.Services
 
             if (Directory.Exists(localZipExtractDirectory))
             {
-                Directory.Delete(localZipExtractDirectory);
+                Directory.Delete(localZipExtractDirectory, true);
             }
             else
             {
@@ -1587,6 +1590,7 @@ namespace Tortenix.Shared.Services
                     catch (Exception exception)
                     {
                         result.SetError(Tortenix.Core.Utils.Enums.ErrorCode.ConnectionError, exception);
+                        return result;
                     }
                     finally
                     {
@@ -1766,7 +1770,7 @@ namespace Tortenix.Shared.Services
                                                         }
                                                         else
                                                         {
-                                                            columnProperty.SetValue(obj, null);
+                                                            columnProperty.SetValue(obj, valueStatus);
                                                         }
                                                         break;
 
