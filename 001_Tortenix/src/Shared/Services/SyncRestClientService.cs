@@ -185,7 +185,7 @@ public class SyncRestClientService : ISyncClientService
 			tcs.TrySetResult(result);
 		});
 		// Task.Run unwraps the async delegate. Exceptions from init or the request are caught
-		// below and only traced.
+		// below, traced and reported on the result.
 		_ = Task.Run(async delegate
 		{
 			try
@@ -201,9 +201,10 @@ public class SyncRestClientService : ISyncClientService
 			}
 			catch (Exception ex)
 			{
-				// A thrown exception is logged with the method name and does not set a result on
-				// tcs.
+				// A thrown exception is logged with the method name and completes tcs with an error.
 				Trace.Info(ex.ToString(), "OfflineDatenServiceInit", 309);
+				result.SetError(ErrorCode.NetworkNoInternetConnection, ex);
+				tcs.TrySetResult(result);
 			}
 		}, cancelToken);
 		return tcs.Task;
@@ -238,6 +239,8 @@ public class SyncRestClientService : ISyncClientService
 			catch (Exception ex)
 			{
 				Trace.Info(ex.ToString(), "OfflineDatenServiceInitNeu", 352);
+				result.SetError(ErrorCode.NetworkNoInternetConnection, ex);
+				tcs.TrySetResult(result);
 			}
 		}, cancelToken);
 		return tcs.Task;
