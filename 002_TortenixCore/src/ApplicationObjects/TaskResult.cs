@@ -145,9 +145,9 @@ namespace Tortenix.Core.ApplicationObjects
         {
             try
             {
-                // Copies only on an exact type match. A null Result throws and lands in the catch.
+                // Copies the Result only on an exact type match. A null Result counts as a mismatch.
                 // For example, a List<int> Result does not convert to TaskResult<IList<int>>.
-                if (typeof(TResult) == v.Result.GetType())
+                if (v.Result != null && typeof(TResult) == v.Result.GetType())
                 {
                     // ResultMessage is not carried over.
                     return new TaskResult<TResult>
@@ -160,9 +160,14 @@ namespace Tortenix.Core.ApplicationObjects
                     };
                 }
 
-                // On a mismatch a fresh success result is returned, so the source's error state is
-                // dropped.
-                return new TaskResult<TResult>();
+                // On a mismatch the source's state is kept, with a default Result.
+                return new TaskResult<TResult>
+                {
+                    ErrorCode = v.ErrorCode,
+                    ErrorMessage = v.ErrorMessage,
+                    Exception = v.Exception,
+                    Success = v.Success
+                };
             }
             catch (Exception)
             {
