@@ -15,10 +15,10 @@ namespace Tortenix.Core.Database.Tables
 		[PrimaryKey, AutoIncrement]
 		public int id { get; set; }
 		/// <summary>
-		/// The attribute names Pk as the target, while the navigation property below is typed Ck,
-		/// so the extension resolves this key against Pk.
+		/// The attribute names Ck as the target, matching the navigation property below,
+		/// so the extension resolves this key against Ck.
 		/// </summary>
-		[ForeignKey(typeof(Pk))]
+		[ForeignKey(typeof(Ck))]
 		
 		public int IDCK { get; set; }
 		[ForeignKey(typeof(Zusatzfelder))]
