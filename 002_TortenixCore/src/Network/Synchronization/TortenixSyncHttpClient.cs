@@ -218,9 +218,7 @@ namespace Tortenix.Core.Network.Synchronization
 
             string cacheDummy = string.Format("username={0}&passwort={1}&clientPcName={2}&dataSerialized={3}&idSyncServer={4}",
                 WebUtility.UrlEncode(username), WebUtility.UrlEncode(passwort), WebUtility.UrlEncode(clientPcName),
-                dataSerialized, idSyncServer);
-
-            cacheDummy = WebUtility.UrlEncode(cacheDummy);
+                WebUtility.UrlEncode(dataSerialized), idSyncServer);
 
             try
             {
