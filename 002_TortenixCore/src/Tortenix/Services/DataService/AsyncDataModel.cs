@@ -44,15 +44,21 @@ namespace Tortenix.Services.DataService
 
         /// <summary>
         /// A call made while an update is already running returns at once without invoking the
-        /// callback. If the update throws, UpdateRunning stays true and later calls skip silently.
+        /// callback. If the update throws, UpdateRunning is reset and the exception propagates.
         /// </summary>
         public async Task ReuqestUpdate(Action<object, Type> finishedCallback)
         {
             if (!UpdateRunning)
             {
                 UpdateRunning = true;
-                await this.UpdateAsync();
-                UpdateRunning = false;
+                try
+                {
+                    await this.UpdateAsync();
+                }
+                finally
+                {
+                    UpdateRunning = false;
+                }
                 // The callback runs only after UpdateRunning is reset, so it may request another
                 // update itself.
                 finishedCallback(this.Model, this.ViewModelType);
