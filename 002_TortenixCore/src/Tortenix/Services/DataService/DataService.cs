@@ -580,9 +580,12 @@ namespace Tortenix.Services.DataService
 
                     var key = descriptionViewModel.GetSearchKey();
                     model.SearchKeys.Add(key);
-                    // Throws when the new key already exists, unlike the initial build, which
-                    // skips duplicates.
-                    model.SearchDictionary.Add(key, descriptionViewModel);
+                    // Like the initial build, a duplicate key stays in the list but only the first
+                    // is reachable through the dictionary.
+                    if (!model.SearchDictionary.ContainsKey(key))
+                    {
+                        model.SearchDictionary.Add(key, descriptionViewModel);
+                    }
                 }
             }
 
@@ -1073,8 +1076,8 @@ namespace Tortenix.Services.DataService
 
         /// <summary>
         /// Copies every Artikel property whose name equals a field's TableField into that field's
-        /// text. Properties with no matching field are ignored. A null property value throws on
-        /// ToString.
+        /// text. Properties with no matching field are ignored. A null property value leaves the
+        /// field empty.
         /// </summary>
         private ArticleModel fillArticleModel(ArticleModel model, Artikel dbArticle)
         {
@@ -1086,7 +1089,7 @@ namespace Tortenix.Services.DataService
                         f.Model.TableField != null && f.Model.TableField.Equals(info.Name));
                 if (articleField == null) continue;
                 var i = model.Fields.IndexOf(articleField);
-                articleField.Content = info.GetValue(dbArticle).ToString();
+                articleField.Content = info.GetValue(dbArticle)?.ToString() ?? string.Empty;
                 // Writes the same instance back into its own slot; the list contents do not
                 // change.
                 model.Fields[i] = articleField;
@@ -1171,13 +1174,14 @@ namespace Tortenix.Services.DataService
 
         /// <summary>
         /// Sets savingExcel for the duration of the copy, so SaveArticles and AddArticle return
-        /// without writing while it is set. The flag is cleared only on the normal path; an
-        /// exception from Read, ToArray or UpdateEntry leaves it true, and every later save is
-        /// silently skipped.
+        /// without writing while it is set. The flag is also cleared when Read, ToArray or
+        /// UpdateEntry throws.
         /// </summary>
         private Pl SaveExcelToPl(Stream excelFileStream, Pl pl)
         {
             savingExcel = true;
+            try
+            {
             if (excelFileStream != null)
             {
                 // The spreadsheet service has just written through this stream, so its position
@@ -1209,7 +1213,11 @@ namespace Tortenix.Services.DataService
                 }
             }
 
-            savingExcel = false;
+            }
+            finally
+            {
+                savingExcel = false;
+            }
             return pl;
         }
 
