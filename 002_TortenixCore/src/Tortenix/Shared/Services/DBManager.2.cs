@@ -534,14 +534,13 @@ namespace Tortenix.Shared.Services
                     ReopenTortenixDatabase();
                 }
 
-                // This has no try block. The second argument has no matching "?" in the SQL text,
-                // so all captions of the element are loaded in every language.
+                // This has no try block. Only captions in the current content language are loaded.
                 var res = FirstOrDefault(tortenixDB?.Query<UIElement>("SELECT id,FormNr,ObjName FROM UIElement WHERE id=?",
                     id));
                 if (res != null)
                 {
                     var uiCaption = tortenixDB?.Query<UICaption>(
-                        "SELECT id, IDUIElement, IDSK, Bezeichnung FROM UICaption WHERE IDUIElement=?", res.id,
+                        "SELECT id, IDUIElement, IDSK, Bezeichnung FROM UICaption WHERE IDUIElement=? AND IDSK=?", res.id,
                         sessionService.IDContentLanguage);
                     // An element that has no captions is treated as not found.
                     if (CheckIfNullOrEmpty(uiCaption))
