@@ -583,7 +583,7 @@ namespace Tortenix.Shared.Services
 
                         // Items are ordered by question number after loading, so the list follows
                         // the catalogue order rather than the table order.
-                        plList = plList.OrderBy(entry => entry.Fr.Nummer).ToList();
+                        plList = plList.OrderBy(entry => entry.Fr?.Nummer).ToList();
                     }
                 }
                 catch (Exception ex)
