@@ -617,6 +617,14 @@ namespace Tortenix.Shared.Services
 
                 query = query + idString + ")";
 
+                DataTable dataLog = new DataTable();
+                SqliteDataAdapter sqLiteDataAdapterLogs = new SqliteDataAdapter(query, localUserDBConnectionString);
+
+                sqLiteDataAdapterLogs.Fill(dataLog);
+                dataLog.TableName = tableName;
+
+                dataTableList.Add(dataLog);
+
                 Dictionary<string, string> dictionaryTableFileName = new Dictionary<string, string>();
 
                 foreach (DataTable dataTable in dataTableList)
