@@ -105,9 +105,9 @@ namespace Tortenix.Shared.Services
                     // all.
                     if (pkeinschraenkungVerwenden && ckeinschraenkungVerwenden && idDic != null && idDic.ContainsKey("IDPK") && idDic.ContainsKey("IDCK"))
                     {
-                        // For example, IDPK = 5 and IDCK = 9 produce "... WHERE IDPK = 5 and ID in
-                        // (SELECT IDZusatzfelder FROM CKZusatzfelder WHERE IDCK = 9))".
-                        sql = $"{sql} WHERE ID in (SELECT IDZusatzfelder FROM PKZusatzfelder WHERE IDPK = " + idDic["IDPK"] + " and ID in (SELECT IDZusatzfelder FROM CKZusatzfelder WHERE IDCK = " + idDic["IDCK"] + "))";
+                        // For example, IDPK = 5 and IDCK = 9 produce "... WHERE IDPK = 5) and ID in
+                        // (SELECT IDZusatzfelder FROM CKZusatzfelder WHERE IDCK = 9)".
+                        sql = $"{sql} WHERE ID in (SELECT IDZusatzfelder FROM PKZusatzfelder WHERE IDPK = " + idDic["IDPK"] + ") and ID in (SELECT IDZusatzfelder FROM CKZusatzfelder WHERE IDCK = " + idDic["IDCK"] + ")";
                     }
                     else if (pkeinschraenkungVerwenden && idDic != null && idDic.ContainsKey("IDPK"))
                     {
@@ -183,7 +183,7 @@ namespace Tortenix.Shared.Services
                         // This is the value stored for this field on this PK, looked up through
                         // the FirstOrDefault helper.
                         model.PkZusatzfeld = FirstOrDefault(tortenixDB?.Query<PKZusatzfelder>("SELECT * FROM PKZusatzfelder WHERE idPK=? AND IDZusatzfelder=? LIMIT 1", idPk, zf.id));
-                        if (((Constants.IsContainerApp && AppSettings.ServerVersion <= new Version("5.0.1.9") && model.PkZusatzfeld == null) || (string.IsNullOrEmpty(model.PkZusatzfeld.Inhalt))))
+                        if (((Constants.IsContainerApp && AppSettings.ServerVersion <= new Version("5.0.1.9") && model.PkZusatzfeld == null) || (string.IsNullOrEmpty(model.PkZusatzfeld?.Inhalt))))
                         {
                             // An IDRisiko of zero means the field has no linked risk.
                             if (zf.IDRisiko != 0)
@@ -218,7 +218,8 @@ namespace Tortenix.Shared.Services
                         viewModel.Model = model;
                         fieldList.Add(viewModel);
 
-                        viewModel.Model.PkZusatzfeld.Inhalt = viewModel.Content;
+                        if (viewModel.Model.PkZusatzfeld != null)
+                            viewModel.Model.PkZusatzfeld.Inhalt = viewModel.Content;
                     }
                 }
                 catch (Exception ex)
@@ -228,7 +229,7 @@ namespace Tortenix.Shared.Services
                 }
                 // The list is returned even after an error, holding whatever fields were built
                 // before the failure. Sorting uses the first description in the content language.
-                return fieldList.OrderBy((field) => field.Model.Zusatzfeld.Zusatzfelder_Bez[0].Bezeichnung).ToList();
+                return fieldList.OrderBy((field) => field.Model.Zusatzfeld.Zusatzfelder_Bez?.FirstOrDefault()?.Bezeichnung).ToList();
             }
         }
 
@@ -257,7 +258,10 @@ namespace Tortenix.Shared.Services
                         Zusatzfelder_Bez zfb = tortenixDB?.Query<Zusatzfelder_Bez>("SELECT Bezeichnung FROM Zusatzfelder_Bez WHERE IDZusatzfelder=? AND IDSk=?", zf.id, sessionService.IDContentLanguage, EnumViewTyp.Unterschriften).FirstOrDefault();
                         var pkZf = tortenixDB?.Query<PKZusatzfelder>("SELECT * FROM PKZusatzfelder WHERE idPK=? AND IDZusatzfelder=? LIMIT 1", idPk, zf.id).FirstOrDefault();
 
-                        SignatureModel model = new SignatureModel() { Label = zfb.Bezeichnung, Content = pkZf.Inhalt, Blob = pkZf.Anhang, pkZusatzfeld = pkZf };
+                        if (pkZf == null)
+                            continue;
+
+                        SignatureModel model = new SignatureModel() { Label = zfb?.Bezeichnung, Content = pkZf.Inhalt, Blob = pkZf.Anhang, pkZusatzfeld = pkZf };
 
                         SignatureViewModel viewModel = new SignatureViewModel() { Model = model };
                         fieldList.Add(viewModel);
