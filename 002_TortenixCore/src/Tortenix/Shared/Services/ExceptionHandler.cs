@@ -118,20 +118,19 @@ namespace Tortenix.Shared.Services
                     {
                         // This rebuilds the exception so the logged text matches the message the
                         // user saw. Activator.CreateInstance needs the original exception type to
-                        // have a (string) or (string, Exception) constructor. If it has none, the
-                        // call throws and the catch retries the whole method, which can show the
-                        // dialog again.
+                        // have a (string) or (string, Exception) constructor. If it has none, a
+                        // plain Exception with the same text is logged instead.
                         if (String.IsNullOrEmpty(message))
                             exception = taskResult.Exception;
                         else if (taskResult.Exception.GetType() == typeof(TaskResultDefaultException))
                             exception = new TaskResultDefaultException(message, taskResult.Exception.StackTrace);
                         else if (taskResult.ErrorCode == Core.Utils.Enums.ErrorCode.OTHER_ERROR)
-                            exception = (Exception)Activator.CreateInstance(taskResult.Exception.GetType(), CaptionsManager.Instance.GetText("Error_Other") + Environment.NewLine + taskResult.Exception.Message + Environment.NewLine + taskResult.Exception.StackTrace);
+                            exception = CreateLogException(taskResult.Exception.GetType(), CaptionsManager.Instance.GetText("Error_Other") + Environment.NewLine + taskResult.Exception.Message + Environment.NewLine + taskResult.Exception.StackTrace, null);
                         else
                         {
                             if (printException)
                             {
-                                exception = (Exception)Activator.CreateInstance(taskResult.Exception.GetType(), message);
+                                exception = CreateLogException(taskResult.Exception.GetType(), message, null);
 
                             }
                             else
@@ -139,7 +138,7 @@ namespace Tortenix.Shared.Services
                                 // When the stack trace is not printed into the message, the
                                 // original is kept as the inner exception. LogException then
                                 // writes it as a separate entry.
-                                exception = (Exception)Activator.CreateInstance(taskResult.Exception.GetType(), message, taskResult.Exception);
+                                exception = CreateLogException(taskResult.Exception.GetType(), message, taskResult.Exception);
                             }
                         }
                     }
@@ -166,6 +165,20 @@ namespace Tortenix.Shared.Services
             // original exception, not the rebuilt one.
             if (rethrowException)
                 throw taskResult.Exception;
+        }
+
+        private static Exception CreateLogException(Type type, string message, Exception inner)
+        {
+            try
+            {
+                if (inner == null)
+                    return (Exception)Activator.CreateInstance(type, message);
+                return (Exception)Activator.CreateInstance(type, message, inner);
+            }
+            catch (Exception)
+            {
+                return new Exception(message, inner);
+            }
         }
 
         public string TaskResultGenerateMessage(TaskResult<object> taskResult, bool printException = false)
@@ -559,7 +572,7 @@ namespace Tortenix.Shared.Services
                     Mvx.IoCProvider.Resolve<IFileService>().DeleteFile(file);
                     // This keeps the cached list in step with the disk, so a later share does not
                     // try to zip deleted files.
-                    errorLogs.Remove(file);
+                    errorLogs?.Remove(file);
                 }
             }
             catch (Exception exp)
