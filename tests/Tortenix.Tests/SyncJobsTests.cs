@@ -121,6 +121,13 @@ namespace Tortenix.Tests
             Assert.Contains(Shown(root), c => c.IsHistory && c.Model.IdServer == deleted);
             root.SelectMenuItem(Resource.Id.toggleHistoryType);
             AppHost.Until(() => Rows(root).ChildCount == 1);
+
+            // With the server gone, sending tells the user so.
+            AppHost.Run(server.StopAsync());
+            int shownBefore = output.ToString().Length;
+            Tick(root, 0);
+            root.SelectMenuItem(Resource.Id.refresh);
+            AppHost.Until(() => output.ToString().Substring(shownBefore).Contains("Server nicht erreichbar"));
         }
 
         [Fact]

@@ -144,7 +144,7 @@ namespace Tortenix.Shared.Services
 
                     // An error message from the server wins over any output file. A null
                     // ErrorMessage passes this check and goes on to the download branch.
-                    if (result.ErrorMessage != string.Empty && result.ErrorMessage != "")
+                    if (!string.IsNullOrEmpty(result.ErrorMessage))
                     {
                         taskResult.SetError(ErrorCode.SERVER_ERROR, result.ErrorMessage);
                     }
@@ -294,6 +294,7 @@ namespace Tortenix.Shared.Services
 
         public async Task<TaskResult<bool>> CheckAvailableServerDataAsync(string username, string password)
         {
+            TaskResult<bool> taskResult = new TaskResult<bool>();
             try
             {
                 using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutDuration)))
@@ -305,8 +306,8 @@ namespace Tortenix.Shared.Services
                     LocalUser localUser = Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser;
                     Tortenix.Core.Database.Tables.Sync syncTable = null;
 
-                    // If the current user has no sync row id (IdSync <= 0 or no user), no result
-                    // is set and the shared field is returned unchanged.
+                    // If the current user has no sync row id (IdSync <= 0 or no user), a sync is
+                    // recommended as if no sync row existed.
                     if (localUser?.IdSync > 0)
                     {
                         syncTable =  dbManager.GetSyncById(localUser.IdSync);
@@ -317,9 +318,12 @@ namespace Tortenix.Shared.Services
                         else
                             taskResult.SetResult(false, true);
                     }
+                    else
+                    {
+                        taskResult.SetResult(true, true);
+                    }
 
-                    // This returns the instance field taskResult, which is shared with the sync
-                    // runs, not a local result.
+                    // This returns the local result of this call.
                     return taskResult;;
                 }
                 
@@ -500,9 +504,9 @@ namespace Tortenix.Shared.Services
                 syncClientResult = await syncClient.OfflineDatenServiceInitNeu(name, password, deviceName, 3, cancelToken: cts.Token);
             }
 
-            // This is read before Success is checked, so a null Result throws here instead of
-            // reaching the error branch.
-            int idServer = syncClientResult.Result.SyncServerID;
+            // A null Result, for example after a failed call, gives 0 and reaches the error
+            // branch.
+            int idServer = syncClientResult.Result?.SyncServerID ?? 0;
 
             if (syncClientResult.Success && idServer > 0)
             {
@@ -640,7 +644,7 @@ namespace Tortenix.Shared.Services
             {
                 // Negative session ids are server error codes and map to fixed ErrorCodes. Zero or
                 // a failed call keeps the client's own error.
-                if (syncClientResult.Result.SyncServerID < 0)
+                if (idServer < 0)
                 {
                     switch (syncClientResult.Result.SyncServerID)
                     {
@@ -1314,7 +1318,7 @@ namespace Tortenix.Shared.Services
                 }
 
                 // set up CaptionsManager based on language settings
-                var sytmpTable = dbManager.GetSyAnmById(localUser.IDSyAnm);
+                var sytmpTable = localUser == null ? null : dbManager.GetSyAnmById(localUser.IDSyAnm);
                 if (sytmpTable != null)
                 {
                     localUser.IDSK = sytmpTable.IDSprache;
@@ -1341,8 +1345,11 @@ namespace Tortenix.Shared.Services
 
                 // LetzteSync moves only after a successful run. A failed sync repeats the same
                 // range next time.
-                syncTable.LetzteSync = DateTime.Now.ToUtc();
-                dbManager.UpdateEntry(syncTable);
+                if (syncTable != null)
+                {
+                    syncTable.LetzteSync = DateTime.Now.ToUtc();
+                    dbManager.UpdateEntry(syncTable);
+                }
 
                 // Captions are reloaded last so that the new language settings apply.
                 await UIManager.Instance.LoadCaptions(Mvx.IoCProvider.Resolve<ISessionService>().GetCurrentCultureKey());
@@ -1639,6 +1646,7 @@ namespace Tortenix.Shared.Services
                     catch (Exception ex)
                     {
                         result.SetError(ErrorCode.SYNC_ERROR, ex);
+                        return result;
                     }
                     finally
                     {
@@ -1649,8 +1657,7 @@ namespace Tortenix.Shared.Services
                         File.Delete(localZipFilePath);
                     }
 
-                    // This runs after the catch as well, so an extraction error is followed by
-                    // SetResult with the folder path.
+                    // This runs only after a successful extraction and returns the folder path.
                     result.SetResult(localZipExtractDirectory, true);
                 }
                 else
