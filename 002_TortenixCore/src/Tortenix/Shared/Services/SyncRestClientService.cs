@@ -83,7 +83,14 @@ namespace Tortenix.Shared.Services
         {
           // Reassigns the captured result variable. A later cancellation callback therefore acts
           // on the server's result object rather than the initial one.
-          result = await _tortenixSyncHttpClient.GetPruefbericht(username, password, checklistsIdServer);
+          try
+          {
+            result = await _tortenixSyncHttpClient.GetPruefbericht(username, password, checklistsIdServer);
+          }
+          catch (Exception ex)
+          {
+            result.SetError(ErrorCode.OTHER_ERROR, ex);
+          }
           tcs.TrySetResult(result);
         }
         else
@@ -123,7 +130,14 @@ namespace Tortenix.Shared.Services
 
         if (b)
         {
-          result = await _tortenixSyncHttpClient.WriteOfflineDatenServiceSendRestData(username, password, clientName, data, idSyncServer, false);
+          try
+          {
+            result = await _tortenixSyncHttpClient.WriteOfflineDatenServiceSendRestData(username, password, clientName, data, idSyncServer, false);
+          }
+          catch (Exception ex)
+          {
+            result.SetError(ErrorCode.OTHER_ERROR, ex);
+          }
           tcs.TrySetResult(result);
         }
         else
@@ -264,8 +278,8 @@ namespace Tortenix.Shared.Services
       });
 
 
-      // Task.Run unwraps the async lambda. The try/catch only writes the exception to the trace
-      // and does not complete tcs.
+      // Task.Run unwraps the async lambda. The try/catch writes the exception to the trace
+      // and completes tcs with an error result.
       Task.Run(async () =>
       {
         try
@@ -295,6 +309,8 @@ namespace Tortenix.Shared.Services
         catch (Exception ex)
         {
           Tortenix.Core.Utils.Trace.Info(ex.ToString());
+          result.SetError(ErrorCode.OTHER_ERROR, ex);
+          tcs.TrySetResult(result);
         }
 
       }, cancelToken);
@@ -346,6 +362,8 @@ namespace Tortenix.Shared.Services
         catch (Exception ex)
         {
           Tortenix.Core.Utils.Trace.Info(ex.ToString());
+          result.SetError(ErrorCode.OTHER_ERROR, ex);
+          tcs.TrySetResult(result);
         }
 
       }, cancelToken);
@@ -383,7 +401,14 @@ namespace Tortenix.Shared.Services
 
         if (b)
         {
-          result = await _tortenixSyncHttpClient.GetOfflineDatenRestService(username, password, startposition, clientPcName, idSyncServer, anzahlByte);
+          try
+          {
+            result = await _tortenixSyncHttpClient.GetOfflineDatenRestService(username, password, startposition, clientPcName, idSyncServer, anzahlByte);
+          }
+          catch (Exception ex)
+          {
+            result.SetError(ErrorCode.OTHER_ERROR, ex);
+          }
           tcs.TrySetResult(result);
         }
         else
@@ -657,9 +682,10 @@ namespace Tortenix.Shared.Services
             result = await _tortenixSyncHttpClient.CheckServerVersion(url);
             tcs.TrySetResult(result);
           }
-          catch (Exception)
+          catch (Exception ex)
           {
-            throw;
+            result.SetError(ErrorCode.OTHER_ERROR, ex);
+            tcs.TrySetResult(result);
           }
         }
         else
