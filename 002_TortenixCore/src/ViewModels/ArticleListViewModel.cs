@@ -188,11 +188,11 @@ namespace Tortenix.Core.ViewModels
         }
 
         /// <summary>
-        /// Unlike OnUpdateArticle, a failure here is not caught, and the inspection time is not
-        /// stamped.
+        /// Unlike OnUpdateArticle, the inspection time is not stamped here.
         /// </summary>
         private async void OnAddArticle(AddArticleMessage message)
         {
+            GenerateNewTaskResult<bool>();
             Trace.Info("OnAddArticle");
             if (message.Article != null)
             {
@@ -200,19 +200,34 @@ namespace Tortenix.Core.ViewModels
                 // items present when the list is assigned.
                 message.Article.SelectionChanged += Article_SelectionChanged;
                 ItemsSource.Add(message.Article);
-                await DataService.AddArticleAsync(ItemsSource, message.Article, Model.Pl);
-                Pk pk = Resolve<IDatabaseService>().GetPkById(Model.Pl.IDPk);
-                if (pk.Status == (Int32)BasisMerkmal.ChecklisteErfasst)
-                    pk.Status = (Int32)BasisMerkmal.ChecklisteTeilweiseErfasst;
+                bool stored = false;
+                try
+                {
+                    await DataService.AddArticleAsync(ItemsSource, message.Article, Model.Pl);
+                    stored = true;
+                    Pk pk = Resolve<IDatabaseService>().GetPkById(Model.Pl.IDPk);
+                    if (pk.Status == (Int32)BasisMerkmal.ChecklisteErfasst)
+                        pk.Status = (Int32)BasisMerkmal.ChecklisteTeilweiseErfasst;
 
-                if (pk.AufServerAktuell == (Int32)BasisMerkmal.OrderChangedLocally)
-                    pk.AufServerAktuell = (Int32)BasisMerkmal.OrderChangedLocallyAndOnServer;
+                    if (pk.AufServerAktuell == (Int32)BasisMerkmal.OrderChangedLocally)
+                        pk.AufServerAktuell = (Int32)BasisMerkmal.OrderChangedLocallyAndOnServer;
 
-                Resolve<IDatabaseService>().UpdatePkStateAndAe(pk);
+                    Resolve<IDatabaseService>().UpdatePkStateAndAe(pk);
 
-                // benachrichtige, dass sich eine Checkliste geändert hat
-                this.FireMessage(new ChecklistChangedMessage(this, pk.ID));
+                    // benachrichtige, dass sich eine Checkliste geändert hat
+                    this.FireMessage(new ChecklistChangedMessage(this, pk.ID));
+                }
+                catch (Exception ex)
+                {
+                    if (!stored)
+                    {
+                        message.Article.SelectionChanged -= Article_SelectionChanged;
+                        ItemsSource.Remove(message.Article);
+                    }
+                    taskResult.SetError(ErrorCode.OTHER_ERROR, ex.Message);
+                }
             }
+            TaskResultHandling();
         }
 
         public override void UpdateData()
