@@ -302,12 +302,11 @@ namespace Tortenix.Core.ViewModels
 
         public string RuleTextTitle => GetText("Question_RuleText") + ":";
         /// <summary>
-        /// Unlike the properties above, these read the first description without checking that one
-        /// exists.
+        /// Like the properties above, these read the first description only when one exists.
         /// </summary>
         public string RuleText
         {
-            get => Model.Pl.Fr.Fr_Bez[0].Vorschrifttext ?? "";
+            get => Model.Pl.Fr.Fr_Bez.Count > 0 ? (Model.Pl.Fr.Fr_Bez[0].Vorschrifttext ?? "") : "";
             set
             {
                 if (Model.Pl.Fr.Fr_Bez[0].Vorschrifttext == null || !Model.Pl.Fr.Fr_Bez[0].Vorschrifttext.Equals(value))
@@ -321,7 +320,7 @@ namespace Tortenix.Core.ViewModels
         public string ArgumentTitle => GetText("Question_Argument") + ":";
         public string Argument
         {
-            get => Model.Pl.Fr.Fr_Bez[0].Argumentation ?? "";
+            get => Model.Pl.Fr.Fr_Bez.Count > 0 ? (Model.Pl.Fr.Fr_Bez[0].Argumentation ?? "") : "";
             set
             {
                 if (Model.Pl.Fr.Fr_Bez[0].Argumentation == null || !Model.Pl.Fr.Fr_Bez[0].Argumentation.Equals(value))
@@ -535,11 +534,10 @@ namespace Tortenix.Core.ViewModels
                     {
                         Model.Pl.Risikofaktor = Model.Pl.RisikofaktorTemp;
                     }
-                    // The save comes before the RiskFactor assignment. Since the model already
-                    // holds the new value, that assignment raises no change notification of its
-                    // own.
+                    // The save comes before the RiskFactor notification. Since the model already
+                    // holds the new value, the notification is raised directly.
                     SaveDataToDb();
-                    RiskFactor = Model.Pl.Risikofaktor;
+                    RaisePropertyChanged(() => RiskFactor);
                     RaisePropertyChanged(() => UseRiskFactorKO);
                 }
             }
@@ -776,10 +774,9 @@ namespace Tortenix.Core.ViewModels
         /// </summary>
         void OnLastAuditTrackerCommand()
         {
-            for (int i = 0; i < Model.AuditTrackers.Count; i++)
+            for (int i = 0; Model.AuditTrackers != null && i < Model.AuditTrackers.Count; i++)
             {
-                var item = (SyAnm)Model.AuditTrackers[i];
-                if (item.ID == Model.Pl.StandardIDATBearbeiter)
+                if (Model.AuditTrackers[i] is SyAnm item && item.ID == Model.Pl.StandardIDATBearbeiter)
                 {
                     Model.Pl.IDAuditTrackBearbeiter = item.ID;
                     SelectedAuditTrackAgent = item.Anrede;
