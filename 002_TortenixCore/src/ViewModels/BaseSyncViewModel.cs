@@ -156,11 +156,11 @@ namespace Tortenix.Core.ViewModels
             if (IsSyncing)
             {
                 string step = "";
-                if (message.Step >= 0 && message.Step <= DialogCaptions.Dialog_SyncProgress.Length)
+                if (message.Step >= 1 && message.Step <= DialogCaptions.Dialog_SyncProgress.Length)
                 {
                     if (message.Step > 10 && Constants.IsContainerApp && AppSettings.ServerVersion <= new Version("5.0.1.55"))
                     {
-                        step = !string.IsNullOrEmpty(message.State) ? message.State : GetText(DialogCaptions.Dialog_SyncProgress[(int)message.Step]);
+                        step = !string.IsNullOrEmpty(message.State) ? message.State : (message.Step < DialogCaptions.Dialog_SyncProgress.Length ? GetText(DialogCaptions.Dialog_SyncProgress[(int)message.Step]) : "");
                     }
                     else
                     {
