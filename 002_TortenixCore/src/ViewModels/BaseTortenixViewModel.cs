@@ -129,13 +129,19 @@ namespace Tortenix.Core.ViewModels
 
         private void LoadModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only the Result notification is handled, so a faulted task never sets Model and the
-            // loading dialog stays open.
+            // The Result notification sets the model; a faulted or canceled task only closes the
+            // loading dialog.
             if (e.PropertyName.Equals("Result"))
             {
                 Model = (sender as NotifyTaskCompletion<TModel>).Task.Result;
 
                 OnModelCreated();
+            }
+            else if (sender is NotifyTaskCompletion<TModel> completion && completion.Task != null
+                     && (completion.Task.IsFaulted || completion.Task.IsCanceled))
+            {
+                completion.PropertyChanged -= LoadModel_PropertyChanged;
+                HideLoading();
             }
         }
 
