@@ -316,21 +316,21 @@ namespace Tortenix.Core.ViewModels
                 var databaseService = Mvx.IoCProvider.Resolve<IDatabaseService>();
                 if ((databaseService.checkPkKomplettErfasst(Model.Pk.ID) > 0))
                 {
-                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + System.Environment.NewLine + Model.States[SelectedStateIndex].ST_Bez[0].Bezeichnung, GetText("Error_Fehler"), "OK");
+                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + System.Environment.NewLine + StateDescriptions[SelectedStateIndex], GetText("Error_Fehler"), "OK");
                     return;
                 }
                 // A missing option gives null, which does not make Feststellung mandatory.
                 int? FestellungAlsPflichtFeld = databaseService.GetOptionenWebPosByIdOptionenWebAndBez(Model.Pk.IdOptionenWebErfassung, "FeststellungAlsPflichtfeldWennNichtOk")?.WertInt;
                 if (FestellungAlsPflichtFeld == 1 && Mvx.IoCProvider.Resolve<IDatabaseService>().getQuestionIdsWithMissingFeststellung(Model.Pk.ID).Count != 0)
                 {
-                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + System.Environment.NewLine + Model.States[SelectedStateIndex].ST_Bez[0].Bezeichnung, GetText("Error_Fehler"), "OK");
+                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + System.Environment.NewLine + StateDescriptions[SelectedStateIndex], GetText("Error_Fehler"), "OK");
                     return;
                 }
             }
 
             // The status is persisted before the sync flag and the time are updated.
             Model.Pk.Status = Model.States[SelectedStateIndex].Status;
-            ChecklistState = Model.States[SelectedStateIndex].ST_Bez[0].Bezeichnung;
+            ChecklistState = StateDescriptions[SelectedStateIndex];
             SetRows();
 
             Mvx.IoCProvider.Resolve<IDatabaseService>().UpdatePkState(Model.Pk);
