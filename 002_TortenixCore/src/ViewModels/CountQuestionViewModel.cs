@@ -74,10 +74,10 @@ namespace Tortenix.Core.ViewModels
             {
                 if (numForeignErrors == null || !numForeignErrors.Equals(value))
                 {
-                    // Foreign errors compare against "0" rather than "". This is because the field
+                    // Foreign errors compare against "0" as well as "". This is because the field
                     // can be prefilled with "0" (see LoadEntries), and that prefill must not clear
                     // NotTestable by itself.
-                    if (value != "0")
+                    if (value != "0" && value != "")
                     {
                         NotTestable = false;
                     }
