@@ -147,6 +147,8 @@ namespace Tortenix.Tests
             var root = LogIn();
             var create = NewChecklists(root, "Süd", 0, 1);
             Tap(create, Id.hundredPercentCheckBox);
+            // A second tap on save while the first run creates makes no second set.
+            create.SelectMenuItem(Id.action_save);
             root = Save(root, create);
             var pks = db.GetAllPk().OrderBy(p => p.CKBezeichnung).ToList();
             Assert.Equal(new[] { "Hygienekontrolle", "Kühlkette Wiederholung" }, pks.Select(p => p.CKBezeichnung));

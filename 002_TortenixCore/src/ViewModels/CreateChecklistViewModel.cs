@@ -35,6 +35,7 @@ namespace Tortenix.Core.ViewModels
 		private bool setHundredPercent;
 
         private bool isCreatingChecklists = false;
+        private readonly object createChecklistsLock = new object();
         private MvxCommand checkPressed;
         private OptionenWebPos webPos;
         private IDatabaseService dbManager;
@@ -366,15 +367,22 @@ namespace Tortenix.Core.ViewModels
 		{
             ShowLoading();
             IDataService dataService = Mvx.IoCProvider.Resolve<IDataService>();
-            // This line indexes Inspectors before the IsCreatingChecklists guard, so an empty
-            // inspector list throws here.
-            dataService.CreateChecklistData.NewPk.IDRv = Model.Inspectors[SelectedInspectorIndex].ID;
+            // An empty inspector list leaves the checklist without an inspector (IDRv 0).
+            dataService.CreateChecklistData.NewPk.IDRv = Model.Inspectors.Count > 0 ? Model.Inspectors[SelectedInspectorIndex].ID : 0;
 			 
-            // Guards against a second concurrent run. When a run is skipped, navigation below
-            // still happens.
-            if (!IsCreatingChecklists)
+            // Guards against a second concurrent run. When a run is skipped, nothing below
+            // happens.
+            bool startRun;
+            lock (createChecklistsLock)
             {
-                IsCreatingChecklists = true;
+                startRun = !IsCreatingChecklists;
+                if (startRun)
+                {
+                    IsCreatingChecklists = true;
+                }
+            }
+            if (startRun)
+            {
                 List<Pk> insertedPK = new List<Pk>();
                 for (int index = 0; index < dataService.CreateChecklistData.Templates.Count; index++)
                 {
@@ -476,6 +484,11 @@ namespace Tortenix.Core.ViewModels
                 }
 
                 DataService.AddChecklistToDesriptionListModel(insertedPK);
+            }
+
+            if (!startRun)
+            {
+                return;
             }
 
             // The history is cleared before this view model closes, so going back from
