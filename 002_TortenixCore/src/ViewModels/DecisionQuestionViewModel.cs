@@ -310,7 +310,10 @@ namespace Tortenix.Core.ViewModels
                         selectedItem = highestItem;
                         Model.Pl.Durchgefuehrt = true;
                         Model.Pl.Bewertung = 100;
-                        Model.Pl.DynamischerRisikofaktor = highestItem.Bl.DynamischerRisikofaktor;
+                        if (highestItem.Bl != null)
+                        {
+                            Model.Pl.DynamischerRisikofaktor = highestItem.Bl.DynamischerRisikofaktor;
+                        }
                         SaveDecision();
                         RaisePropertyChanged(() => SelectedItem);
                     }
@@ -322,6 +325,10 @@ namespace Tortenix.Core.ViewModels
                         selectedItem = lowestItem;
                         Model.Pl.Durchgefuehrt = true;
                         Model.Pl.Bewertung = 0;
+                        if (lowestItem.Bl != null)
+                        {
+                            Model.Pl.DynamischerRisikofaktor = lowestItem.Bl.DynamischerRisikofaktor;
+                        }
                         SaveDecision();
                         RaisePropertyChanged(() => SelectedItem);
                     }
