@@ -234,7 +234,7 @@ namespace Tortenix.Core.ViewModels
                 return;
             }
 
-            if (float.TryParse(this.evaluationInput, out evaluation))
+            if (this.Model.Pk.Bk != null && float.TryParse(this.evaluationInput, out evaluation))
             {
                 blResult = this.Model.Pk.Bk.Bl.Find((Bl entry) => entry.Bewertung == evaluation);
 
