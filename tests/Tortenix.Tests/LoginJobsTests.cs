@@ -128,6 +128,13 @@ namespace Tortenix.Tests
         {
             Console.SetIn(new StringReader(""));
             var root = AppHost.LogIn(out var server);
+            // The reset button shows once a normal sync has stored the server's reset option.
+            AppHost.Menu(root, 1);
+            var sync = AppHost.Top<SyncView>();
+            AppHost.Tap(sync, Resource.Id.syncButton);
+            AppHost.Until(() => AppSettings.PasswortZuruecksetzenErlauben == 1 && !sync.ViewModel.IsSyncing);
+            sync.OnBackPressed();
+            AppHost.Until(() => Application.Activities.LastOrDefault() == root);
             AppHost.Menu(root, 4);
             var login = AppHost.Top<LoginView>();
             Assert.Equal(-1, AppSettings.CurrentUserID);

@@ -316,8 +316,6 @@ namespace Tortenix.Core.ViewModels
                 {
                     isResetPasswordVisible = false;
                 }
-
-                isResetPasswordVisible = true;
             }
             IsBtnSendErrorLogsVisible = Mvx.IoCProvider.Resolve<IExceptionHandler>().ErrorLogs.Count > 0;
             Mvx.IoCProvider.Resolve<IExceptionHandler>().ErrorLogs.CollectionChanged += (object sender, NotifyCollectionChangedEventArgs args) =>
@@ -403,7 +401,10 @@ namespace Tortenix.Core.ViewModels
                                         User = DbManager.GetLocalUserByName(User.Name, User.Password);
                                         if (!await DbManager.InitLocalTortenixDatabase(User.ID, User))
                                         {
+                                            UserDialogs.Instance.HideLoading();
                                             await UserDialogs.Instance.AlertAsync(GetText("Error_DbUpdate_Message"), GetText("Error_Fehler"));
+                                            ButtonsEnabled = true;
+                                            IsValidatingUserData = false;
                                             return;
                                         }
                                         SetGlobalCurrentUser();
@@ -430,7 +431,10 @@ namespace Tortenix.Core.ViewModels
                                             User = DbManager.GetLocalUserByName(User.Name, User.Password);
                                             if (!await DbManager.InitLocalTortenixDatabase(User.ID, User))
                                             {
+                                                UserDialogs.Instance.HideLoading();
                                                 await UserDialogs.Instance.AlertAsync(GetText("Error_DbUpdate_Message"), GetText("Error_Fehler"));
+                                                ButtonsEnabled = true;
+                                                IsValidatingUserData = false;
                                                 return;
                                             }
                                             SetGlobalCurrentUser();
@@ -542,6 +546,7 @@ namespace Tortenix.Core.ViewModels
                 taskResult.SetError(ErrorCode.OTHER_ERROR, ex);
                 UserDialogs.Instance.HideLoading();
                 ButtonsEnabled = true;
+                IsValidatingUserData = false;
             }
 
             UserDialogs.Instance.HideLoading();
@@ -723,6 +728,7 @@ namespace Tortenix.Core.ViewModels
             catch (Exception ex)
             {
                 taskResult.SetError(ErrorCode.SYNC_ERROR, ex);
+                IsSyncing = false;
             }
 
             bool result = taskResult.ErrorCode == (ErrorCode)0;
