@@ -229,7 +229,7 @@ namespace Tortenix.Core.ViewModels
             this.ItemsSource = itemsSource;
             // Selection must run before the image check below, which dereferences
             // selectedQuestion. If no question is flagged IsSelected and the stored index is -1 or
-            // out of range, selectedQuestion stays null and the next line throws.
+            // out of range, the first question is selected.
             this.SetSelectedQuesitonIndex();
             this.CheckQuestionImage(this.selectedQuestion, this.selectedQuestion.Model.Pl);
             this.CheckQuestionArticles(this.SelectedQuestion);
@@ -276,6 +276,11 @@ namespace Tortenix.Core.ViewModels
                 {
                     this.selectedQuestion = itemsSource[AppSettings.SelectedQuestionId];
                     this.SelectedQuesitonIndex = AppSettings.SelectedQuestionId;
+                }
+                else if (this.ItemsSource.Count > 0)
+                {
+                    this.selectedQuestion = this.ItemsSource[0];
+                    this.SelectedQuesitonIndex = 0;
                 }
             }
 
