@@ -285,8 +285,8 @@ namespace Tortenix.Core.ViewModels
 
             HideLoading();
 
-            // Reads Model.Pk even when the save above was skipped because it was null.
-            var option = DataService.GetQuestionOptionenById(Model.Pk.IdOptionenWebErfassung);
+            // Without a model or checklist there is no option to read, so the page closes.
+            var option = Model?.Pk == null ? null : DataService.GetQuestionOptionenById(Model.Pk.IdOptionenWebErfassung);
 
             if (option == null)
             {
@@ -312,7 +312,7 @@ namespace Tortenix.Core.ViewModels
                     // With a single missing finding, the page closes without asking if that
                     // question is an unanswered evaluation question, since it has no result to
                     // explain yet.
-                    BaseQuestionViewModel questionModel = itemsSource.Find(tmp => tmp.Model.Pl.IDFr == questionsWithMissingFeststellung[0].IDFr);
+                    BaseQuestionViewModel questionModel = Model.ItemsSource.Find(tmp => tmp.Model.Pl.IDFr == questionsWithMissingFeststellung[0].IDFr);
                     if (questionModel.GetType().FullName == "Tortenix.Core.ViewModels.EvaluationQuestionViewModel" && (questionModel as EvaluationQuestionViewModel).EvaluationInput == "")
                     {
                         base.OnBackPressed();
