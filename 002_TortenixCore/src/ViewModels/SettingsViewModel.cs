@@ -134,7 +134,7 @@ namespace Tortenix.Core.ViewModels
         #region private Voids
         async void SetupBiometrie()
         {
-            isBiometricLoginVisible = await CrossFingerprint.Current.IsAvailableAsync(true);
+            IsBiometricLoginVisible = await CrossFingerprint.Current.IsAvailableAsync(true);
             if (AppSettings.BiometricLogin == 1)
             {
                 biometricLogin = true;
@@ -143,6 +143,7 @@ namespace Tortenix.Core.ViewModels
             {
                 biometricLogin = false;
             }
+            RaisePropertyChanged(() => BiometricLogin);
         }
 
         void OnBiometricLogin()
