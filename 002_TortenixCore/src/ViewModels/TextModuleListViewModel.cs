@@ -40,9 +40,9 @@ namespace Tortenix.Core.ViewModels
         {
             get
             {
-                // The getter returns the close-after-pick flag from the parameter, not the field
-                // the setter writes.
-                return _TextbausteineNachAuswahlSchliessen;
+                // The getter returns the inverse of the close-after-pick flag from the parameter,
+                // not the field the setter writes.
+                return !_TextbausteineNachAuswahlSchliessen;
             }
             set
             {
