@@ -37,9 +37,9 @@ namespace Tortenix.Core.ViewModels
         private bool isCheckboxVisible;
         public bool IsCheckboxVisible
         {
-            // Reads the close-after-pick flag from the model; the setter only raises a
+            // Reads the inverse of the close-after-pick flag from the model; the setter only raises a
             // notification.
-            get { return Model.TextbausteineNachAuswahlSchliessen; }
+            get { return !Model.TextbausteineNachAuswahlSchliessen; }
             set
             {
                 if (isCheckboxVisible != value)
