@@ -63,5 +63,11 @@ namespace Tortenix.Droid.Views
             searchView.QueryTextChange += async (s, e) => await ViewModel.OnSearchTextChanged(e.NewText);
             return base.OnCreateOptionsMenu(menu);
         }
+
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+            Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+        }
     }
 }
