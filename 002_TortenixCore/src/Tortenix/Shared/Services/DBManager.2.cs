@@ -89,9 +89,7 @@ namespace Tortenix.Shared.Services
         public string GetPruefberichtDateiname(List<int> idServerPks, bool sortZuerstNeuestePrueflistennummer,
             bool deckblattUndPruefberichtZusammenfassen, List<string> vorlagenDateinamen = null)
         {
-            // This throws NullReferenceException if the option row is missing, because
-            // GetOptionenWebPos returns null in that case.
-            var filename = GetOptionenWebPos("PruefberichtDateiNameBericht").WertText;
+            var filename = GetOptionenWebPos("PruefberichtDateiNameBericht")?.WertText ?? string.Empty;
 
             List<string> dateinamePlaceholder = new List<string> { "/1", "/2", "/3", "/4", "/5", "/6", "/7", "/8", "/9", "/01" };
 

@@ -471,9 +471,9 @@ namespace Tortenix.Shared.Services
             lock (locker)
             {
 
-                if (tortenixDB == null)
+                if (localUsersDB == null)
                 {
-                    ReopenTortenixDatabase();
+                    ReopenLocalUserDatabase();
                 }
                 List<LocalUser>? localUser = null;
 
