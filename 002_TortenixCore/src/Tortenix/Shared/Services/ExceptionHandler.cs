@@ -213,7 +213,7 @@ namespace Tortenix.Shared.Services
                     // never appended, because its text carries no information.
                     if (!String.IsNullOrEmpty(taskResult.ErrorMessage))
                     {
-                        if (taskResult.Exception.Message != "TaskResult Default Exception" & printException == true)
+                        if (taskResult.Exception != null && taskResult.Exception.Message != "TaskResult Default Exception" & printException == true)
                             message = taskResult.ErrorMessage + Environment.NewLine + taskResult.Exception.Message + Environment.NewLine + taskResult.Exception.StackTrace;
                         else
                             message = taskResult.ErrorMessage;
