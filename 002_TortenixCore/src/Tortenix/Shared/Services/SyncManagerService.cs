@@ -1147,7 +1147,7 @@ namespace Tortenix.Shared.Services
 
                                                             foreach (Pl item in entriesNeedToRemove)
                                                             {
-                                                                zuEnfernendeIdPls.Add(item.ID);
+                                                                zuEnfernendeIdPls.Add(item.IdServer);
                                                             }
 
                                                             break;
