@@ -44,9 +44,8 @@ namespace Tortenix.Core.ViewModels
 
         public override void UpdateData()
         {
-            // The label always comes from the first entry of Zusatzfelder_Bez, so that list must
-            // not be empty.
-            Label = Model.Zusatzfeld.Zusatzfelder_Bez[0].Bezeichnung;
+            // The label comes from the first entry of Zusatzfelder_Bez; a field without one has none.
+            Label = Model.Zusatzfeld.Zusatzfelder_Bez?.Count > 0 ? Model.Zusatzfeld.Zusatzfelder_Bez[0].Bezeichnung : null;
             if (!string.IsNullOrEmpty(Model.PkZusatzfeld?.Inhalt))
             {
                 Content = Model.PkZusatzfeld.Inhalt;
