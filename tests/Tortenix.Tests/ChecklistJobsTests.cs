@@ -50,9 +50,9 @@ namespace Tortenix.Tests
         private static EditText Comment(CommentView view) => (EditText)view.FindViewById<ViewGroup>(View.NoId).GetChildAt(1);
 
         /// <summary>Logs in, creates a checklist of the first template for the first store, ticks it in the overview.</summary>
-        private RootView Open()
+        private RootView Open(string serverData = null)
         {
-            var root = AppHost.LogIn(out server);
+            var root = AppHost.LogIn(out server, serverData: serverData);
             db = Mvx.IoCProvider.Resolve<IDatabaseService>();
             AppHost.Until(() => root.ViewModel.bListloaded);
             AppHost.Menu(root, 0);
@@ -87,6 +87,22 @@ namespace Tortenix.Tests
             Assert.Same(root, AppHost.Top<RootView>());
             Assert.Contains(db.GetPkZusatzfelder(), z => z.IDPK == pk.ID && z.Inhalt == "Frau Koch");
             Assert.Equal(10, db.GetPkById(pk.ID).Status);
+        }
+
+        [Fact]
+        public void An_additional_field_without_a_label_in_the_content_language_is_listed_and_saved()
+        {
+            string data = AppHost.ServerData();
+            string labels = Path.Combine(data, "Zusatzfelder_Bez.xml");
+            File.WriteAllText(labels, File.ReadAllText(labels).Replace("<IDSk>1</IDSk><Bezeichnung>Ansprechpartner", "<IDSk>2</IDSk><Bezeichnung>Ansprechpartner"));
+            var root = Open(data);
+            root.SelectMenuItem(Resource.Id.changeAdditional);
+            var view = AppHost.Top<AdditionalFieldListView>();
+            var fields = view.FindViewById<ViewGroup>(Resource.Id.additionalFieldsContainer);
+            AppHost.Until(() => fields.ChildCount > 0);
+            ((EditText)((ViewGroup)fields.GetChildAt(0)).GetChildAt(1)).Text = "Frau Koch";
+            Back(view);
+            Assert.Contains(db.GetPkZusatzfelder(), z => z.IDPK == pk.ID && z.Inhalt == "Frau Koch");
         }
 
         [Fact]
