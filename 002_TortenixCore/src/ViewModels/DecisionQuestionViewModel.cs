@@ -268,11 +268,9 @@ namespace Tortenix.Core.ViewModels
             // StandardATTage days.
             if (ck.AutomATUnterErfuellung.Value > System.Convert.ToDecimal(bewertung))
             {
-                for (int i = 0; i < Model.AuditTrackers.Count; i++)
+                for (int i = 0; Model.AuditTrackers != null && i < Model.AuditTrackers.Count; i++)
                 {
-                    SyAnm item = (SyAnm)Model.AuditTrackers[i];
-
-                    if (item.ID == Model.Pl.StandardIDATBearbeiter)
+                    if (Model.AuditTrackers[i] is SyAnm item && item.ID == Model.Pl.StandardIDATBearbeiter)
                     {
                         SelectedAuditTrackAgent = item.Anrede;
                     }

@@ -274,11 +274,9 @@ namespace Tortenix.Core.ViewModels
                 //StandardatBearbeiter wird nur gesetzt wenn die bewertung untern der Setettingvorgabe ist
                 if (ck.AutomATUnterErfuellung.Value > Convert.ToDecimal(evaluation))
                 {
-                    for (int index = 0; index < this.Model.AuditTrackers.Count; index++)
+                    for (int index = 0; this.Model.AuditTrackers != null && index < this.Model.AuditTrackers.Count; index++)
                     {
-                        var item = (SyAnm)this.Model.AuditTrackers[index];
-
-                        if (item.ID == this.Model.Pl.StandardIDATBearbeiter)
+                        if (this.Model.AuditTrackers[index] is SyAnm item && item.ID == this.Model.Pl.StandardIDATBearbeiter)
                         {
                             this.SelectedAuditTrackAgent = item.Anrede;
                         }
