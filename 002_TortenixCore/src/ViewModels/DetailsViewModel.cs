@@ -401,7 +401,7 @@ namespace Tortenix.Core.ViewModels
                 var state = Model.StList.FirstOrDefault(x => x.Status == Model.Pk.Status);
                 if (state != null)
                 {
-                    selectedState = state.ST_Bez[0].Bezeichnung;
+                    selectedState = state.ST_Bez?.Count > 0 ? state.ST_Bez[0].Bezeichnung : "";
                 }
                 return selectedState;
             }
@@ -1091,7 +1091,7 @@ namespace Tortenix.Core.ViewModels
                 // saved.
                 if (ps.checkPkKomplettErfasst(Model.Pk.ID) > 0)
                 {
-                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + Model.StList[index].ST_Bez[0].Bezeichnung,
+                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + (Model.StList[index].ST_Bez?.Count > 0 ? Model.StList[index].ST_Bez[0].Bezeichnung : ""),
                         GetText("Error_Fehler"), "OK");
                     return;
                 }
@@ -1106,7 +1106,7 @@ namespace Tortenix.Core.ViewModels
                 if (optionenWebPos?.WertInt == 1 &&
                     Mvx.IoCProvider.Resolve<IDatabaseService>().getQuestionIdsWithMissingFeststellung(Model.Pk.ID).Count != 0)
                 {
-                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + Model.StList[index].ST_Bez[0].Bezeichnung,
+                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + (Model.StList[index].ST_Bez?.Count > 0 ? Model.StList[index].ST_Bez[0].Bezeichnung : ""),
                         GetText("Error_Fehler"), "OK");
                     return;
                 }

@@ -136,7 +136,7 @@ namespace Tortenix.Core.ViewModels
             {
                 if (db.checkPkKomplettErfasst(Model.Pk.ID) > 0)
                 {
-                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + st.ST_Bez[0].Bezeichnung, GetText("Error_Fehler"), GetText("Button_Confirm"));
+                    UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + (st.ST_Bez?.Count > 0 ? st.ST_Bez[0].Bezeichnung : ""), GetText("Error_Fehler"), GetText("Button_Confirm"));
                     return;
                 }
 
@@ -145,7 +145,7 @@ namespace Tortenix.Core.ViewModels
                 {
                     if (Mvx.IoCProvider.Resolve<IDatabaseService>().getQuestionIdsWithMissingFeststellung(Model.Pk.ID).Count > 0)
                     {
-                        UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + st.ST_Bez[0].Bezeichnung, GetText("Error_Fehler"), GetText("Button_Confirm"));
+                        UserDialogs.Instance.Alert(GetText("ChecklistDescriptionListView_ErrorStateKomplettErfasst") + Environment.NewLine + (st.ST_Bez?.Count > 0 ? st.ST_Bez[0].Bezeichnung : ""), GetText("Error_Fehler"), GetText("Button_Confirm"));
                         return;
                     }
                 }
