@@ -504,7 +504,7 @@ namespace Tortenix.Core.ViewModels
 		{
             // A question that has no Fr, or no first description, is skipped without creating a
             // row.
-            if (currentCl.Fr != null && currentCl.Fr.Fr_Bez[0] != null)
+            if (currentCl.Fr != null && currentCl.Fr.Fr_Bez?.Count > 0)
             {
                 Pl newPl = new Pl();
                 newPl.IDPk = plPkId;

@@ -28,10 +28,9 @@ namespace Tortenix.Core.ViewModels
 
         public string NavigationBarTitle => GetText("TextModulesView_NavigationBarTitle");
         /// <summary>
-        /// Uses the first entry of the question's text list, so the question needs at least one
-        /// text.
+        /// Uses the first entry of the question's text list; a question without one has no title.
         /// </summary>
-        public string QuestionTitle => Model.Fr.Fr_Bez[0].Langtext;
+        public string QuestionTitle => Model.Fr.Fr_Bez?.Count > 0 ? Model.Fr.Fr_Bez[0].Langtext : "";
         public List<TextModuleViewModel> TextModules { get; set; }
 
         private bool _TextbausteineNachAuswahlSchliessen;
