@@ -135,10 +135,10 @@ namespace Tortenix.Core.ViewModels
             iPercentQuality = 70;
             // The server options apply only when compression is 1; otherwise it uses quality 70
             // and 2 cm.
-            if (DbManager.GetOptionenWebPos("BilderKomprimieren", 3).WertInt == 1)
+            if (DbManager.GetOptionenWebPos("BilderKomprimieren", 3)?.WertInt == 1)
             {
-                iPercentQuality = DbManager.GetOptionenWebPos("BilderQualitaetJPG", 3).WertInt;
-                iBilderGroesseInCm = DbManager.GetOptionenWebPos("BilderGroesseInCm", 3).WertInt;
+                iPercentQuality = DbManager.GetOptionenWebPos("BilderQualitaetJPG", 3)?.WertInt ?? 0;
+                iBilderGroesseInCm = DbManager.GetOptionenWebPos("BilderGroesseInCm", 3)?.WertInt ?? 0;
 
                 // Quality under 30 resets to 70, not to 30; sizes under 2 cm are raised to 2.
                 iPercentQuality = iPercentQuality < 30 ? 70 : iPercentQuality;
