@@ -241,6 +241,7 @@ namespace Tortenix.Tests
             var pl = Saved(q);
             Assert.Equal((true, 1.5f, true, true, true, true, true), (pl.Entfaellt, pl.Pruefdauer, pl.MassnahmeVereinbart, pl.LetzteMassnahmeUmgesetzt, pl.Wichtig, pl.KZ1, pl.KZ2));
             Assert.Equal((true, 5, 3), (pl.KoKriterium, pl.Risikofaktor, pl.RisikofaktorTemp));
+            Assert.Equal("5", pager.FindViewById<EditText>(Id.riskFactorEditText).Text);
             Assert.Equal(("Etikett fehlt", "Label missing", "Nachdrucken", "Reprint", "Reklamation", "Marktleitung", 2),
                 (pl.Beanstandungen, pl.BeanstandungenSprache2, pl.Massnahme, pl.MassnahmeSprache2, pl.Argumentation, pl.Verantwortlich, pl.Prioritaet));
 
@@ -268,10 +269,19 @@ namespace Tortenix.Tests
             Assert.Equal(1, Saved(q).IDAuditTrackBearbeiter);
 
             Assert.Equal(ViewStates.Gone, pager.FindViewById<View>(Id.foreignErrorCheckBox).Visibility);
-            Next<CountQuestionViewModel>(pager);
+            var count = Next<CountQuestionViewModel>(pager);
+            Tap(pager, Id.notTestableCheckBox);
+            Assert.True(Saved(count).Entfaellt);
             var decision = Next<DecisionQuestionViewModel>(pager);
             Tap(pager, Id.foreignErrorCheckBox);
             Assert.True(Saved(decision).FremdFehler);
+
+            // Opened again, the count question is still not testable.
+            pager.OnBackPressed();
+            Top<QuestionListView>().OnBackPressed();
+            var reopened = Page(Open(Top<RootView>()), 1);
+            Assert.True(reopened.FindViewById<CheckBox>(Id.notTestableCheckBox).Checked);
+            Assert.True(Saved(count).Entfaellt);
         }
 
         [Fact]
