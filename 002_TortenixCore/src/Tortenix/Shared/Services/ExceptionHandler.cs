@@ -223,7 +223,7 @@ namespace Tortenix.Shared.Services
                         message = CaptionsManager.Instance.GetText("Error_Other") + ": " + taskResult.Exception.Message;
                     else if (taskResult.ErrorCode == ErrorCode.SYNC_ERROR)
                         message = CaptionsManager.Instance.GetText("Error_SyncCommon");
-                    else if (taskResult.Exception.Message != "TaskResult Default Exception" & printException == true)
+                    else if (taskResult.Exception != null && taskResult.Exception.Message != "TaskResult Default Exception" & printException == true)
                         message = CaptionsManager.Instance.GetErrorMessage(taskResult.ErrorCode) + Environment.NewLine + taskResult.Exception.Message + Environment.NewLine + taskResult.Exception.StackTrace;
                     else
                         message = CaptionsManager.Instance.GetErrorMessage(taskResult.ErrorCode);
