@@ -15,7 +15,7 @@ using static Tortenix.Core.Utils.Enums;
 namespace Tortenix.Shared.Services
 {
     /// <summary>
-    /// Moved from DBManager.5.cs: the members the Core copy of DBManager lacks (close, reopen, clean-up); their
+    /// Moved from DBManager.QueriesAndXmlExport.cs: the members the Core copy of DBManager lacks (close, reopen, clean-up); their
     /// ErrorCode.DatabaseError, which the Core's ErrorCode lacks, is ErrorCode.OTHER_ERROR here.
     /// </summary>
     public sealed partial class DBManager : IDatabaseService
