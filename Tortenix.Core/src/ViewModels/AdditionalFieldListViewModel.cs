@@ -105,8 +105,8 @@ namespace Tortenix.Core.ViewModels
                             IDPK = this.parameters.IdPk, IDZusatzfelder = field.Model.Zusatzfeld.id, Inhalt = field.Content
                         };
                         databaseService.InsertEntry(field.Model.PkZusatzfeld, typeof(Database.Tables.PKZusatzfelder));
-                        if (pk.Status == 0) {
-                            pk.Status = 10;
+                        if (pk.Status == Constants.ChecklistStatusNotEdited) {
+                            pk.Status = Constants.ChecklistStatusEdited;
                         }
 
                         if (pk.AufServerAktuell == 1)
@@ -139,8 +139,8 @@ namespace Tortenix.Core.ViewModels
                         if (databaseService.GetPkZusatzfelder().Where(i => i.id == field.Model.PkZusatzfeld.id).FirstOrDefault().Inhalt != field.Content)
                         {
                             databaseService.UpdateEntry(field.Model.PkZusatzfeld);
-                            if (pk.Status == 0) {
-                                pk.Status = 10;
+                            if (pk.Status == Constants.ChecklistStatusNotEdited) {
+                                pk.Status = Constants.ChecklistStatusEdited;
                             }
 
                             if (pk.AufServerAktuell == 1) {
@@ -164,8 +164,8 @@ namespace Tortenix.Core.ViewModels
                                 databaseService.DeleteEntry(field.Model.PkZusatzfeld);
                         }
 
-                        if (pk.Status == 0) {
-                            pk.Status = 10;
+                        if (pk.Status == Constants.ChecklistStatusNotEdited) {
+                            pk.Status = Constants.ChecklistStatusEdited;
                         }
 
                         if (pk.AufServerAktuell == 1) {

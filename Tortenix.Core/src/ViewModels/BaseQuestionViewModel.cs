@@ -907,9 +907,9 @@ namespace Tortenix.Core.ViewModels
             // The first save of a checklist still at status 0 moves it to 10. That status and the
             // change stamp are written straight away through a separate call, before the full
             // update further down.
-            if (Model.Pk.Status == 0)
+            if (Model.Pk.Status == Constants.ChecklistStatusNotEdited)
             {
-                Model.Pk.Status = 10;
+                Model.Pk.Status = Constants.ChecklistStatusEdited;
                 Mvx.IoCProvider.Resolve<IDatabaseService>().UpdatePkStateAndAe(Model.Pk);
             }
             // When the options ask for an automatic inspection time, the time-of-day is kept on a
@@ -931,7 +931,7 @@ namespace Tortenix.Core.ViewModels
             }
             // This runs after the status step above, so a checklist that just moved from 0 to 10
             // is marked here in the same save.
-            if (Model.Pk.Status == 10)
+            if (Model.Pk.Status == Constants.ChecklistStatusEdited)
             {
                 Model.Pk.IDPKWoErstellt = 3;
             }

@@ -313,8 +313,8 @@ namespace Tortenix.Core.ViewModels
             // Any photo change marks the checklist: status 0 goes to 10, and AufServerAktuell 1
             // goes to 2.
             currentPk.AeDat = DateTime.Now.ToUtc();
-            if (currentPk.Status == 0)
-                currentPk.Status = 10;
+            if (currentPk.Status == Constants.ChecklistStatusNotEdited)
+                currentPk.Status = Constants.ChecklistStatusEdited;
             if (currentPk.AufServerAktuell == 1)
                 currentPk.AufServerAktuell = 2;
             dbManager.UpdatePkStateAndAe(currentPk);

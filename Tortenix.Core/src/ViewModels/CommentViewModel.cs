@@ -97,8 +97,8 @@ namespace Tortenix.Core.ViewModels
             // \nb " becomes "a\nb".
             Model.Pk.HtmlKommentar = Model.Pk.HtmlKommentar.Replace(" \n", "\n").Trim();
 
-            if (Model.Pk.Status == 0) {
-                Model.Pk.Status = 10;
+            if (Model.Pk.Status == Constants.ChecklistStatusNotEdited) {
+                Model.Pk.Status = Constants.ChecklistStatusEdited;
             }
 
             if (Model.Pk.AufServerAktuell == 1)

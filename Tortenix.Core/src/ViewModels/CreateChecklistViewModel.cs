@@ -407,7 +407,7 @@ namespace Tortenix.Core.ViewModels
                         newPk.IDAb = selectedChecklist.IDAb;
                         newPk.Pruefdatum = DateTime.Now.Date.ToUtc();
                         newPk.IDVl = selectedChecklist.IDVl;
-                        newPk.Status = 0;
+                        newPk.Status = Constants.ChecklistStatusNotEdited;
                         newPk.Fusszeile = selectedChecklist.Fusszeile;
                         newPk.IDBk = selectedChecklist.IDBk;
                         // Pruefuhrzeit and AeDat are set to 1899-12-30, which acts as the empty

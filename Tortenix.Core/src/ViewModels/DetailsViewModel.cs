@@ -1260,9 +1260,9 @@ namespace Tortenix.Core.ViewModels
             }
             // A status of 0 means none has been set yet. The first save moves it to 10, so a saved
             // record never keeps 0.
-            if (Model.Pk.Status == 0)
+            if (Model.Pk.Status == Constants.ChecklistStatusNotEdited)
             {
-                Model.Pk.Status = 10;
+                Model.Pk.Status = Constants.ChecklistStatusEdited;
             }
             // 1 means the record matches the server and 2 means it has local changes. Only 1 is
             // turned into 2; any other value is left alone.

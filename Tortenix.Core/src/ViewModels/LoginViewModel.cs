@@ -762,10 +762,10 @@ namespace Tortenix.Core.ViewModels
                 return;
             }
 
-            if (syAnm.FirstLoginStatus == 1)
+            if (syAnm.FirstLoginStatus == (int)SyAnm.FirstLoginStates.PasswordReset)
                 needNewPW = true;
 
-            if(checkUserResult.Result != null && checkUserResult.Result.FirstLoginStatus == 1)
+            if(checkUserResult.Result != null && checkUserResult.Result.FirstLoginStatus == (int)SyAnm.FirstLoginStates.PasswordReset)
                 needNewPW = true;
 
             if (pwOld.WertInt > 0)

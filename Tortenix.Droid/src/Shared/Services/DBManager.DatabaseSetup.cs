@@ -194,11 +194,11 @@ namespace Tortenix.Shared.Services
                     {
                         if (fr.Anhang == null)
                         {
-                            item.ExcelAnhangArt = 0; // EXCEL_ANHANG_EXTENSION_NONE
+                            item.ExcelAnhangArt = (int)ExcelAnhangArt.KeinExcel;
                         }
                         else
                         {
-                            item.ExcelAnhangArt = 1; // EXCEL_ANHANG_EXTENSION_XLSM
+                            item.ExcelAnhangArt = (int)ExcelAnhangArt.ExcelAusFrage;
                         }
                         UpdateEntry(item);
                     }

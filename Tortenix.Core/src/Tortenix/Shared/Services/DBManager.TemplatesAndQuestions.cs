@@ -382,7 +382,7 @@ namespace Tortenix.Shared.Services
                     // The status and idFi filters run in memory after the per-row lookups, because
                     // both come from the parent checklist. Example: a parent with Status 5 is
                     // dropped, while -20 or 10 and above is kept.
-                    plList = plList.Where(v => (v.Pk.Status == -20 || v.Pk.Status >= 10)).Where(v => v.Pk.IDFi == idFi).ToList();
+                    plList = plList.Where(v => (v.Pk.Status == Constants.ChecklistStatusHistory || v.Pk.Status >= Constants.ChecklistStatusEdited)).Where(v => v.Pk.IDFi == idFi).ToList();
                 }
                 catch (Exception ex)
                 {
