@@ -415,7 +415,7 @@ namespace Tortenix.Core.ViewModels
             {
                 bTextbausteineSofortVorschlagen = true;
                 TextModuleParameters textModuleParameters = new TextModuleParameters();
-                textModuleParameters.IdFr = (int)selectedQuestion.Model.Pl.IDFr;
+                textModuleParameters.IdFr = selectedQuestion.Model.Pl.IDFr;
                 textModuleParameters.bTextbausteineNachAuswahlSchliessen = selectedQuestion.Options.TextbausteineNachAuswahlSchliessen;
 
                 _navigationService.Navigate<TextModuleListViewModel, TextModuleParameters>(textModuleParameters);
@@ -455,7 +455,7 @@ namespace Tortenix.Core.ViewModels
                         if (bChangedSelectedQuestion)
                         {
                             TextModuleParameters textModuleParameters = new TextModuleParameters();
-                            textModuleParameters.IdFr = (int)selectedQuestion.Model.Pl.IDFr;
+                            textModuleParameters.IdFr = selectedQuestion.Model.Pl.IDFr;
                             textModuleParameters.bTextbausteineNachAuswahlSchliessen = selectedQuestion.Options.TextbausteineNachAuswahlSchliessen;
 
                             _navigationService.Navigate<TextModuleListViewModel, TextModuleParameters>(textModuleParameters);
@@ -473,7 +473,7 @@ namespace Tortenix.Core.ViewModels
             if (bTextbausteineSofortVorschlagen)
             {
                 TextModuleParameters textModuleParameters = new TextModuleParameters();
-                textModuleParameters.IdFr = (int)selectedQuestion.Model.Pl.IDFr;
+                textModuleParameters.IdFr = selectedQuestion.Model.Pl.IDFr;
                 textModuleParameters.bTextbausteineNachAuswahlSchliessen = selectedQuestion.Options.TextbausteineNachAuswahlSchliessen;
                 _navigationService.Navigate<TextModuleListViewModel, TextModuleParameters>(textModuleParameters);
                 bTextbausteineSofortVorschlagen = false;

@@ -119,7 +119,7 @@ namespace Tortenix.Shared.Services
                             // Dependent rows point to this table through a column named "ID" plus
                             // the table name, for example table Fi is referenced by column IDFi in
                             // Ck, Cl and Pk.
-                            var swap = "ID" + tableIDs.Description.Name;
+                            var foreignKeyColumn = "ID" + tableIDs.Description.Name;
 
                             // Dependent Ck and Cl rows, and Pk rows through DeletePk, are removed
                             // before the entry itself, so that no child is left pointing at a
@@ -131,12 +131,12 @@ namespace Tortenix.Shared.Services
                                 // below.
                                 var id = (int) propId.GetValue(entry);
                                 if (hasCkAssignments)
-                                    tortenixDB?.Query<Ck>("DELETE FROM Ck where " + swap + "=?", id);
+                                    tortenixDB?.Query<Ck>("DELETE FROM Ck where " + foreignKeyColumn + "=?", id);
                                 if (hasClAssignments)
-                                    tortenixDB?.Query<Cl>("DELETE FROM Cl where " + swap + "=?", id);
+                                    tortenixDB?.Query<Cl>("DELETE FROM Cl where " + foreignKeyColumn + "=?", id);
                                 if (hasPkAssignments)
                                 {
-                                    var filtered = tortenixDB?.Query<Pk>("SELECT Pk.ID FROM Pk where " + swap + "=?", id);
+                                    var filtered = tortenixDB?.Query<Pk>("SELECT Pk.ID FROM Pk where " + foreignKeyColumn + "=?", id);
                                     foreach (var row in filtered)
                                         DeletePk(row.ID);
                                 }
@@ -273,7 +273,7 @@ namespace Tortenix.Shared.Services
 
                 var pathTortenixDb = fs.GetCurrentUserTortenixDatabasePath(AppSettings.CurrentUserID);
                 tortenixDB =
-                    (SQLiteConnection) Mvx.IoCProvider.Resolve<ISQLiteService>()
+                    Mvx.IoCProvider.Resolve<ISQLiteService>()
                         .GetConnection(pathTortenixDb);
 
                 //Wird zur Erstellung von Transaktionen aus der TorteNixDB gebraucht
@@ -300,7 +300,7 @@ namespace Tortenix.Shared.Services
                 // unlike the per-user database path.
                 var pathLocalUser = Path.Combine(fs.RootDirectoryPath, "LocalUsers.db");
                 localUsersDB =
-                    (SQLiteConnection) Mvx.IoCProvider.Resolve<ISQLiteService>()
+                    Mvx.IoCProvider.Resolve<ISQLiteService>()
                         .GetConnection(pathLocalUser);
 
                 localUserDBConnectionString = string.Format("Data Source={0};", pathLocalUser);

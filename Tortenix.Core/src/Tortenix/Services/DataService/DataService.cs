@@ -189,8 +189,7 @@ namespace Tortenix.Services.DataService
 
         private PrivacyNoticeModel CreatePrivacyNoticeModel()
         {
-            PrivacyNoticeModel model = new PrivacyNoticeModel();
-            return model;
+            return new PrivacyNoticeModel();
         }
 
         public CameraDetailModel CreateCameraDetailModel(int idPLAnhang)
@@ -791,7 +790,7 @@ namespace Tortenix.Services.DataService
         {
             CreateChecklistModel model;
             var modelType = typeof(CreateChecklistModel);
-            //#3200#-01 Allow "RV-ID" restricted access for CreateChecklist. To work the cache have to be invalidate as user is different each login probably.
+            // Allow "RV-ID" restricted access for CreateChecklist. To work the cache have to be invalidate as user is different each login probably.
             Tortenix.Core.Database.Tables.SyAnm syAnm = dbManager.GetSyAnmById(Mvx.IoCProvider.Resolve<ISessionService>().CurrentLocalUser.IDSyAnm);
             if (!createNew && modelCache.ContainsKey(modelType))
             {
@@ -805,7 +804,7 @@ namespace Tortenix.Services.DataService
                     Profiles = this.dbManager.GetProfiles(),
                     OptionProfiles = this.dbManager.GetOptionProfiles()
                 };
-                //#3200#-01 Allow "RV-ID" restricted access for CreateChecklist. To work the cache have to be invalidate as user is different each login probably.
+                // Allow "RV-ID" restricted access for CreateChecklist. To work the cache have to be invalidate as user is different each login probably.
                 if (syAnm.EinschraenkungRV)
                 {
                     Tortenix.Core.Database.Tables.Rv rvAccess = model.Inspectors.SingleOrDefault(entry => entry.ID == syAnm.RestrictSHDetektiv);
