@@ -54,7 +54,7 @@ namespace Android.Views
 
     static class Attrs
     {
-        internal static string A(this IAttributeSet attrs, string name) => attrs?.GetAttributeValue(ResourceTable.AndroidNs, name);
+        internal static string AndroidValue(this IAttributeSet attrs, string name) => attrs?.GetAttributeValue(ResourceTable.AndroidNs, name);
     }
 
     public class View : Java.Lang.Object
@@ -64,12 +64,12 @@ namespace Android.Views
         public View(Context context, IAttributeSet attrs = null, int defStyleAttr = 0)
         {
             Context = context;
-            Id = ResourceTable.ViewId(attrs.A("id"));
-            if (attrs.A("visibility") is string visibility) Visibility = Enum.Parse<ViewStates>(visibility, true);
-            Enabled = attrs.A("enabled") != "false";
-            if (attrs.A("alpha") is string alpha) Alpha = float.Parse(alpha, CultureInfo.InvariantCulture);
-            Tag = attrs.A("tag");
-            ContentDescription = ResourceTable.Text(attrs.A("contentDescription"));
+            Id = ResourceTable.ViewId(attrs.AndroidValue("id"));
+            if (attrs.AndroidValue("visibility") is string visibility) Visibility = Enum.Parse<ViewStates>(visibility, true);
+            Enabled = attrs.AndroidValue("enabled") != "false";
+            if (attrs.AndroidValue("alpha") is string alpha) Alpha = float.Parse(alpha, CultureInfo.InvariantCulture);
+            Tag = attrs.AndroidValue("tag");
+            ContentDescription = ResourceTable.Text(attrs.AndroidValue("contentDescription"));
         }
 
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -306,7 +306,7 @@ namespace Android.Views
             foreach (var e in ResourceTable.Xml("Menu", menuRes).Descendants().Where(e => e.Name.LocalName == "item"))
             {
                 var attrs = LayoutInflater.Attributes(e);
-                var item = new MenuItem(ResourceTable.ViewId(attrs.A("id"))) { Title = ResourceTable.Text(attrs.A("title")), IsVisible = attrs.A("visible") != "false" };
+                var item = new MenuItem(ResourceTable.ViewId(attrs.AndroidValue("id"))) { Title = ResourceTable.Text(attrs.AndroidValue("title")), IsVisible = attrs.AndroidValue("visible") != "false" };
                 if (attrs.GetAttributeValue(null, "actionViewClass") is string viewClass)
                     item.ActionView = LayoutInflater.Instantiate(LayoutInflater.ViewType(viewClass), context, null);
                 ((Menu)menu).Items.Add(item);

@@ -348,8 +348,8 @@ namespace Tortenix.Core.ViewModels
                 {
                     for (int i = 0; i < Fields.Count; i++)
                     {
-                        ArticleFieldViewModel x = Fields[i];
-                        content += x.Content + " ";
+                        ArticleFieldViewModel fieldViewModel = Fields[i];
+                        content += fieldViewModel.Content + " ";
                     }
                 }
                 return content;

@@ -161,10 +161,10 @@ namespace Tortenix.Core.ViewModels
                 Model.Pl.Marktfehler = 0.0m;
             }
 
-            success = decimal.TryParse(NumForeignErrors, out var result1);
+            success = decimal.TryParse(NumForeignErrors, out var foreignErrors);
             if (success)
             {
-                Model.Pl.Sonstige = result1;
+                Model.Pl.Sonstige = foreignErrors;
             }
             else
             {
@@ -173,10 +173,10 @@ namespace Tortenix.Core.ViewModels
 
             // decimal.TryParse uses the current culture. For example, "1,5" parses as 1.5 on a
             // German device.
-            success = decimal.TryParse(NumTests, out var result2);
+            success = decimal.TryParse(NumTests, out var tests);
             if (success)
             {
-                Model.Pl.Pruefungen = result2;
+                Model.Pl.Pruefungen = tests;
             }
             else
             {

@@ -152,8 +152,8 @@ namespace Tortenix.Core.ViewModels
 
             // Both options are read at position 3. Only a WertInt of exactly 1 switches the
             // behaviour on.
-            var optWeb1 = DbManager.GetOptionenWebPos("PruefberichtEMailBenutzerAlsBcc", 3);
-            var optWeb2 = DbManager.GetOptionenWebPos("PruefberichtEMailSignaturAusBenutzerStamm", 3);
+            var userAsBccOption = DbManager.GetOptionenWebPos("PruefberichtEMailBenutzerAlsBcc", 3);
+            var userSignatureOption = DbManager.GetOptionenWebPos("PruefberichtEMailSignaturAusBenutzerStamm", 3);
             
             var st = DbManager.GetStByState(myPk.Status);
 
@@ -172,7 +172,7 @@ namespace Tortenix.Core.ViewModels
                         MailTo = myPk?.Fi?.Zusatzinfo4;
                 }
                 
-                if(optWeb1.WertInt == 1 && userAnm.Email != null)
+                if(userAsBccOption.WertInt == 1 && userAnm.Email != null)
                     MailBcc = userAnm.Email;
 
                 // Only the file name is used. For example, a path ending in Bericht_12.pdf gives
@@ -183,7 +183,7 @@ namespace Tortenix.Core.ViewModels
                 MailBody = GetText("ReportView_BodyP1") + Environment.NewLine + Environment.NewLine + GetText("ReportView_BodyP2") + " "
                     + myPk.Pruefdatum.ToDisplayString() + ".";
 
-                if (optWeb2.WertInt == 1)
+                if (userSignatureOption.WertInt == 1)
                     MailBody += Environment.NewLine + Environment.NewLine + userAnm.Signatur;
             }
             else

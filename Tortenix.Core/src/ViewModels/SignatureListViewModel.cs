@@ -169,11 +169,11 @@ namespace Tortenix.Core.ViewModels
                 {
                     // Compares against the stored row, not the model copy, so only fields whose
                     // text really differs are written.
-                    PKZusatzfelder dt1 = service.GetPkZusatzfelder().Where((PKZusatzfelder i) => i.id == item.Model.pkZusatzfeld.id).FirstOrDefault();
+                    PKZusatzfelder storedField = service.GetPkZusatzfelder().Where((PKZusatzfelder i) => i.id == item.Model.pkZusatzfeld.id).FirstOrDefault();
 
                     // Unchanged fields cause no write and no message, so saving an unedited list
                     // leaves the checklist state as it is.
-                    if (dt1.Inhalt != item.Content)
+                    if (storedField.Inhalt != item.Content)
                     {
 					    item.Model.pkZusatzfeld.Inhalt = item.Content;
                         service.UpdateEntry(item.Model.pkZusatzfeld);

@@ -44,8 +44,8 @@ namespace Tortenix.Droid.Services
 
 	public ExcelLoaderService()
 	{
-	  var _FoleService = Mvx.IoCProvider.Resolve<IFileService>();
-	  excelDirectoryPath = _FoleService.ExcelDirectoryPath;
+	  var fileService = Mvx.IoCProvider.Resolve<IFileService>();
+	  excelDirectoryPath = fileService.ExcelDirectoryPath;
 	}
 
 	/// <summary>

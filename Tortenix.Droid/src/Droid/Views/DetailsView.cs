@@ -133,26 +133,26 @@ namespace Tortenix.Droid.Views
             // The handlers below pick views by index. Indexes follow the order of entries in the
             // initializer above. Reordering or inserting an entry there shifts which command each
             // field calls.
-            var textView_ids = this.stringPickerTextViews.Keys.ToArray();
-            textView_ids[0].Click += delegate (object sender, EventArgs args)
+            var pickerTextViews = this.stringPickerTextViews.Keys.ToArray();
+            pickerTextViews[0].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_stores, ViewModel, null, ViewModel.StoreSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
-            textView_ids[1].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[1].Click += delegate (object sender, EventArgs args)
             {
 
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_departments, ViewModel, null, ViewModel.DepartmentSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
-            textView_ids[2].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[2].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_inspectors, ViewModel, null, ViewModel.InspectorSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
-            textView_ids[3].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[3].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_test_types, ViewModel, null, ViewModel.TestTypeSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
@@ -162,45 +162,45 @@ namespace Tortenix.Droid.Views
             // The status field uses its own picker type and fragment tag. It reads its layout from
             // the dictionary through the sender rather than a literal id. The sender must be one
             // of the dictionary's keys, or the lookup throws.
-            textView_ids[4].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[4].Click += delegate (object sender, EventArgs args)
             {
                 TextView _sender = sender as TextView;
                 var stringPicker = new StringPickerDialogFragmentState("", this.stringPickerTextViews[_sender], ViewModel, null, ViewModel.StatusSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StatusPicker");
             };
-            textView_ids[5].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[5].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_test_systems, ViewModel, null, ViewModel.TestSystemSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
-            textView_ids[6].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[6].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_distribution_channels, ViewModel, null, ViewModel.DistributionChanelSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
-            textView_ids[7].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[7].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_clients, ViewModel, null, ViewModel.ClientSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
-            textView_ids[8].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[8].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_report_options, ViewModel, null, ViewModel.ReportOptionsSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
 
-            textView_ids[9].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[9].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_checklist_options, ViewModel, null, ViewModel.ChecklistOptionsSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
-            textView_ids[10].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[10].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_test_levels, ViewModel, null, ViewModel.TestLevelSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");
             };
-            textView_ids[11].Click += delegate (object sender, EventArgs args)
+            pickerTextViews[11].Click += delegate (object sender, EventArgs args)
             {
                 var stringPicker = new StringPickerDialogFragment("", Resource.Layout.fragment_dialog_picker_ap_profiles, ViewModel, null, ViewModel.APProfilFollowUpSelectedCommand);
                 stringPicker.Show(SupportFragmentManager, "StringPicker");

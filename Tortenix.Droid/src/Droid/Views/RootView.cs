@@ -467,10 +467,10 @@ namespace Tortenix.Droid.Views
         {
             // Only the first selected checklist is used; if the selection is empty, indexing
             // throws.
-            var list = ViewModel.Model.ChecklistsViewModel.SelectedChecklists[0];
+            var checklist = ViewModel.Model.ChecklistsViewModel.SelectedChecklists[0];
 
-            var args = new StringPickerDialogFragmentState("",Resource.Layout.fragment_dialog_picker_statuses, list, list.StatusDialogDismissedCommand,null, "Ok");
-            args.Show(SupportFragmentManager, "StatusPicker");
+            var statusPicker = new StringPickerDialogFragmentState("",Resource.Layout.fragment_dialog_picker_statuses, checklist, checklist.StatusDialogDismissedCommand,null, "Ok");
+            statusPicker.Show(SupportFragmentManager, "StatusPicker");
         }
 
         void ShowSortPicker()

@@ -42,13 +42,13 @@ namespace Tortenix.Droid.Views
         /// Replaces the view model's parameter with a fresh one, so any other parameter values set
         /// at navigation are lost after a restore. A missing key reads as 0.
         /// </summary>
-        protected override void OnRestoreInstanceState(Bundle outState)
+        protected override void OnRestoreInstanceState(Bundle savedInstanceState)
         {
-            base.OnRestoreInstanceState(outState);
+            base.OnRestoreInstanceState(savedInstanceState);
 
             this.ViewModel.parameter = new SignatureListParameter();
-            this.ViewModel.parameter.IdPk = outState.GetInt("idpk");
-            this.ViewModel.parameter.IdFi = outState.GetInt("idfi");
+            this.ViewModel.parameter.IdPk = savedInstanceState.GetInt("idpk");
+            this.ViewModel.parameter.IdFi = savedInstanceState.GetInt("idfi");
 
         }
 

@@ -104,12 +104,12 @@ namespace Tortenix.Shared.Services
         {
             try
             {
-                bool repeat = false;
+                bool sent = false;
                 // Loops until PksSenden reports true, pausing four seconds between attempts, so
                 // the table is rebuilt only after pending records are sent.
-                while (!repeat)
+                while (!sent)
                 {
-                    repeat = await PksSenden(user);
+                    sent = await PksSenden(user);
                     Thread.Sleep(4000);
                 }
 

@@ -195,13 +195,13 @@ namespace Tortenix.Shared.Services
                 if (tortenixDB == null)
                     ReopenTortenixDatabase();
 
-                bool b = false;
+                bool hasTextModules = false;
                 var data = tortenixDB?.Query<Tb>("SELECT ID FROM Tb WHERE IDFr=? LIMIT 1", idFr);
 
                 if (data != null && data.Count > 0)
-                    b = true;
+                    hasTextModules = true;
 
-                return b;
+                return hasTextModules;
             }
         }
 
@@ -212,7 +212,7 @@ namespace Tortenix.Shared.Services
                 if (tortenixDB == null)
                     ReopenTortenixDatabase();
 
-                bool b = false;
+                bool hasHistory = false;
 
                 // Earlier findings for the same company and checkpoint come only from checklists
                 // with Status >= 10 or Status = -20, and the current Pl row is excluded by its ID.
@@ -221,9 +221,9 @@ namespace Tortenix.Shared.Services
                 // Constants.DefaultDate.
                 var data = FirstOrDefault(tortenixDB?.Query<Pl>("SELECT * FROM Pl INNER JOIN Pk ON Pl.IDPk=Pk.ID AND Pk.IDFi=? AND (Pk.Status >= 10 OR Pk.Status=-20) WHERE (Pl.IDFr=? AND Pl.ID!=?) AND (Pl.Durchgefuehrt!=0 OR Pl.Art ='K' OR Pl.Beanstandungen NOT LIKE '' OR Pl.Massnahme NOT LIKE '' OR Pl.Termin>? OR Pl.Verantwortlich not LIKE '') LIMIT 1", idFi, idFr, idPl, Constants.DefaultDate));
                 if (data != null)
-                    b = true;
+                    hasHistory = true;
 
-                return b;
+                return hasHistory;
             }
         }
         public TaskResult<bool> ExecuteTortenixDBQueryByMapping(string tableName, string query)

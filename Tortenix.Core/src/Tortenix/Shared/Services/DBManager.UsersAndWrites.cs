@@ -279,8 +279,8 @@ namespace Tortenix.Shared.Services
         {
             try
             {
-                Assembly? obtName = Assembly.GetAssembly(typeof(LocalUser));
-                localUsersDB.CreateTable(obtName.GetType("Tortenix.Core.Database.Tables.DBProperties"));
+                Assembly? assembly = Assembly.GetAssembly(typeof(LocalUser));
+                localUsersDB.CreateTable(assembly.GetType("Tortenix.Core.Database.Tables.DBProperties"));
                 DBProperties prop = new DBProperties { localDBVersion = Convert.ToDecimal(0) };
                 localUsersDB?.Insert(prop);
             }

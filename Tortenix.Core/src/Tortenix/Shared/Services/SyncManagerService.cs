@@ -379,21 +379,21 @@ namespace Tortenix.Shared.Services
                 maxIterations = 4;
 
                 // get all checklists
-                List<int> idPKs = new List<int>();
-                var idPkstrings = "";
-                var pkList = dbManager.GetAllFi();
-                foreach (Tortenix.Core.Database.Tables.Fi fi in pkList)
+                List<int> storeIds = new List<int>();
+                var storeIdsString = "";
+                var stores = dbManager.GetAllFi();
+                foreach (Tortenix.Core.Database.Tables.Fi fi in stores)
                 {
-                    idPKs.Add(fi.ID);
+                    storeIds.Add(fi.ID);
                     // Builds "id1,id2,...,". The trailing comma is removed below. With no stores
                     // the string stays "".
-                    idPkstrings += $"{fi.ID},";
+                    storeIdsString += $"{fi.ID},";
                 }
-                if (idPkstrings.Length > 0)
-                    idPkstrings = idPkstrings.Remove(idPkstrings.Length - 1, 1);
+                if (storeIdsString.Length > 0)
+                    storeIdsString = storeIdsString.Remove(storeIdsString.Length - 1, 1);
 
                 // synchronize checklists that have changed
-                existingPKsWidthDate = GetChecklistNumberWithDateByStoreIds(idPkstrings);
+                existingPKsWidthDate = GetChecklistNumberWithDateByStoreIds(storeIdsString);
             }
             else
             {

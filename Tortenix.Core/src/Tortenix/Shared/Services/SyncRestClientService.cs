@@ -65,21 +65,21 @@ namespace Tortenix.Shared.Services
       // callback supplies the result.
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         // The client is created once and then reused. InitTortenixSyncHttpClient is only reached
         // when no client exists yet, so an existing client keeps whatever base URL it was last
         // given.
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           // Reassigns the captured result variable. A later cancellation callback therefore acts
           // on the server's result object rather than the initial one.
@@ -117,18 +117,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           try
           {
@@ -162,18 +162,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           result = await _tortenixSyncHttpClient.WriteOfflineDatenServiceEnd(username, password, clientName, idSyncServer);
           tcs.TrySetResult(result);
@@ -200,18 +200,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           result = await _tortenixSyncHttpClient.WriteOfflineDatenServiceEndNew(username, password, clientName, idSyncServer);
           tcs.TrySetResult(result);
@@ -239,18 +239,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           result = await _tortenixSyncHttpClient.GetProgrammVersion(username, password);
           tcs.TrySetResult(result);
@@ -284,18 +284,18 @@ namespace Tortenix.Shared.Services
       {
         try
         {
-          var b = false;
+          var clientReady = false;
 
           if (_tortenixSyncHttpClient == null)
           {
-            b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+            clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
           }
           else
           {
-            b = true;
+            clientReady = true;
           }
 
-          if (b)
+          if (clientReady)
           {
             // The constant 2 is passed as the last argument on every call.
             result = await _tortenixSyncHttpClient.OfflineDatenServiceInitRest(username, passwort, clientPcName, syncArt, letzteSynchronisation, prueflistennummerBereitsVorhandenMitDatum, idFilialStringBeiPrueflistenSyncZuClient, vergangenheitDerFilialenImportieren, letzteTortenixChecklistenSynchronisieren, riskManChecklistenSynchronisieren, unbearbeiteteChecklistenSynchronisieren, 2);
@@ -338,18 +338,18 @@ namespace Tortenix.Shared.Services
       {
         try
         {
-          var b = false;
+          var clientReady = false;
 
           if (_tortenixSyncHttpClient == null)
           {
-            b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+            clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
           }
           else
           {
-            b = true;
+            clientReady = true;
           }
 
-          if (b)
+          if (clientReady)
           {
             result = await _tortenixSyncHttpClient.OfflineDatenServiceInitRestNew(username, passwort, clientPcName, syncArt, 2);
             tcs.TrySetResult(result);
@@ -388,18 +388,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           try
           {
@@ -445,19 +445,19 @@ namespace Tortenix.Shared.Services
       try
       {
 
-        var b = false;
+        var clientReady = false;
 
-        // After the call above the client is non-null, so this branch always sets b to true.
+        // After the call above the client is non-null, so this branch always sets clientReady to true.
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           taskResult = await _tortenixSyncHttpClient.CheckBenutzer(username, password);
         }
@@ -495,18 +495,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           result = await _tortenixSyncHttpClient.GetDatumSyncEmpfehlung(username, password);
           tcs.TrySetResult(result);
@@ -538,18 +538,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
         {
-          var b = false;
+          var clientReady = false;
 
           if (_tortenixSyncHttpClient == null)
           {
-            b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+            clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
           }
           else
           {
-            b = true;
+            clientReady = true;
           }
 
-          if (b)
+          if (clientReady)
           {
             result = await _tortenixSyncHttpClient.ResetPassword(username);
             tcs.TrySetResult(result);
@@ -581,17 +581,17 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
-        if (b)
+        if (clientReady)
         {
           result = await _tortenixSyncHttpClient.ChangePasswort(username, passwortOld, passwortdNew);
           tcs.TrySetResult(result);
@@ -621,18 +621,18 @@ namespace Tortenix.Shared.Services
 
       Task.Factory.StartNew(async () =>
       {
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           result = await _tortenixSyncHttpClient.SendEMail(request);
           tcs.TrySetResult(result);
@@ -746,18 +746,18 @@ namespace Tortenix.Shared.Services
       try
       {
 
-        var b = false;
+        var clientReady = false;
 
         if (_tortenixSyncHttpClient == null)
         {
-          b = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
+          clientReady = InitTortenixSyncHttpClient(AppSettings.ServerUrl);
         }
         else
         {
-          b = true;
+          clientReady = true;
         }
 
-        if (b)
+        if (clientReady)
         {
           taskResult = await _tortenixSyncHttpClient.Check2FACode(username, password, fACode);
         }

@@ -117,9 +117,9 @@ namespace Tortenix.Droid.Views.Activities
             base.OnSaveInstanceState(outState);
         }
 
-        protected override void OnRestoreInstanceState(Bundle outState)
+        protected override void OnRestoreInstanceState(Bundle savedInstanceState)
         {
-            base.OnRestoreInstanceState(outState);
+            base.OnRestoreInstanceState(savedInstanceState);
         }
 
         public override void SetToolbar()
