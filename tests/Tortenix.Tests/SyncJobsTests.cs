@@ -156,6 +156,9 @@ namespace Tortenix.Tests
 
             var reportView = AppHost.Top<ReportView>();
             reportView.SelectMenuItem(Resource.Id.action_share);
+            var shared = Application.StartedIntents.Last();
+            Assert.Equal((Intent.ActionSend, "application/pdf", ActivityFlags.GrantReadUriPermission), (shared.Action, shared.Type, shared.Flags));
+            Assert.Equal("content://" + Application.Context.PackageName + ".fileprovider" + pdf, shared.Extras.GetParcelable(Intent.ExtraStream).ToString());
             reportView.SelectMenuItem(Resource.Id.action_mail);
             var mail = AppHost.Top<MailView>();
             Assert.Equal(("filiale-nord@example.invalid", null), (mail.ViewModel.MailTo, mail.ViewModel.MailBcc));

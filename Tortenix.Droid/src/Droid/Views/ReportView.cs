@@ -210,20 +210,22 @@ namespace Tortenix.Droid.Views
         }
 
         /// <summary>
-        /// Uses ACTION_VIEW with a file URI and the PDF MIME type, so the chosen app opens the
-        /// local copy rather than the web view.
+        /// Uses ACTION_SEND with the local PDF as a content URI of this package's FileProvider, so
+        /// the chosen app gets the local copy rather than the web view.
         /// </summary>
         private Intent CreateShareIntent()
         {
             var intent = new Intent();
-            intent.SetAction(Intent.ActionView);
+            intent.SetAction(Intent.ActionSend);
             Java.IO.File fi = new Java.IO.File(ViewModel.ReportLocalPath);
             if (fi != null)
             {
-                var doc_uri = Android.Net.Uri.FromFile(fi);
+                var doc_uri = AndroidX.Core.Content.FileProvider.GetUriForFile(this, Android.App.Application.Context.PackageName + ".fileprovider", fi);
 
-                intent.SetAction(Intent.ActionView);
-                intent.SetDataAndType(doc_uri, "application/pdf");
+                intent.SetAction(Intent.ActionSend);
+                intent.SetType("application/pdf");
+                intent.PutExtra(Intent.ExtraStream, doc_uri);
+                intent.AddFlags(ActivityFlags.GrantReadUriPermission);
             }
 
             return intent;
