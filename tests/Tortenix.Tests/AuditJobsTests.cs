@@ -337,7 +337,10 @@ namespace Tortenix.Tests
             Assert.NotNull(Assert.IsType<BitmapDrawable>(Top<CameraDetailView>().FindViewById<ImageView>(Id.pictureImageView).Drawable).Bitmap);
             Top<CameraDetailView>().OnBackPressed();
             Assert.Same(camera, Top<CameraView>());
-            foreach (int left in new[] { 2, 2, 1, 0 })
+            var changed = db.GetPkById(q.Model.Pl.IDPk).AeDat;
+            Rows(camera).GetChildAt(0).FindViewById<View>(Id.deleteButton).PerformClick();
+            Assert.Equal((2, changed), (Rows(camera).ChildCount, db.GetPkById(q.Model.Pl.IDPk).AeDat));
+            foreach (int left in new[] { 2, 1, 0 })
             {
                 Until(() => Rows(camera).ChildCount == left);
                 Assert.Equal(left > 0, Saved(q).BildVorhanden);

@@ -236,9 +236,10 @@ namespace Tortenix.Core.ViewModels
 
         private async void OnDeletePhoto(PLAnhang item)
         {
-            // Deleting needs confirmation, but the code after the if still runs when the user
-            // cancels.
+            // Deleting needs confirmation; when the user cancels, nothing is changed.
             bool result = await UserDialogs.Instance.ConfirmAsync(GetText("CameraView_Delete"));
+            if (!result)
+                return;
             var dbManager = Mvx.IoCProvider.Resolve<IDatabaseService>();
             if (result)
             {
