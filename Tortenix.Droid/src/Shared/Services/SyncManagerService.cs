@@ -834,6 +834,7 @@ namespace Tortenix.Shared.Services
             string idFilialen, string existingPKsWidthDate, bool unbearbeiteteChecklistenSynchronisieren, bool vergangenheitDerFilialenImportieren, 
             bool fullSync, CancellationToken cancelToken)
         {
+            this.taskResult = new TaskResult<bool>(); // a new sync starts without an earlier call's result
             Sync sync = null;
             var localUser = this.dbManager.GetLocalUserByName(name, password);
             var lastSyncDate = Constants.DefaultDate;
@@ -1940,8 +1941,7 @@ namespace Tortenix.Shared.Services
 
         /// <summary>
         /// This result is shared by the whole service and written by several methods. It is
-        /// replaced with a fresh instance only in TaskResultHandling, so errors from one call can
-        /// carry into the next.
+        /// replaced with a fresh instance in TaskResultHandling and when a sync starts.
         /// </summary>
         private TaskResult<bool> taskResult = new TaskResult<bool>();
 
