@@ -113,7 +113,7 @@ namespace Tortenix.Core.Database.Tables
 
         // SQLiteNetExtensions allow inverse associated to many.
         [OneToMany(CascadeOperations = CascadeOperation.All)]
-        public List<Ck> CKZusatzfelder { get; set; }
+        public List<CKZusatzfelder> CKZusatzfelder { get; set; }
 
         // SQLiteNetExtensions allow inverse associated to many.
         [OneToMany(CascadeOperations = CascadeOperation.All)]
