@@ -238,13 +238,15 @@ namespace Tortenix.Core.ViewModels
         {
             // Deleting needs confirmation; when the user cancels, nothing is changed.
             bool result = await UserDialogs.Instance.ConfirmAsync(GetText("CameraView_Delete"));
-            if (!result)
-                return;
             var dbManager = Mvx.IoCProvider.Resolve<IDatabaseService>();
             if (result)
             {
                 dbManager.DeletePlAnhnagById(item.id);
                 Pictures.Remove(item);
+            }
+            else
+            {
+                return;
             }
 
             // If no reference remove, remove also single PL picture

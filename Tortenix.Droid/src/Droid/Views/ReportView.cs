@@ -220,7 +220,7 @@ namespace Tortenix.Droid.Views
             Java.IO.File fi = new Java.IO.File(ViewModel.ReportLocalPath);
             if (fi != null)
             {
-                var doc_uri = AndroidX.Core.Content.FileProvider.GetUriForFile(this, Android.App.Application.Context.PackageName + ".fileprovider", fi);
+                var doc_uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", fi);
 
                 intent.SetAction(Intent.ActionSend);
                 intent.SetType("application/pdf");
